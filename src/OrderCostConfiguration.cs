@@ -1,0 +1,9 @@
+/// <summary>
+/// Item required by an order.
+/// </summary>
+[System.Serializable]
+public class OrderCostConfiguration : ItemWithCount {
+
+	public int order_id;
+	
+}

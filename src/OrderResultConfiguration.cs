@@ -1,0 +1,9 @@
+//Результат заказа.
+[System.Serializable]
+public class OrderResultConfiguration : ItemWithCount{
+
+	
+	public int order_id;
+	
+	
+}

@@ -1,0 +1,12 @@
+using System;
+
+
+/*
+ * Выходной результат рецепта.
+ */
+[System.Serializable]
+public class RecipeResultConfiguration : ItemWithCount {
+
+	
+	public int recipe_id;
+}

@@ -1,0 +1,4 @@
+public class RoomCostConfiguration : ItemWithCount {
+
+	public int room_id;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class UserMineReward : ItemWithCount
+{
+	public int user_id;
+}

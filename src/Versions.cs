@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class Versions
+{
+	public int appVersion;
+	public int configVersion;
+}
