@@ -62,8 +62,8 @@ public class BackgroundController : MonoBehaviour
 
 	public bool isEditMode {
 		get {
-			return (GameManager.instance.GUI.currentGameMode == GameModifier.EDITING
-			|| GameManager.instance.GUI.currentGameMode == GameModifier.TUTORIAL);			
+			return (GameManager.instance.GUI.currentGameMode == MainGUI.MODE_EDIT
+			|| GameManager.instance.GUI.currentGameMode == MainGUI.MODE_STARTMAP_EDIT);			
 		}
 	}
 
@@ -75,7 +75,7 @@ public class BackgroundController : MonoBehaviour
 
 	void Start ()
 	{
-		if (GameManager.instance.GUI.currentGameMode == GameModifier.TUTORIAL) {
+		if (GameManager.instance.GUI.currentGameMode == MainGUI.MODE_STARTMAP_EDIT) {
 			GameManager.instance.location.drawGrid ();
 		}
         
@@ -224,8 +224,8 @@ public class BackgroundController : MonoBehaviour
 				newSelected = null;
 
 			// In edit mode buildings whose type is in notMovableBuildigs cannot be picked; the
-			// tutorial is exempt so it can guide the player onto any building.
-			if (GameManager.instance.GUI.currentGameMode != GameModifier.TUTORIAL && newSelected != null && isEditMode && notMovableBuildigs.IndexOf (newSelected.userBuilding.configuration.type) != -1) {
+			// start-map editor is exempt so it can move any building.
+			if (GameManager.instance.GUI.currentGameMode != MainGUI.MODE_STARTMAP_EDIT && newSelected != null && isEditMode && notMovableBuildigs.IndexOf (newSelected.userBuilding.configuration.type) != -1) {
 				newSelected = null;
 			}
 

@@ -105,7 +105,7 @@ public class BottomPanel : Panel
 		_scrollView.GetComponent<ScrollRect> ().horizontalNormalizedPosition = 0f;
 
 		if (toolName == "pl_c_i") {
-			// Only inactive children are removed, so the hidden template buttons are kept for
+			// Only active children are removed, so the hidden template buttons are kept for
 			// Instantiate and the active items from the previous Init are cleared.
 			Helpers.RemoveAllInactiveChildren (_itemsContainer);
 			

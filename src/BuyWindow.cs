@@ -56,7 +56,7 @@ public class BuyWindow : Window
 	
 	public void onAction(bool bought)
 	{
-		// Closing from a button skips the switch to shop mode; the flag is restored right after.
+		// Closing from a button skips the switch back to edit mode; the flag is restored right after.
 		setNormalMode = false;
 		closeWindow (true);
 		setNormalMode = true;
@@ -81,6 +81,6 @@ public class BuyWindow : Window
 		base.closeWindow (immediately);
 
 		if (setNormalMode && GameManager.instance.background.isEditMode)
-			GameManager.instance.GUI.setMode (GUIController.Mode.Shop);
+			GameManager.instance.GUI.setMode (MainGUI.MODE_EDIT);
 	}
 }

@@ -187,7 +187,7 @@ public class FriendsWindow : Window {
 	}
 
 	public void DrawFriends() {
-		// Only inactive children are removed here, as the code names it.
+		// Only active children are removed here; the inactive templates stay.
 		Helpers.RemoveAllInactiveChildren( this._scrollViewContainer );
 		// A fresh waiting list per draw stops cards from an earlier draw getting pictures.
 		this._unfilledFacebookPictures = new Dictionary<string, GameObject>();

@@ -193,6 +193,11 @@ public class GameConfiguration {
 			// Animal results are attached once per load, in the same way as building costs.
 			animalConf.result = GetAnimalResult(animalConf.id);
 		}
+		// Each building whose group type houses an animal maps its sub_type to that animal.
+		AnimalConfiguration.buildingAnimal.Clear();
+		foreach (AnimalBuildingConfiguration animalBuilding in animalBuildingConfiguration.list)
+			foreach (BuildingConfiguration building in buildings.list.Where(building => building.group_type == animalBuilding.building_group_type))
+				AnimalConfiguration.buildingAnimal[building.sub_type] = animalBuilding.animal_id;
 	}
 
     //Добавление конфигурационного файла комнат.

@@ -325,7 +325,7 @@ public class GameManager : MonoBehaviour, IStoreListener
             }
             else
 
-                if (GUI == null || GUI.currentGameMode == MainGUI.GameMode.Normal)
+                if (GUI == null || GUI.currentGameMode == MainGUI.MODE_NORMAL)
             {
                 if (instance.atFriendsFarm)
                 {
@@ -578,7 +578,7 @@ public class GameManager : MonoBehaviour, IStoreListener
     /// </summary>
     void DoQuittingJobs()
     {
-        if (GUI.currentGameMode == MainGUI.GameMode.Build)
+        if (GUI.currentGameMode == MainGUI.MODE_EDIT)
         {
             GUI.DiscardBuilding();
         }
@@ -748,7 +748,7 @@ public class GameManager : MonoBehaviour, IStoreListener
 			Debug.Log("Reset app");
 		}
 		else
-			if (GUI.currentGameMode == MainGUI.GameMode.Edit)
+			if (GUI.currentGameMode == MainGUI.MODE_EDIT)
 		{
 			Debug.Log("It was edit mode");
 		}

@@ -74,6 +74,8 @@ public class GameState
 	public StateHolder<UserHeroRewards> heroRewards;
 	public StateHolder<UserChest> heroChests;
 	public StateHolder<UserRoom> roomsHolder;
+	// The bag as item id to count, read from itemsHolder; a property, so it is not saved.
+	public BagHolder bagHolder { get { return new BagHolder { dict_item2count = itemsHolder.list.ToDictionary(item => item.item_id, item => item.item_count) }; } }
 
 	public bool isLoaded = false;
 	private static GameState instance;
@@ -236,7 +238,7 @@ public class GameState
 	/// Credits go through addWarehouse one at a time, so the hundreds rounding and reward roll
 	/// apply to each entry. The same reflection field names are required.
 	/// </summary>
-	public void AddItems<T>(List<T> items, string source, int sourceId, bool meVisitingFriend = false){
+	public void AddItems<T>(List<T> items, string source, int sourceId = 0, bool meVisitingFriend = false){
 		for (int i=0; i < items.Count; i++) {
 			Type type = items[i].GetType();
 			FieldInfo itemIdField = type.GetField("item_id");

@@ -39,7 +39,7 @@ public class StringCompressor
         
         using (MemoryStream ms = new MemoryStream())
         {
-            // The prefix sizes the output buffer; a single Read is assumed to fill it.
+            // The prefix sizes the output buffer; reading goes on until it is full.
             int msgLength = BitConverter.ToInt32(gzBuffer, 0);
             ms.Write(gzBuffer, 4, gzBuffer.Length - 4);
 
@@ -48,7 +48,7 @@ public class StringCompressor
             ms.Position = 0;
             using (GZipStream zip = new GZipStream(ms, CompressionMode.Decompress))
             {
-                zip.Read(buffer, 0, buffer.Length);
+                zip.ReadExactly(buffer, 0, buffer.Length);
             }
 
             return Encoding.UTF8.GetString(buffer);

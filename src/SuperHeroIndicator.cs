@@ -193,7 +193,7 @@ public class SuperHeroIndicator : MonoBehaviour
 			    // and the indicator hides itself.
 			    GameState.Instance.typhoonTimer = 1;
 			    // Adds zero of item 11, which changes no count.
-			    GameState.Instance.AddItems(new List<ItemWithCount>() {new ItemWithCount {item_id = 11, item_count = 0} }, add_source: "Unknown");
+			    GameState.Instance.AddItems(new List<ItemWithCount>() {new ItemWithCount {item_id = 11, item_count = 0} }, source: "Unknown");
 			    
 			    gameObject.SetActive(false);
 		    }

@@ -60,9 +60,9 @@ public class Tutorial_10 : TutorialBase
 
         /////////////////////////////// show animation window
         ShowWindowOnce(
-              order: 2
-            , windowPrefabName: "TutorAnimWindow"
-            , data: 2
+              stepId: 2
+            , windowName: "TutorAnimWindow"
+            , payload: 2
         );
         
         // ShowWindowOnce opens the animation window only once; the step waits while it is still
@@ -95,9 +95,9 @@ public class Tutorial_10 : TutorialBase
             else
             {
                 PointArrowToBed(
-                      empty: true
-                    , status: string.Empty
-                    , unsetTargetObject: !GameManager.instance.TutorialEngine.ArrowIsPointing
+                      withSeed: true
+                    , seedName: string.Empty
+                    , moveCamera: !GameManager.instance.TutorialEngine.ArrowIsPointing
                 );
             }
 

@@ -56,9 +56,9 @@ public class Tutorial_21 : TutorialBase
         /////////////////////////////// show share window
 
         ShowWindowOnce(
-            order: 2
-            , windowPrefabName: "HeroShare"
-            , data: 2
+            stepId: 2
+            , windowName: "HeroShare"
+            , payload: 2
         );
 
         /////////////////////////////////////

@@ -1,0 +1,235 @@
+// What the Preloader and UserLocation scenes and the prefabs held, built from the game's own
+// components. Art and layout are not built: the engine stand-in hands back blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+	// The windows of MainGUI.WindowsCollection, under the names the game looks them up by.
+	static readonly Dictionary<string, Type> windows = new Dictionary<string, Type>
+	{
+		{ "Orders", typeof(OrdersWindow) }, { "DockWindow", typeof(DocksWindow) }, { "ShopWindow", typeof(ShopWindow) },
+		{ "BuyWindow", typeof(BuyWindow) }, { "Bank", typeof(BankWindow) }, { "FinalizeWindow", typeof(FinalizeWindow) },
+		{ "FriendVisitWindow", typeof(FriendVisitWindow) }, { "ErrorWindow", typeof(ErrorWindow) }, { "ExitWindow", typeof(Window) },
+		{ "VideoAD", typeof(AdsWindow) }, { "HeroShare", typeof(HeroWindow) }, { "Diary", typeof(DiaryWindow) },
+		{ "Lottery", typeof(LotteryWindow) }, { "Mine", typeof(MineWindow) }, { "TeaserWindow", typeof(TeaserWindow) },
+		{ "TeaserDungeon", typeof(TeaserDungeonWindow) }, { "TutorAnimWindow", typeof(TutorialAnimationWindow) },
+		{ "LevelUpWindow", typeof(LevelUpWindow) }, { "DailyBonusWindow", typeof(DailyBonusWindow) }, { "RateMe", typeof(RateMeWindow) },
+		{ "SavingsWindow", typeof(SavingsWindow) }, { "StorageWindow", typeof(Window) }, { "BubbleChest", typeof(Window) },
+		{ "FriendsWindow", typeof(FriendsWindow) }, { "SettingsWindow", typeof(SettingsWindow) },
+	};
+
+	static readonly Dictionary<string, Type> panels = new Dictionary<string, Type>
+	{
+		{ MainGUI.BOTTOM_ITEMS_PANEL, typeof(BottomPanel) }, { MainGUI.CRAFT_PANEL, typeof(CraftPanel) },
+		{ "SpeedUpPanel", typeof(SpeedUpPanel) }, { "AdvicePanel", typeof(AdvicePanel) },
+	};
+
+	// The Building class of each configuration type.
+	static readonly Dictionary<int, Type> buildingClasses = new Dictionary<int, Type>
+	{
+		{ 1, typeof(BedBuilding) }, { 2, typeof(TreeBuilding) }, { 3, typeof(CraftBuilding) }, { 4, typeof(TrashBuilding) },
+		{ 5, typeof(AnimalBuilding) }, { 6, typeof(WarehouseBuilding) }, { 7, typeof(OrdersBuilding) }, { 8, typeof(HouseBuilding) },
+		{ 9, typeof(DockBuilding) }, { 10, typeof(AirportBuilding) }, { 11, typeof(MineBuilding) }, { 12, typeof(DecorBuilding) },
+		{ 13, typeof(FenceBuilding) }, { 14, typeof(CustomRoadBuilding) }, { 15, typeof(CustomRoadBuilding) },
+		{ 16, typeof(GoodStallBuilding) }, { 18, typeof(LotteryBuilding) }, { 21, typeof(ElevatorBuilding) },
+	};
+
+	static GameObject gameManagerPrefab;
+
+	public static void Boot()
+	{
+		SceneManager.Builder = Build;
+		SceneManager.LoadScene("Preloader");
+	}
+
+	static void Build(string scene)
+	{
+		if (scene == "Preloader")
+			BuildPreloader();
+		else
+			BuildUserLocation();
+	}
+
+	static void BuildPreloader()
+	{
+		var canvas = Root("Canvas");
+		canvas.AddComponent<ServerActions>();
+		canvas.AddComponent<LogHandler>();
+		Child(canvas, "ErrorWindow", typeof(ErrorWindow)).SetActive(false);
+		canvas.AddComponent<Preloader>();
+		canvas.SetActive(true);
+	}
+
+	static void BuildUserLocation()
+	{
+		if (gameManagerPrefab == null)
+			RegisterPrefabs();
+
+		var loader = Root("Loader");
+		loader.AddComponent<Loader>().gameManager = gameManagerPrefab;
+
+		Root("SoundPlayer").AddComponent<SoundPlayer>();
+		Root("EventSystem").AddComponent<EventSystem>();
+
+		var background = Root("Background");
+		background.AddComponent<BoxCollider2D>();
+		var controller = background.AddComponent<BackgroundController>();
+		controller.gridLayer.AddComponent<GridController>();
+		controller.parallax2 = Root("Parallax2").AddComponent<Parallax>();
+		controller.parallax3 = Root("Parallax3").AddComponent<Parallax>();
+		controller.parallax2.background = controller.parallax3.background = controller;
+		controller.gates = Root("Gates").AddComponent<Gates>();
+		controller.girl = BuildingObject("Girl", typeof(Girl), background).GetComponent<Girl>();
+
+		var truck = Root("Truck");
+		BuildingParts(truck, typeof(Truck));
+
+		var gui = Root("Canvas");
+		var main = gui.AddComponent<MainGUI>();
+		main.normalMode = Child(gui, "NormalMode");
+		main.editorMode = Child(gui, "EditModeGUI");
+		main.editStartMode = Child(gui, "EditStartMode");
+		main.backgroundOverlay = Child(gui, "BackgroundOverlay");
+		Child(gui, "ServiceButtons", typeof(ResetScript));
+		main.FlyingChest = BuildingObject("FlyingChest", typeof(FlyingChest), gui);
+		main.AdsChest = BuildingObject("AdsChest", typeof(AdsChest), gui);
+		main.FlyStorage = Child(main.normalMode, "FlyStorage", typeof(FlyStorage));
+		main.DialogPanel = Child(gui, "DialogPanel", typeof(DialogPanel));
+		main.TutorialArrow = Child(gui, "TutorialArrow", typeof(TutorialArrow));
+		main.FriendsIndicator = Child(main.normalMode, "FriendsIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.BoatsIndicator = Child(main.normalMode, "BoatsIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.OrdersIndicator = Child(main.normalMode, "OrdersIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.DiaryIndicator = Child(main.normalMode, "DiaryIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.ShopIndicator = Child(main.normalMode, "ShopIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.SuperHeroIndicator = Child(main.normalMode, "SuperHeroIndicator", typeof(SuperHeroIndicator)).GetComponent<SuperHeroIndicator>();
+		main.longTapArrow = Child(gui, "LongTapArrow", typeof(LongTapArrow)).GetComponent<LongTapArrow>();
+		main.WindowsCollection = windows.Select(w => Child(gui, w.Key, w.Value)).ToArray();
+		main.PanelsCollection = panels.Select(p => Child(gui, p.Key, p.Value)).ToArray();
+		foreach (var window in main.WindowsCollection)
+			window.SetActive(false);
+		foreach (var panel in main.PanelsCollection)
+			panel.SetActive(false);
+		Regions(main.WindowsCollection.First(w => w.name == "Orders").GetComponent<OrdersWindow>(), 7, 3);
+		// The exit window's confirm button quits the game.
+		var exit = main.WindowsCollection.First(w => w.name == "ExitWindow").GetComponent<Window>();
+		Child(exit.gameObject, "GreenButton").GetComponent<Button>().onClick.AddListener(exit.Accept);
+
+		// Unity's script order: Loader first, and BackgroundController.Start before MainGUI.Start.
+		loader.SetActive(true);
+		foreach (var root in new[] { "SoundPlayer", "EventSystem", "Background", "Parallax2", "Parallax3", "Gates", "Truck", "Canvas" })
+			Roots[root].SetActive(true);
+		Roots.Clear();
+	}
+
+	static readonly Dictionary<string, GameObject> Roots = new Dictionary<string, GameObject>();
+
+	// A scene root, built inactive so that its components wake once their fields are set.
+	static GameObject Root(string name)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		Roots[name] = go;
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		foreach (var type in components)
+			go.AddComponent(type);
+		return go;
+	}
+
+	// The order house's map: regions with their city pins.
+	static void Regions(OrdersWindow orders, int count, int pins)
+	{
+		orders.regions = Enumerable.Range(1, count).Select(r => new OrdersWindow.RegionInfo
+		{
+			regionName = "region_" + r,
+			regionObject = Child(orders.gameObject, "Region" + r),
+			pins = Enumerable.Range(1, pins).Select(p => new OrdersWindow.PinInfo { cityName = "city_" + r + "_" + p, pinObject = Child(orders.gameObject, "Pin" + r + "_" + p) }).ToList()
+		}).ToList();
+	}
+
+	// A building: its class, the sorting and corner helpers, a collider and the LeftCorner marker.
+	static GameObject BuildingObject(string name, Type type, GameObject parent)
+	{
+		var go = Child(parent, name);
+		BuildingParts(go, type);
+		return go;
+	}
+
+	static void BuildingParts(GameObject go, Type type)
+	{
+		var leftCorner = Child(go, "LeftCorner");
+		go.AddComponent<PolygonCollider2D>();
+		go.AddComponent<DepthPositioner>();
+		go.AddComponent<CornersPositioner>().leftCorner = leftCorner;
+		go.AddComponent(type);
+	}
+
+	// The prefabs: the GameManager, the buildings and animals made from the configuration, and the
+	// small ones the game loads from Resources.
+	static void RegisterPrefabs()
+	{
+		gameManagerPrefab = new GameObject("GameManager");
+		PlayerLoop.MakeAsset(gameManagerPrefab);
+		var manager = gameManagerPrefab.AddComponent<GameManager>();
+		manager.ServerActions = gameManagerPrefab.AddComponent<ServerActions>();
+		manager.AdviceManager = gameManagerPrefab.AddComponent<AdviceManager>();
+		gameManagerPrefab.AddComponent<LogHandler>();
+		manager.userLocationJson = Resources.Load<TextAsset>("location");
+
+		var images = GameConfiguration.buildings.list.GroupBy(b => b.image).ToDictionary(g => g.Key, g => g.First().type);
+		foreach (var fallback in new[] { "fc_21", "dc_topiary1", "trsh_3", "fc_5" })
+			if (!images.ContainsKey(fallback))
+				images[fallback] = fallback.StartsWith("trsh") ? 4 : fallback.StartsWith("dc") ? 12 : 3;
+		foreach (var image in images)
+		{
+			var prefab = new GameObject(image.Key);
+			Resources.Register("Buildings/" + image.Key, prefab);
+			BuildingParts(prefab, buildingClasses[image.Value]);
+		}
+		var ext = new GameObject("ext");
+		Resources.Register("Buildings/ext", ext);
+		ext.AddComponent<PolygonCollider2D>();
+		ext.AddComponent<Extension>();
+
+		manager.animalList = new List<GameObject>();
+		foreach (var animal in GameConfiguration.animalConfiguration.list)
+		{
+			var prefab = new GameObject(animal.image);
+			PlayerLoop.MakeAsset(prefab);
+			prefab.AddComponent<BoxCollider2D>();
+			prefab.AddComponent<DepthPositioner>();
+			prefab.AddComponent<Animal>();
+			manager.animalList.Add(prefab);
+		}
+
+		Prefab("indicator", typeof(Indicator));
+		Prefab("zzz", typeof(ZzzIndicator));
+		Prefab("CraftPanel");
+		Prefab("FlyingIcon", typeof(FlyingIcon));
+		Prefab("HintPanel", typeof(RecipeHintPanel));
+		Prefab("DecreasingIcon");
+		Prefab("AnimNewIcon");
+		Prefab("AnimNewTextMessage", typeof(AnimTextMessage));
+		for (int hero = 1; hero <= 9; hero++)
+			Prefab("Heroes/Hero" + hero);
+	}
+
+	static void Prefab(string path, params Type[] components)
+	{
+		var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+		Resources.Register(path, go);
+		foreach (var type in components)
+			go.AddComponent(type);
+	}
+}

@@ -1,0 +1,5 @@
+// Base of anything picked by Helpers.GetRandomByWeight; weights are relative.
+public class WeightedItem
+{
+	public float weight;
+}

@@ -1,0 +1,38 @@
+// Stand-in for Unity's UnityEngine.Events: runtime listeners only; an exception in a listener is logged and the others still run.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	public abstract class UnityEventBase
+	{
+		internal readonly List<Delegate> listeners = new List<Delegate>();
+		public void RemoveAllListeners() { listeners.Clear(); }
+		protected void Raise(params object[] args)
+		{
+			foreach (var l in listeners.ToArray())
+			{
+				try { l.DynamicInvoke(args); }
+				catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			}
+		}
+	}
+
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+		public void Invoke() { Raise(); }
+	}
+
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
+		public void Invoke(T0 arg0) { Raise(arg0); }
+	}
+}
