@@ -85,6 +85,8 @@ public static class Scenes
 		controller.parallax3 = Root("Parallax3").AddComponent<Parallax>();
 		controller.parallax2.background = controller.parallax3.background = controller;
 		controller.gates = Root("Gates").AddComponent<Gates>();
+		controller.gates.gates1 = Child(controller.gates.gameObject, "Gates1", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
+		controller.gates.gates2 = Child(controller.gates.gameObject, "Gates2", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
 		controller.girl = BuildingObject("Girl", typeof(Girl), background).GetComponent<Girl>();
 
 		var truck = Root("Truck");
@@ -99,6 +101,10 @@ public static class Scenes
 		Child(gui, "ServiceButtons", typeof(ResetScript));
 		main.FlyingChest = BuildingObject("FlyingChest", typeof(FlyingChest), gui);
 		main.AdsChest = BuildingObject("AdsChest", typeof(AdsChest), gui);
+		Waypoints(main.FlyingChest.GetComponent<FlyingChest>().Waypoints, gui);
+		Waypoints(main.AdsChest.GetComponent<AdsChest>().Waypoints, gui);
+		Child(main.normalMode, "BottomGUI", typeof(BottomButtons));
+		main.normalMode.transform.Find("ExpProgress/Image/Lable_Level").GetComponent<Text>().text = "1";
 		main.FlyStorage = Child(main.normalMode, "FlyStorage", typeof(FlyStorage));
 		main.DialogPanel = Child(gui, "DialogPanel", typeof(DialogPanel));
 		main.TutorialArrow = Child(gui, "TutorialArrow", typeof(TutorialArrow));
@@ -109,6 +115,7 @@ public static class Scenes
 		main.ShopIndicator = Child(main.normalMode, "ShopIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
 		main.SuperHeroIndicator = Child(main.normalMode, "SuperHeroIndicator", typeof(SuperHeroIndicator)).GetComponent<SuperHeroIndicator>();
 		main.longTapArrow = Child(gui, "LongTapArrow", typeof(LongTapArrow)).GetComponent<LongTapArrow>();
+		main.longTapArrow.gameObject.SetActive(false);
 		main.WindowsCollection = windows.Select(w => Child(gui, w.Key, w.Value)).ToArray();
 		main.PanelsCollection = panels.Select(p => Child(gui, p.Key, p.Value)).ToArray();
 		foreach (var window in main.WindowsCollection)
@@ -166,6 +173,17 @@ public static class Scenes
 		return go;
 	}
 
+	// The points a flying chest travels through.
+	static void Waypoints(List<GameObject> waypoints, GameObject parent)
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			var point = Child(parent, "Waypoint" + i);
+			point.transform.localPosition = new Vector3(i * 2, i, 0);
+			waypoints.Add(point);
+		}
+	}
+
 	static void BuildingParts(GameObject go, Type type)
 	{
 		var leftCorner = Child(go, "LeftCorner");
@@ -199,7 +217,9 @@ public static class Scenes
 		}
 		var ext = new GameObject("ext");
 		Resources.Register("Buildings/ext", ext);
+		Child(ext, "LeftCorner");
 		ext.AddComponent<PolygonCollider2D>();
+		ext.AddComponent<DepthPositioner>();
 		ext.AddComponent<Extension>();
 
 		manager.animalList = new List<GameObject>();

@@ -4,7 +4,7 @@ using UnityEngine;
 
 // The asset bundles "icons" and "other". No bundle files are on this machine, so loading one makes blank
 // sprites under the names the game looks its icons up by: for "icons" the names that follow from the
-// configuration, for "other" the tool and interface icons the code names itself.
+// configuration, for "other" the harvest tool, the move arrow and the land plot, which the code names itself.
 public static class AssetBundleManager
 {
 	static Sprite[] icons = new Sprite[0];
@@ -15,7 +15,7 @@ public static class AssetBundleManager
 		if (bundleName == "icons")
 			icons = Blank(IconNames());
 		else
-			other = Blank(new[] { "pl_c_i", "pl_1_i", "a_fc_6_i", "bread_i", "arrow_move", "9x9_i" });
+			other = Blank(new[] { "pl_c_i", "arrow_move", "9x9_i" });
 	}
 
 	public static Sprite[] GetIcons()

@@ -12,6 +12,8 @@ namespace GameServerStandIn
 	{
 		// While true every action answers "fail" (an outage).
 		public static bool Failing;
+		// While true the server can't be reached (the phone is offline).
+		public static bool Offline;
 
 		class User
 		{

@@ -52,6 +52,7 @@ namespace UnityEngine.Networking
 			PlayerLoop.Tick -= Answer;
 			var texture = downloadHandler as DownloadHandlerTexture;
 			if (texture != null) texture.texture = new Texture2D(1, 1);
+			else if (GameServer.Offline) error = "Cannot resolve destination host";
 			else
 			{
 				try { downloadHandler.text = GameServer.Handle(url, form); }

@@ -19,12 +19,7 @@ namespace UnityEngine
 		public Transform transform { get { return gameObject.transform; } }
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
 	}
 
 	public class Behaviour : Component
@@ -50,8 +45,6 @@ namespace UnityEngine
 			return PlayerLoop.Start(this, (IEnumerator)m.Invoke(this, args), methodName);
 		}
 		public void StopCoroutine(string methodName) { PlayerLoop.Stop(this, c => c.name == methodName); }
-		public void StopCoroutine(Coroutine routine) { PlayerLoop.Stop(this, c => c == routine); }
-		public void StopAllCoroutines() { PlayerLoop.Stop(this, c => true); }
 	}
 
 	public class YieldInstruction { }
@@ -60,7 +53,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0; } }
 	}
 	public sealed class Coroutine : YieldInstruction
 	{

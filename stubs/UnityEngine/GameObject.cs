@@ -49,49 +49,27 @@ namespace UnityEngine
 			return c;
 		}
 
-		// Engine/SDK components missing from a placeholder or a built object are added blank; the game's own are not.
+		// GetComponent adds an engine/SDK component missing from a placeholder or a built object blank; never the game's own.
 		static bool Addable(Type t)
 		{
 			return Cloner.IsEngine(t) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 		}
-		Component AddIfEngine(Type t) { return Addable(t) && !destroyed ? AddComponent(t) : null; }
 
 		internal Component Search(Type t)
 		{
 			foreach (var c in components) if (!c.destroyed && t.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		void Collect(Type t, bool inactive, List<Component> into, bool first)
+		void Collect<T>(bool inactive, List<T> into)
 		{
 			if (!inactive && !activeInHierarchy) return;
-			foreach (var c in components) if (!c.destroyed && t.IsInstanceOfType(c)) { into.Add(c); if (first) return; }
-			foreach (var child in transform.children)
-			{
-				if (first && into.Count > 0) return;
-				child.gameObject.Collect(t, inactive, into, first);
-			}
+			foreach (var c in components) if (!c.destroyed && c is T) into.Add((T)(object)c);
+			foreach (var child in transform.children) child.gameObject.Collect(inactive, into);
 		}
-		static T[] Cast<T>(List<Component> list) { var r = new T[list.Count]; for (int i = 0; i < r.Length; i++) r[i] = (T)(object)list[i]; return r; }
 
-		public Component GetComponent(Type type) { return Search(type) ?? AddIfEngine(type); }
+		public Component GetComponent(Type type) { return Search(type) ?? (Addable(type) && !destroyed ? AddComponent(type) : null); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public T[] GetComponents<T>() { return Cast<T>(components.FindAll(c => !c.destroyed && c is T)); }
-		public T GetComponentInChildren<T>(bool includeInactive = false)
-		{
-			var l = new List<Component>();
-			Collect(typeof(T), includeInactive, l, true);
-			return (T)(object)(l.Count > 0 ? l[0] : AddIfEngine(typeof(T)));
-		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<Component>(); Collect(typeof(T), includeInactive, l, false); return Cast<T>(l); }
-		public T GetComponentInParent<T>()
-		{
-			for (var t = transform; t != null; t = t.parent)
-			{
-				var c = t.gameObject.Search(typeof(T));
-				if (c != null) return (T)(object)c;
-			}
-			return (T)(object)AddIfEngine(typeof(T));
-		}
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(includeInactive, l); return l.ToArray(); }
 
 		// Active objects of the scene only ("/A/B": A is a root; "A/B": A anywhere); a path that was not built gets a blank placeholder, found again afterwards.
 		public static GameObject Find(string name)

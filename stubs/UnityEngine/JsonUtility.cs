@@ -13,11 +13,10 @@ namespace UnityEngine
 	{
 		static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
-		public static object FromJson(string json, Type type)
+		public static T FromJson<T>(string json)
 		{
-			if (string.IsNullOrEmpty(json)) return null;
-			using (var doc = JsonDocument.Parse(json)) return Read(doc.RootElement, type, true);
+			if (string.IsNullOrEmpty(json)) return default(T);
+			using (var doc = JsonDocument.Parse(json)) return (T)Read(doc.RootElement, typeof(T), true);
 		}
 		public static string ToJson(object obj) { return ToJson(obj, false); }
 		public static string ToJson(object obj, bool prettyPrint)

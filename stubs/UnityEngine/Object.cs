@@ -11,7 +11,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() { return id; }
 		internal Object Copy() { var o = (Object)MemberwiseClone(); o.id = ++nextId; return o; }
 
 		static bool Same(Object a, Object b)
@@ -28,7 +27,6 @@ namespace UnityEngine
 
 		// Takes effect at the end of the frame, as in Unity.
 		public static void Destroy(Object obj) { if (obj) PlayerLoop.Destroy(obj); }
-		public static void DestroyImmediate(Object obj) { if (obj) PlayerLoop.Kill(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -43,7 +41,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 	public abstract class PropertyAttribute : Attribute { }
-	public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+	public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
 	public sealed class ExecuteInEditMode : Attribute { }
 	public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
 }

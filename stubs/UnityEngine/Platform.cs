@@ -1,16 +1,14 @@
-// Stand-in for Unity's platform classes: Application, Debug, Time, Input, Screen, SystemInfo, PlayerPrefs, WWWForm and their enums.
+// Stand-in for Unity's platform classes: Application, Debug, Time, Input, Screen, SystemInfo, WWWForm and their enums.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Portuguese = 28, Russian = 30, Spanish = 34, Ukrainian = 37, ChineseSimplified = 40, Unknown = 42 }
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
-	public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
-	public enum KeyCode { None = 0, Escape = 27 }
+	public enum SystemLanguage { English = 10 }
+	public enum DeviceType { Handheld = 1 }
+	public enum OperatingSystemFamily { Linux = 3 }
+	public enum KeyCode { Escape = 27 }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public enum TouchType { Direct, Indirect, Stylus }
 
@@ -47,7 +45,6 @@ namespace UnityEngine
 			Application.Raise(text, stackTrace, type);
 		}
 		public static void Log(object message) { Write("", message, LogType.Log, ""); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: ", message, LogType.Warning, ""); }
 		public static void LogError(object message) { Write("Error: ", message, LogType.Error, new System.Diagnostics.StackTrace(1, false).ToString()); }
 		public static void LogException(Exception e) { Write("", e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace ?? ""); }
@@ -55,15 +52,11 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static double now, real;
-		public static float timeScale { get; set; } = 1;
+		internal static double now;
 		public static float time { get { return (float)now; } }
-		public static float deltaTime { get { return PlayerLoop.Step * timeScale; } }
-		public static float unscaledDeltaTime { get { return PlayerLoop.Step; } }
-		public static float realtimeSinceStartup { get { return (float)real; } }
-		public static int frameCount { get { return PlayerLoop.frame; } }
-		internal static void Advance() { now += deltaTime; real += PlayerLoop.Step; }
-		internal static void Reset() { now = real = 0; timeScale = 1; }
+		public static float deltaTime { get { return PlayerLoop.Step; } }
+		internal static void Advance() { now += deltaTime; }
+		internal static void Reset() { now = 0; }
 	}
 
 	public struct Touch
@@ -116,40 +109,6 @@ namespace UnityEngine
 		public static int processorFrequency { get { return 2000; } }
 		public static string processorType { get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); } }
 		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
-	}
-
-	// Kept as a JSON file in StandIn.SavePath, written on every change; read again after PlayerLoop.Clear.
-	public static class PlayerPrefs
-	{
-		class Store { public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>(); public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>(); public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>(); }
-		static Store store;
-		static string File { get { return Path.Combine(StandIn.SavePath, "playerprefs.json"); } }
-		static Store S
-		{
-			get
-			{
-				if (store == null) store = System.IO.File.Exists(File) ? JsonSerializer.Deserialize<Store>(System.IO.File.ReadAllText(File)) : new Store();
-				return store;
-			}
-		}
-		internal static void Reload() { store = null; }
-		static void Put<T>(Dictionary<string, T> into, string key, T value)
-		{
-			S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key);
-			into[key] = value;
-			Save();
-		}
-		static T Get<T>(Dictionary<string, T> from, string key, T fallback) { T v; return from.TryGetValue(key, out v) ? v : fallback; }
-		public static void SetInt(string key, int value) { Put(S.ints, key, value); }
-		public static void SetFloat(string key, float value) { Put(S.floats, key, value); }
-		public static void SetString(string key, string value) { Put(S.strings, key, value); }
-		public static int GetInt(string key, int defaultValue = 0) { return Get(S.ints, key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0) { return Get(S.floats, key, defaultValue); }
-		public static string GetString(string key, string defaultValue = "") { return Get(S.strings, key, defaultValue); }
-		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); Save(); }
-		public static void DeleteAll() { store = new Store(); Save(); }
-		public static void Save() { System.IO.File.WriteAllText(File, JsonSerializer.Serialize(S)); }
 	}
 
 	public class WWWForm

@@ -64,7 +64,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroys every object, DontDestroyOnLoad ones and assets too, and resets time, input, preferences and scene (for tests).
+		// Destroys every object, DontDestroyOnLoad ones and assets too, and resets time, input and scene (for tests).
 		public static void Clear()
 		{
 			foreach (var r in roots.ToArray()) Kill(r);
@@ -73,7 +73,6 @@ namespace UnityEngine
 			coroutines.Clear();
 			doomed.Clear();
 			Resources.Clear();
-			PlayerPrefs.Reload();
 			Input.EndFrame();
 			Time.Reset();
 			SceneManager.Reset();

@@ -12,8 +12,7 @@ namespace UnityEngine
 
 		public Vector3 localPosition { get; set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public Quaternion localRotation { get; set; } = Quaternion.identity;
-		public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
+		public Quaternion rotation { get; set; } = Quaternion.identity;
 		public Vector3 position
 		{
 			get { return parentT == null ? localPosition : parentT.position + localPosition; }
@@ -40,7 +39,6 @@ namespace UnityEngine
 		}
 		IList Siblings { get { return parentT == null ? (IList)PlayerLoop.roots : parentT.children; } }
 		object Me { get { return parentT == null ? (object)gameObject : this; } }
-		public int GetSiblingIndex() { return Siblings.IndexOf(Me); }
 		public void SetSiblingIndex(int index)
 		{
 			var list = Siblings;
@@ -48,7 +46,6 @@ namespace UnityEngine
 			list.Insert(Math.Max(0, Math.Min(index, list.Count)), Me);
 		}
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		// Children are searched whether active or not; a part of the path that was not built gets a blank placeholder child.
 		public Transform Find(string path)
