@@ -20,7 +20,7 @@ public static class Scenes
 		{ "Lottery", typeof(LotteryWindow) }, { "Mine", typeof(MineWindow) }, { "TeaserWindow", typeof(TeaserWindow) },
 		{ "TeaserDungeon", typeof(TeaserDungeonWindow) }, { "TutorAnimWindow", typeof(TutorialAnimationWindow) },
 		{ "LevelUpWindow", typeof(LevelUpWindow) }, { "DailyBonusWindow", typeof(DailyBonusWindow) }, { "RateMe", typeof(RateMeWindow) },
-		{ "SavingsWindow", typeof(SavingsWindow) }, { "StorageWindow", typeof(Window) }, { "BubbleChest", typeof(Window) },
+		{ "SavingsWindow", typeof(SavingsWindow) }, { "StorageWindow", typeof(StorageWindow) }, { "BubbleChest", typeof(BubbleChestWindow) },
 		{ "FriendsWindow", typeof(FriendsWindow) }, { "SettingsWindow", typeof(SettingsWindow) },
 	};
 
@@ -78,7 +78,11 @@ public static class Scenes
 		Root("EventSystem").AddComponent<EventSystem>();
 
 		var background = Root("Background");
-		background.AddComponent<BoxCollider2D>();
+		// The map's collider spans the grid: the view is held over it and a tap on open ground hits it.
+		var ground = background.AddComponent<BoxCollider2D>();
+		var corner = Grid.isoToScr(new Vector3(Grid.LOCATION_X_SIZE, 0));
+		ground.size = new Vector2(2 * corner.x, 2 * corner.y);
+		ground.offset = new Vector2(0, corner.y);
 		var controller = background.AddComponent<BackgroundController>();
 		controller.gridLayer.AddComponent<GridController>();
 		controller.parallax2 = Root("Parallax2").AddComponent<Parallax>();
@@ -88,8 +92,11 @@ public static class Scenes
 		controller.gates.gates1 = Child(controller.gates.gameObject, "Gates1", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
 		controller.gates.gates2 = Child(controller.gates.gameObject, "Gates2", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
 		controller.girl = BuildingObject("Girl", typeof(Girl), background).GetComponent<Girl>();
+		controller.girl.moveSpeed = controller.girl.animationSpeed = 1;
 
+		// The truck drives on its road (the game reads its parent's space).
 		var truck = Root("Truck");
+		truck.transform.SetParent(new GameObject("Road").transform, false);
 		BuildingParts(truck, typeof(Truck));
 
 		var gui = Root("Canvas");
@@ -105,15 +112,25 @@ public static class Scenes
 		Waypoints(main.AdsChest.GetComponent<AdsChest>().Waypoints, gui);
 		Child(main.normalMode, "BottomGUI", typeof(BottomButtons));
 		main.normalMode.transform.Find("ExpProgress/Image/Lable_Level").GetComponent<Text>().text = "1";
+		// The exp bar calls MainGUI back when it has filled up.
+		main.normalMode.transform.Find("ExpProgress").GetComponent<ProgressBar.ProgressBarBehaviour>().OnCompleteMethods.AddListener(main.onExpBarFillComplete);
 		main.FlyStorage = Child(main.normalMode, "FlyStorage", typeof(FlyStorage));
 		main.DialogPanel = Child(gui, "DialogPanel", typeof(DialogPanel));
+		main.DialogPanel.SetActive(false);
+		main.Comix0 = Comix(gui, "Comix0");
+		main.Comix1 = Comix(gui, "Comix1");
+		main.Comix2 = Comix(gui, "Comix2");
+		main.Comix3 = Comix(gui, "Comix3");
 		main.TutorialArrow = Child(gui, "TutorialArrow", typeof(TutorialArrow));
 		main.FriendsIndicator = Child(main.normalMode, "FriendsIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
 		main.BoatsIndicator = Child(main.normalMode, "BoatsIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
 		main.OrdersIndicator = Child(main.normalMode, "OrdersIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
 		main.DiaryIndicator = Child(main.normalMode, "DiaryIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
+		main.DiaryButton = Child(main.normalMode, "DiaryButton");
 		main.ShopIndicator = Child(main.normalMode, "ShopIndicator", typeof(ButtonIndicator)).GetComponent<ButtonIndicator>();
 		main.SuperHeroIndicator = Child(main.normalMode, "SuperHeroIndicator", typeof(SuperHeroIndicator)).GetComponent<SuperHeroIndicator>();
+		// The hero quest indicator's badge.
+		main.normalMode.transform.Find("LeftSidebar/QuestIndicator/Indicator").gameObject.AddComponent<ButtonIndicator>();
 		main.longTapArrow = Child(gui, "LongTapArrow", typeof(LongTapArrow)).GetComponent<LongTapArrow>();
 		main.longTapArrow.gameObject.SetActive(false);
 		main.WindowsCollection = windows.Select(w => Child(gui, w.Key, w.Value)).ToArray();
@@ -122,10 +139,40 @@ public static class Scenes
 			window.SetActive(false);
 		foreach (var panel in main.PanelsCollection)
 			panel.SetActive(false);
+		// The bottom bar and the craft panel end their hide clip by switching off; the speed-up panel has no
+		// animator and switches off at once.
+		main.PanelsCollection.First(p => p.name == MainGUI.BOTTOM_ITEMS_PANEL).GetComponent<Animator>().StandInEndEvent("BottomPanel_hide", "DeactivatePanel");
+		main.PanelsCollection.First(p => p.name == MainGUI.CRAFT_PANEL).GetComponent<Animator>().StandInEndEvent("Craft_hide", "DeactivatePanel");
+		main.PanelsCollection.First(p => p.name == "SpeedUpPanel").StandInLacks(typeof(Animator));
+		// The bottom bar's item templates, which are Draggable, and its recipe hint.
+		var bar = main.PanelsCollection.First(p => p.name == MainGUI.BOTTOM_ITEMS_PANEL);
+		foreach (var template in new[] { "Button", "ButtonDisabled" })
+			Child(bar.transform.Find("ScrollView/Viewport/Content").gameObject, template, typeof(Draggable));
+		Child(bar, "RecipePanel", typeof(RecipeHintPanel));
+		// The craft panel's running slot template, with its countdown.
+		main.PanelsCollection.First(p => p.name == MainGUI.CRAFT_PANEL).transform.Find("CraftActive/CraftCounter/Text").gameObject.AddComponent<CountdownTimer>();
+		// The buy window's item row template, which shows its hint when held.
+		main.WindowsCollection.First(w => w.name == "BuyWindow").transform.Find("ItemContainer/Item").gameObject.AddComponent<ItemWithHint>();
 		Regions(main.WindowsCollection.First(w => w.name == "Orders").GetComponent<OrdersWindow>(), 7, 3);
+		// The friends window's tab badges.
+		for (int tab = 1; tab <= 4; tab++)
+			foreach (var state in new[] { "TabActive", "TabInactive" })
+				main.WindowsCollection.First(w => w.name == "FriendsWindow").transform.Find("Panel/" + state + "/Tab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
+		// The level-up window's unlock tile template, which shows its hint when held.
+		main.WindowsCollection.First(w => w.name == "LevelUpWindow").transform.Find("ScrollView/Viewport/Content/Item").gameObject.AddComponent<ItemWithHint>();
+		// The finalize window's cost row templates, which show their hint when held.
+		foreach (var row in new[] { "ItemsBlock/ItemYes", "ItemsBlock/ItemNo" })
+			main.WindowsCollection.First(w => w.name == "FinalizeWindow").transform.Find(row).gameObject.AddComponent<ItemWithHint>();
+		// The diary's hero tab badges, and its letter pages (two at least, so that neighbouring letters differ).
+		var diary = main.WindowsCollection.First(w => w.name == "Diary").GetComponent<DiaryWindow>();
+		for (int hero = 1; hero <= 9; hero++)
+			diary.transform.Find("Indicators/Indicator" + hero).gameObject.AddComponent<ButtonIndicator>();
+		diary.LetterPagesSprites.AddRange(new[] { new Sprite { name = "Page1" }, new Sprite { name = "Page2" } });
 		// The exit window's confirm button quits the game.
 		var exit = main.WindowsCollection.First(w => w.name == "ExitWindow").GetComponent<Window>();
 		Child(exit.gameObject, "GreenButton").GetComponent<Button>().onClick.AddListener(exit.Accept);
+		// The daily bonus window's countdown to the next bonus.
+		Child(main.WindowsCollection.First(w => w.name == "DailyBonusWindow"), "TextTimer", typeof(CountdownTimer));
 
 		// Unity's script order: Loader first, and BackgroundController.Start before MainGUI.Start.
 		loader.SetActive(true);
@@ -154,15 +201,30 @@ public static class Scenes
 		return go;
 	}
 
-	// The order house's map: regions with their city pins.
+	// The order house's map: regions with their city pins, the map's tab group with its pin
+	// templates, and the order panel's item templates.
 	static void Regions(OrdersWindow orders, int count, int pins)
 	{
+		var map = Child(orders.gameObject, "Map", typeof(TabSwitcher)).GetComponent<TabSwitcher>();
+		foreach (var pin in new[] { "1/PinPosition2/PinNormal", "1/PinPosition1/PinNormalReady", "1/PinPosition3/PinCancelled", "2/PinPosition1/PinNewHero", "2/PinPosition2/PinNewHeroReady" })
+			map.transform.Find("MapMask/MapRegion" + pin).gameObject.AddComponent<TabSwitcher>().parentTabSwitcher = map;
+		foreach (var item in new[] { "OrderPanel/OrderItemYes", "OrderPanel/OrderItemNo", "SuperOrderPanel/SuperOrderItemYes", "SuperOrderPanel/SuperOrderItemNo" })
+			orders.transform.Find("OrderInfo/" + item).gameObject.AddComponent<ItemWithHint>();
 		orders.regions = Enumerable.Range(1, count).Select(r => new OrdersWindow.RegionInfo
 		{
 			regionName = "region_" + r,
 			regionObject = Child(orders.gameObject, "Region" + r),
 			pins = Enumerable.Range(1, pins).Select(p => new OrdersWindow.PinInfo { cityName = "city_" + r + "_" + p, pinObject = Child(orders.gameObject, "Pin" + r + "_" + p) }).ToList()
 		}).ToList();
+	}
+
+	// A tutorial comic: hidden until shown; a tap closes it.
+	static GameObject Comix(GameObject gui, string name)
+	{
+		var comix = Child(gui, name);
+		comix.SetActive(false);
+		comix.GetComponent<Button>().onClick.AddListener(() => { comix.SetActive(false); gui.GetComponent<MainGUI>().OnComixClose(); });
+		return comix;
 	}
 
 	// A building: its class, the sorting and corner helpers, a collider and the LeftCorner marker.
@@ -214,6 +276,15 @@ public static class Scenes
 			var prefab = new GameObject(image.Key);
 			Resources.Register("Buildings/" + image.Key, prefab);
 			BuildingParts(prefab, buildingClasses[image.Value]);
+			// The footprint in cells that the prefab held: the configuration's width and height.
+			var footprint = GameConfiguration.buildings.list.FirstOrDefault(b => b.image == image.Key);
+			if (footprint != null)
+			{
+				prefab.GetComponent<Building>().sizeX = footprint.width;
+				prefab.GetComponent<Building>().sizeY = footprint.height;
+			}
+			if (image.Value == 5)
+				prefab.GetComponent<AnimalBuilding>().animalContainer = Child(prefab, "Animals");
 		}
 		var ext = new GameObject("ext");
 		Resources.Register("Buildings/ext", ext);
@@ -229,7 +300,7 @@ public static class Scenes
 			PlayerLoop.MakeAsset(prefab);
 			prefab.AddComponent<BoxCollider2D>();
 			prefab.AddComponent<DepthPositioner>();
-			prefab.AddComponent<Animal>();
+			prefab.AddComponent<Animal>().normalStates = new List<string> { "idle", Animal.NORMAL_GO };
 			manager.animalList.Add(prefab);
 		}
 

@@ -144,6 +144,7 @@ public class AdsWindow : Window
         rewards.Add(_reward);
 
         GameState.Instance.AddItems(rewards, "Unknown");
+        GameState.Instance.AdsDailyCount++;
 
         List<ItemWithCount> flyReward = new List<ItemWithCount>();
         flyReward.Add(_reward);

@@ -527,7 +527,7 @@ public class DocksWindow : Window {
 			} else {
 				GameState.Instance.TryToCollect(userBoat.result, "Boat", userBoat.id, () => {
 					doCollectBoxesJob(shipIndex, userBoat);
-				});
+				}, false);
 			}
 		}
 	}

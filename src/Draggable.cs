@@ -71,6 +71,8 @@ public class Draggable : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
 		_swyped.Clear();
 		GUI.AnyGUIElementIsDragged = true;
 		GUI.CurrentDraggable = this;
+		// A tutorial moves its arrow, and the click it allows, from the item to the drop target.
+		GameManager.instance.TutorialEngine.Process();
 	}
 
 	public void OnDrag(PointerEventData eventData)

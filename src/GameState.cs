@@ -724,6 +724,8 @@ public class GameState
 		if (!GameManager.instance.atFriendsFarm && usableChests.Count == 0) {
 			if (dayTime != LastChestDay || (dayTime == LastChestDay && currentTime >= LastChestTime + 14400) ) {
 				heroChests.add(FlyingChest.Generate());
+				LastChestDay = dayTime;
+				LastChestTime = currentTime;
 			}
 		}
 		// The daily ad counter resets whenever the stored day differs from today's local midnight.

@@ -541,7 +541,7 @@ public class MainGUI : MonoBehaviour
         checkHeroQuests();
     }
 
-    private void onExpBarFillComplete()
+    public void onExpBarFillComplete()
     {
         if (_expBarCompleteCallback != null)
         {
@@ -821,7 +821,7 @@ public class MainGUI : MonoBehaviour
                 var buildingCost = GameConfiguration.GetBuildingCost(configuration.id);
                 GameState.Instance.TryToBuy(buildingCost, "Building", configuration.id.ToString(), () => {
                     GameManager.instance.CreateNewBuilding(configuration);
-                });
+                }, false);
             }
             else
             {

@@ -29,7 +29,7 @@ public class RateMeWindow : Window
 
     public static void CheckRateMeWindow()
     {
-        if (GameManager.instance.TutorialIsActive)
+        if (GameManager.instance.TutorialIsActive || GameState.Instance.RateMeDontShow)
             return;
         int now = Helpers.GetCurrentTime();
 

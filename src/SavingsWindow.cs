@@ -77,7 +77,7 @@ public class SavingsWindow : Window
         _anyButtonPressed = true;
 
         _thisButton.SetActive(false);
-        _thisButton.transform.parent.Find("Spinner").gameObject.SetActive(false);
+        _thisButton.transform.parent.Find("Spinner").gameObject.SetActive(true);
         
         GameManager.instance.ServerActions.PickSave(DeviceIdentifier.DeviceId, (DownloadHandler downloadHandler) =>
         {
@@ -102,7 +102,7 @@ public class SavingsWindow : Window
         _anyButtonPressed = true;
 
         _thatButton.SetActive(false);
-        _thatButton.transform.parent.Find("Spinner").gameObject.SetActive(false);
+        _thatButton.transform.parent.Find("Spinner").gameObject.SetActive(true);
         
         GameManager.instance.ServerActions.PickSave(_otherSaveName, (DownloadHandler downloadHandler) =>
         {

@@ -290,16 +290,17 @@ public class ShopWindow : Window {
 
 				// The purchase callback closes the window immediately, so it is not blocked by
 				// CanBeClosed, then switches the GUI to mode 2 and places the building on the map.
+				// The price is only checked here; ApplyBuilding takes it once the building is placed.
 				newItem.GetComponent<Button> ().onClick.AddListener (() => GameState.Instance.TryToBuy (buildingCost, "Building", building.id.ToString (), () => {
 
 						this.closeWindow (true);
 						GameManager.instance.GUI.HideAllPanels();
 
-						GameManager.instance.GUI.setMode (2);
+						GameManager.instance.GUI.setMode (2, true);
 
 						GameManager.instance.CreateNewBuilding (building);
 						GameManager.instance.TutorialEngine.Process();
-				}));
+				}, false));
 			} else {
 
 				var newItem = Instantiate (this._exampleItemLevelLocked, this._itemsContainer.transform);

@@ -29,7 +29,9 @@ public static class GameRun
 
 	public static void Boot(string folder = null, string device = "device-1")
 	{
+		// A new launch: nothing of the last run's state is carried over.
 		PlayerLoop.Clear();
+		typeof(GameState).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		Log.Clear();
 		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", folder ?? NewFolder());
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", device);

@@ -1,5 +1,7 @@
-// Stand-in for the ProgressBar asset's ProgressBarBehaviour: keeps the bar's value (percent of the filler width) and its text.
+// Stand-in for the ProgressBar asset's ProgressBarBehaviour: keeps the bar's value (percent of the filler width) and its text,
+// and calls its OnCompleteMethods on the frame after the bar is filled to 100%.
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace ProgressBar
 {
@@ -11,9 +13,11 @@ namespace ProgressBar
 	public class ProgressBarBehaviour : MonoBehaviour
 	{
 		public FillerInfo FillerInfo = new FillerInfo();
-		float currentText, maximumText;
+		public UnityEvent OnCompleteMethods = new UnityEvent();
+		float currentText, maximumText, value;
+		bool completeSent;
 
-		public float Value { get; private set; }
+		public float Value { get { return value; } private set { this.value = value; completeSent = false; } }
 		public string Text { get; private set; }
 
 		public void SetCurrentValue(float percent) { Value = percent; }
@@ -26,5 +30,12 @@ namespace ProgressBar
 		public void SetText(string text) { Text = text; }
 
 		void ShowValues() { Text = currentText + "/" + maximumText; }
+
+		void Update()
+		{
+			if (Value < 100 || completeSent) return;
+			completeSent = true;
+			OnCompleteMethods.Invoke();
+		}
 	}
 }

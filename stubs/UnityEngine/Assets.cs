@@ -183,10 +183,27 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 		public float speed { get; set; } = 1;
-		public string StandInState { get; private set; }
-		public void Play(string stateName) { StandInState = stateName; }
-		public void Play(string stateName, int layer, float normalizedTime) { StandInState = stateName; }
-		public void CrossFade(string stateName, float transitionDuration) { StandInState = stateName; }
+		public string StandInState { get; internal set; }
+		public void Play(string stateName) { StandInState = stateName; SendEndEvent(stateName); }
+		public void Play(string stateName, int layer, float normalizedTime) { StandInState = stateName; SendEndEvent(stateName); }
+		public void CrossFade(string stateName, float transitionDuration) { StandInState = stateName; SendEndEvent(stateName); }
+
+		// The animation event that ends a state's clip, as the host declares it: the clip ends on the next frame and the
+		// event is sent to the object's scripts, unless the object was switched off (which resets the state) meanwhile.
+		readonly Dictionary<string, string> endEvents = new Dictionary<string, string>();
+		public void StandInEndEvent(string stateName, string methodName) { endEvents[stateName] = methodName; }
+		void SendEndEvent(string stateName)
+		{
+			string methodName;
+			if (!endEvents.TryGetValue(stateName, out methodName)) return;
+			Action send = null;
+			send = () =>
+			{
+				PlayerLoop.Tick -= send;
+				if (StandInState == stateName && gameObject.activeInHierarchy) gameObject.SendMessage(methodName);
+			};
+			PlayerLoop.Tick += send;
+		}
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void ResetTrigger(string name) { parameters[name] = false; }
 		public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) && v is float ? (float)v : 0; }

@@ -55,6 +55,16 @@ namespace UnityEngine
 			return Cloner.IsEngine(t) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 		}
 
+		// An engine component that GetComponent does not add, because the scene's object had none (declared by the host).
+		List<Type> lacks;
+		public void StandInLacks(Type type) { (lacks ?? (lacks = new List<Type>())).Add(type); }
+
+		// Calls the method on every script of the object that has it.
+		public void SendMessage(string methodName)
+		{
+			foreach (var c in components.ToArray()) if (c is MonoBehaviour && !c.destroyed) PlayerLoop.Call(c, methodName);
+		}
+
 		internal Component Search(Type t)
 		{
 			foreach (var c in components) if (!c.destroyed && t.IsInstanceOfType(c)) return c;
@@ -67,7 +77,7 @@ namespace UnityEngine
 			foreach (var child in transform.children) child.gameObject.Collect(inactive, into);
 		}
 
-		public Component GetComponent(Type type) { return Search(type) ?? (Addable(type) && !destroyed ? AddComponent(type) : null); }
+		public Component GetComponent(Type type) { return Search(type) ?? (Addable(type) && !destroyed && (lacks == null || !lacks.Contains(type)) ? AddComponent(type) : null); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(includeInactive, l); return l.ToArray(); }
 

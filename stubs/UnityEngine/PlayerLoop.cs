@@ -64,13 +64,14 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroys every object, DontDestroyOnLoad ones and assets too, and resets time, input and scene (for tests).
+		// Destroys every object, DontDestroyOnLoad ones and assets too, drops what was waiting for a tick (requests, animation events; the engine's static ticks stay), and resets time, input and scene (for tests).
 		public static void Clear()
 		{
 			foreach (var r in roots.ToArray()) Kill(r);
 			roots.Clear();
 			behaviours.Clear();
 			coroutines.Clear();
+			if (Tick != null) foreach (Action a in Tick.GetInvocationList()) if (a.Target != null) Tick -= a;
 			doomed.Clear();
 			Resources.Clear();
 			Input.EndFrame();
@@ -99,6 +100,7 @@ namespace UnityEngine
 
 		internal static void Refresh(Component c)
 		{
+			if (c is Animator && !Active(c)) ((Animator)c).StandInState = null;
 			var b = c as MonoBehaviour;
 			if (b == null || b.destroyed) return;
 			if (Active(b) && !b.awake)
@@ -182,7 +184,7 @@ namespace UnityEngine
 			return methods[key] = found;
 		}
 
-		static object Call(Component c, string name)
+		internal static object Call(Component c, string name)
 		{
 			var m = Method(c.GetType(), name, 0);
 			return m == null ? null : Invoke(m, c, null);

@@ -1,0 +1,258 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+// Money and rewards: the bank, timed offers, the rewarded video, the flying chest, the lottery, the mine
+// and the daily bonus, each from the tap or button that reaches it.
+public class RewardTests
+{
+	static GameState GS { get { return GameState.Instance; } }
+	static MainGUI GUI { get { return GameManager.instance.GUI; } }
+
+	static void Give(int itemId, int count)
+	{
+		GS.AddItems(new List<UserItem> { new UserItem(itemId, count) }, "test");
+	}
+
+	static bool Shown(string window, string child)
+	{
+		return GUI.Windows[window].transform.Find(child).gameObject.activeSelf;
+	}
+
+	// Saved as on a pause, and started again from the same folder.
+	static void Restart(string folder)
+	{
+		PlayerLoop.Broadcast("OnApplicationPause");
+		GameRun.Start(folder);
+	}
+
+	// A farm past the tutorial, started again from its save.
+	static string TutorialDone(int exp = 0)
+	{
+		var folder = GameRun.NewFolder();
+		GameRun.Start(folder);
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		Give(1, exp);
+		Restart(folder);
+		return folder;
+	}
+
+	[Fact]
+	public void TheBankShowsThePacksAndThePaidPurchaseIsRefusedByTheReceiptCheck()
+	{
+		GameRun.Start();
+		GUI.ShowBankWithCrystals();
+		var slot = GUI.Windows["Bank"].transform.Find("Content1/Slot1");
+		Assert.Equal("10", slot.Find("TextProduct/TextCount").GetComponent<Text>().text);
+		var crystals = GS.getItemCount(3);
+		StandInStore.Paid = true;
+		try { slot.GetComponent<Button>().onClick.Invoke(); }
+		finally { StandInStore.Paid = false; }
+		Assert.True(GameRun.Logged("Invalid receipt, not unlocking content"));
+		Assert.Equal(crystals, GS.getItemCount(3));
+	}
+
+	[Fact]
+	public void AnUnpaidPurchaseGrantsNothing()
+	{
+		GameRun.Start();
+		GUI.ShowBankWithGold();
+		var slot = GUI.Windows["Bank"].transform.Find("Content1/Slot1");
+		Assert.Equal("200", slot.Find("TextProduct/TextCount").GetComponent<Text>().text);
+		var coins = GS.getItemCount(2);
+		slot.GetComponent<Button>().onClick.Invoke();
+		Assert.False(GameRun.Logged("receipt"));
+		Assert.Equal(coins, GS.getItemCount(2));
+	}
+
+	[Fact]
+	public void AnOfferWithinItsRestrictionsShowsTheBadgeWithItsCountdown()
+	{
+		GameRun.Start();
+		Give(1, 60);
+		GUI.CheckActions();
+		Assert.Equal(13, GS.actionsHolder.list.Single().action_id);
+		var badge = GUI.normalMode.transform.Find("Actions/Cascade");
+		Assert.True(badge.gameObject.activeSelf);
+		Assert.Contains(badge.Find("Image/Text").GetComponent<Text>().text, new[] { "24:00:00", "23:59:59" });
+		Assert.Equal("50%", badge.Find("TextProfitCount").GetComponent<Text>().text);
+	}
+
+	[Fact]
+	public void BelowTheOffersLevelNoOfferStarts()
+	{
+		GameRun.Start();
+		GUI.CheckActions();
+		Assert.Empty(GS.actionsHolder.list);
+		Assert.False(GUI.normalMode.transform.Find("Actions/Cascade").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheAdChestFliesAndTheWatchedVideosRewardIsTaken()
+	{
+		GameRun.Start();
+		Give(1, 1320);
+		AdsChest.CheckConditions();
+		var chest = GUI.AdsChest.GetComponent<AdsChest>();
+		Assert.True(chest.IsFlying);
+		chest.ProcessTouch();
+		Assert.True(Shown("VideoAD", "StatePlay"));
+		var before = GameConfiguration.adsRewards.list.Select(r => GS.getItemCount(r.item_id)).ToList();
+		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
+		ads.Play();
+		Assert.True(Shown("VideoAD", "StatePrize"));
+		ads.TakeReward();
+		var shown = ads.transform.Find("StatePrize/FlyingIcon/Text").GetComponent<Text>().text;
+		Assert.Contains(GameConfiguration.adsRewards.list.Where((r, i) => GS.getItemCount(r.item_id) == before[i] + r.item_count), r => shown == "+" + r.item_count);
+	}
+
+	[Fact]
+	public void AfterTheDailyCountOfVideosNoMoreArePlayed()
+	{
+		GameRun.Start();
+		Give(1, 1320);
+		GS.AdsDailyCount = GameConfiguration.adsConditions.list[0].daily_count - 1;
+		AdsChest.CheckConditions();
+		GUI.AdsChest.GetComponent<AdsChest>().ProcessTouch();
+		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
+		ads.Play();
+		ads.TakeReward();
+		Assert.True(Shown("VideoAD", "StateNoVideos"));
+		ads.closeWindow(true);
+		Assert.False(GUI.AdsChest.GetComponent<AdsChest>().IsFlying);
+	}
+
+	[Fact]
+	public void TheFlyingChestGivesItsRewardAndNoNewChestComesOnTheSameDay()
+	{
+		var folder = TutorialDone(420);
+		var chest = GS.heroChests.list.Single();
+		var count = GS.getItemCount(chest.item_id);
+		Assert.True(GUI.FlyingChest.activeSelf);
+		GUI.FlyingChest.GetComponent<FlyingChest>().ProcessTouch();
+		Assert.Equal(chest.item_count.ToString(), GUI.Windows["BubbleChest"].transform.Find("Reward/Text").GetComponent<Text>().text);
+		GUI.Windows["BubbleChest"].transform.Find("GreenButton").GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(count + chest.item_count, GS.getItemCount(chest.item_id));
+		Restart(folder);
+		Assert.True(GS.heroChests.list.Single().is_taken);
+	}
+
+	[Fact]
+	public void BelowLevelSevenTheChestShowsItsTeaser()
+	{
+		TutorialDone(60);
+		GUI.FlyingChest.GetComponent<FlyingChest>().ProcessTouch();
+		Assert.True(Shown("TeaserWindow", "Chest"));
+		Assert.False(GUI.Windows["BubbleChest"].activeSelf);
+	}
+
+	// A lottery built on the start farm at level 4, its level in the shop, and tapped.
+	static LotteryWindow Lottery()
+	{
+		GameRun.Start();
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		Give(1, 120);
+		var lottery = GameManager.instance.location.placeNewBuilding(GameConfiguration.GetBuilding(56)).GetComponent<LotteryBuilding>();
+		lottery.userBuilding.status = 1;
+		lottery.ProcessTouch();
+		return GUI.Windows["Lottery"].GetComponent<LotteryWindow>();
+	}
+
+	[Fact]
+	public void TheLotteryGivesThePickedChestAndPlaysAgain()
+	{
+		var lottery = Lottery();
+		Give(5, LotteryBuilding.SPIN_PRICE);
+		lottery.OpenCurtains();
+		Assert.True(GS.LotteryPayed);
+		Assert.Equal(0, GS.getItemCount(5));
+		var prize = GS.LotteryChests[0];
+		var count = GS.getItemCount(prize.item_id);
+		lottery.transform.Find("Back/Chests/LotteryChest4").GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(count + prize.item_count, GS.getItemCount(prize.item_id));
+		lottery.TakeReward();
+		Assert.True(Shown("Lottery", "Back/PlayAgainButton"));
+		lottery.PlayAgain();
+		Assert.True(Shown("Lottery", "Back/PlayButton"));
+	}
+
+	[Fact]
+	public void WithoutTicketsTheLotteryOffersToBuyThem()
+	{
+		Lottery().OpenCurtains();
+		Assert.True(GUI.Windows["BuyWindow"].activeSelf);
+		Assert.False(GS.LotteryPayed);
+	}
+
+	// The mine of the start farm, tapped: the teaser below level 15, then at level 15 finalized and
+	// tapped again, which opens the mine with its tools.
+	static MineWindow Mine()
+	{
+		GameRun.Start();
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		var mine = GameManager.instance.location.PlacedBuildings.Values.OfType<MineBuilding>().Single();
+		mine.ProcessTouch();
+		Assert.True(Shown("TeaserWindow", "Mine"));
+		Give(1, 2100);
+		mine.userBuilding.status = 1;
+		mine.ProcessTouch();
+		return GUI.Windows["Mine"].GetComponent<MineWindow>();
+	}
+
+	static void UsePick()
+	{
+		GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponent<BottomPanel>().InvokeCallback(GameConfiguration.GetItem(ItemConfiguration.ITEM_MINE_PICK));
+	}
+
+	[Fact]
+	public void FromLevel15APickFillsACartWhoseRewardIsTaken()
+	{
+		var mine = Mine();
+		Give(ItemConfiguration.ITEM_MINE_PICK, 1);
+		UsePick();
+		var reward = GS.mineRewardHolder.list.Single().item_id;
+		mine.PickCart(0);
+		Assert.Equal(1, GS.getItemCount(reward));
+		Assert.Empty(GS.mineRewardHolder.list);
+	}
+
+	[Fact]
+	public void WithoutAToolTheMineOffersToBuyIt()
+	{
+		Mine();
+		UsePick();
+		Assert.True(GUI.Windows["BuyWindow"].activeSelf);
+		Assert.Empty(GS.mineRewardHolder.list);
+	}
+
+	static void TakeDailyBonus(int day)
+	{
+		Assert.True(GUI.Windows["DailyBonusWindow"].activeSelf);
+		var coins = GS.getItemCount(2);
+		GUI.Windows["DailyBonusWindow"].GetComponent<DailyBonusWindow>().TakeDailyBonus();
+		Assert.Equal(coins + GameConfiguration.GetDailyReward(day).item_count, GS.getItemCount(2));
+	}
+
+	[Fact]
+	public void TheDailyBonusOpensAtTheDaysFirstStartAndTheNextDayGivesTheNextReward()
+	{
+		var folder = TutorialDone();
+		TakeDailyBonus(1);
+		GS.NextDailyBonusAt = Helpers.GetCurrentTime() - 60;
+		Restart(folder);
+		TakeDailyBonus(2);
+	}
+
+	[Fact]
+	public void TheBonusTakenTodayIsNotOfferedAgain()
+	{
+		var folder = TutorialDone();
+		TakeDailyBonus(1);
+		Restart(folder);
+		Assert.False(GUI.Windows["DailyBonusWindow"].activeSelf);
+	}
+}
