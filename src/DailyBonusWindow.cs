@@ -185,6 +185,13 @@ public class DailyBonusWindow : Window
             TakeDailyBonus();
         }
         base.closeWindow(immediately);
+        // What waited for the bonus, such as the tutorials, goes on once it closes.
+        if (callback != null)
+        {
+            Action waiting = callback;
+            callback = null;
+            waiting();
+        }
     }
 
     public static bool CanTakeDailyBonus()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's assets and rendering/physics components: Sprite, Texture, Material, TextAsset, Resources, renderers, colliders, Physics2D, Camera, Animator, AudioSource, CanvasGroup — plain recorded values.
+// Stand-in for Unity's assets and rendering/physics components: Sprite, Texture, Material, TextAsset, Resources, renderers, colliders, Physics2D, Camera, Animator (with the clip-end events the host declares), AudioSource, CanvasGroup — plain recorded values.
 using System;
 using System.Collections.Generic;
 using System.IO;
