@@ -158,6 +158,9 @@ public static class Scenes
 		for (int tab = 1; tab <= 4; tab++)
 			foreach (var state in new[] { "TabActive", "TabInactive" })
 				main.WindowsCollection.First(w => w.name == "FriendsWindow").transform.Find("Panel/" + state + "/Tab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
+		// The shop's tabs, with the badges that count the unwatched buildings of each.
+		for (int tab = 1; tab <= 5; tab++)
+			main.WindowsCollection.First(w => w.name == "ShopWindow").transform.Find("ShopTab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
 		// The level-up window's unlock tile template, which shows its hint when held.
 		main.WindowsCollection.First(w => w.name == "LevelUpWindow").transform.Find("ScrollView/Viewport/Content/Item").gameObject.AddComponent<ItemWithHint>();
 		// The finalize window's cost row templates, which show their hint when held.
