@@ -141,47 +141,52 @@ public static class Scenes
 			panel.SetActive(false);
 		// The bottom bar and the craft panel end their hide clip by switching off; the speed-up panel has no
 		// animator and switches off at once.
-		main.PanelsCollection.First(p => p.name == MainGUI.BOTTOM_ITEMS_PANEL).GetComponent<Animator>().StandInEndEvent("BottomPanel_hide", "DeactivatePanel");
-		main.PanelsCollection.First(p => p.name == MainGUI.CRAFT_PANEL).GetComponent<Animator>().StandInEndEvent("Craft_hide", "DeactivatePanel");
-		main.PanelsCollection.First(p => p.name == "SpeedUpPanel").StandInLacks(typeof(Animator));
+		Named(main.PanelsCollection, MainGUI.BOTTOM_ITEMS_PANEL).GetComponent<Animator>().StandInEndEvent("BottomPanel_hide", "DeactivatePanel");
+		Named(main.PanelsCollection, MainGUI.CRAFT_PANEL).GetComponent<Animator>().StandInEndEvent("Craft_hide", "DeactivatePanel");
+		Named(main.PanelsCollection, "SpeedUpPanel").StandInLacks(typeof(Animator));
 		// The bottom bar's item templates, which are Draggable, and its recipe hint.
-		var bar = main.PanelsCollection.First(p => p.name == MainGUI.BOTTOM_ITEMS_PANEL);
+		var bar = Named(main.PanelsCollection, MainGUI.BOTTOM_ITEMS_PANEL);
 		foreach (var template in new[] { "Button", "ButtonDisabled" })
 			Child(bar.transform.Find("ScrollView/Viewport/Content").gameObject, template, typeof(Draggable));
 		Child(bar, "RecipePanel", typeof(RecipeHintPanel));
 		// The craft panel's running slot template, with its countdown.
-		main.PanelsCollection.First(p => p.name == MainGUI.CRAFT_PANEL).transform.Find("CraftActive/CraftCounter/Text").gameObject.AddComponent<CountdownTimer>();
+		Named(main.PanelsCollection, MainGUI.CRAFT_PANEL).transform.Find("CraftActive/CraftCounter/Text").gameObject.AddComponent<CountdownTimer>();
 		// The buy window's item row template, which shows its hint when held.
-		main.WindowsCollection.First(w => w.name == "BuyWindow").transform.Find("ItemContainer/Item").gameObject.AddComponent<ItemWithHint>();
-		Regions(main.WindowsCollection.First(w => w.name == "Orders").GetComponent<OrdersWindow>(), 7, 3);
+		Named(main.WindowsCollection, "BuyWindow").transform.Find("ItemContainer/Item").gameObject.AddComponent<ItemWithHint>();
+		Regions(Named(main.WindowsCollection, "Orders").GetComponent<OrdersWindow>(), 7, 3);
 		// The friends window's tab badges.
 		for (int tab = 1; tab <= 4; tab++)
 			foreach (var state in new[] { "TabActive", "TabInactive" })
-				main.WindowsCollection.First(w => w.name == "FriendsWindow").transform.Find("Panel/" + state + "/Tab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
+				Named(main.WindowsCollection, "FriendsWindow").transform.Find("Panel/" + state + "/Tab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
 		// The shop's tabs, with the badges that count the unwatched buildings of each.
 		for (int tab = 1; tab <= 5; tab++)
-			main.WindowsCollection.First(w => w.name == "ShopWindow").transform.Find("ShopTab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
+			Named(main.WindowsCollection, "ShopWindow").transform.Find("ShopTab" + tab + "/Indicator").gameObject.AddComponent<ButtonIndicator>();
 		// The level-up window's unlock tile template, which shows its hint when held.
-		main.WindowsCollection.First(w => w.name == "LevelUpWindow").transform.Find("ScrollView/Viewport/Content/Item").gameObject.AddComponent<ItemWithHint>();
+		Named(main.WindowsCollection, "LevelUpWindow").transform.Find("ScrollView/Viewport/Content/Item").gameObject.AddComponent<ItemWithHint>();
 		// The finalize window's cost row templates, which show their hint when held.
 		foreach (var row in new[] { "ItemsBlock/ItemYes", "ItemsBlock/ItemNo" })
-			main.WindowsCollection.First(w => w.name == "FinalizeWindow").transform.Find(row).gameObject.AddComponent<ItemWithHint>();
+			Named(main.WindowsCollection, "FinalizeWindow").transform.Find(row).gameObject.AddComponent<ItemWithHint>();
 		// The diary's hero tab badges, and its letter pages (two at least, so that neighbouring letters differ).
-		var diary = main.WindowsCollection.First(w => w.name == "Diary").GetComponent<DiaryWindow>();
+		var diary = Named(main.WindowsCollection, "Diary").GetComponent<DiaryWindow>();
 		for (int hero = 1; hero <= 9; hero++)
 			diary.transform.Find("Indicators/Indicator" + hero).gameObject.AddComponent<ButtonIndicator>();
 		diary.LetterPagesSprites.AddRange(new[] { new Sprite { name = "Page1" }, new Sprite { name = "Page2" } });
 		// The exit window's confirm button quits the game.
-		var exit = main.WindowsCollection.First(w => w.name == "ExitWindow").GetComponent<Window>();
+		var exit = Named(main.WindowsCollection, "ExitWindow").GetComponent<Window>();
 		Child(exit.gameObject, "GreenButton").GetComponent<Button>().onClick.AddListener(exit.Accept);
 		// The daily bonus window's countdown to the next bonus.
-		Child(main.WindowsCollection.First(w => w.name == "DailyBonusWindow"), "TextTimer", typeof(CountdownTimer));
+		Child(Named(main.WindowsCollection, "DailyBonusWindow"), "TextTimer", typeof(CountdownTimer));
 
 		// Unity's script order: Loader first, and BackgroundController.Start before MainGUI.Start.
 		loader.SetActive(true);
 		foreach (var root in new[] { "SoundPlayer", "EventSystem", "Background", "Parallax2", "Parallax3", "Gates", "Truck", "Canvas" })
 			Roots[root].SetActive(true);
 		Roots.Clear();
+	}
+
+	static GameObject Named(GameObject[] objects, string name)
+	{
+		return objects.First(o => o.name == name);
 	}
 
 	static readonly Dictionary<string, GameObject> Roots = new Dictionary<string, GameObject>();
