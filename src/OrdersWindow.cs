@@ -146,13 +146,13 @@ public class OrdersWindow : Window
             var now = Helpers.GetCurrentTimeInMilliseconds();
             // cancel_finish_time and cancel_start_time are held in seconds, so they are scaled by
             // 1000 to compare with the millisecond clock.
-            if (now < GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000)
+            if (now < GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000L)
             {
-                var progress = GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000 - now;
+                var progress = GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000L - now;
 
                 // Fraction of the cancel wait still left: with start 100 s, finish 160 s and 30 s
                 // remaining, fillAmount is 30 / 60 = 0.5.
-                _sendButtonInactiveProgressFiller.GetComponent<Image>().fillAmount = progress / (float)(GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000 - GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_start_time * 1000);
+                _sendButtonInactiveProgressFiller.GetComponent<Image>().fillAmount = progress / (float)(GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time * 1000L - GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_start_time * 1000L);
                 // Same truncate-then-add-one rounding as the cooldown label, so the shown time
                 // never reaches zero while the wait is running.
                 _sendButtonInactiveProgressLabel.GetComponent<Text>().text = Helpers.SecondsToHHMMSS(Mathf.CeilToInt(progress / 1000) + 1);

@@ -65,6 +65,9 @@ public class OrderTests
 		orders.SelectOrder(random.id);
 		orders.CancelCurrentOrder();
 		Assert.True(random.cancel_finish_time > Helpers.GetCurrentTime());
+		random.cancel_finish_time = Helpers.GetCurrentTime() + 100;
+		GameRun.Frames(1);
+		Assert.StartsWith("00:01:4", GameObject.Find("ButtonInactive/ExpProgress/Label").GetComponent<Text>().text);
 		var crystals = State.getItemCount(3);
 		orders.SpeedUpCurrentCanceledOrder();
 		GameRun.Frames(2);
