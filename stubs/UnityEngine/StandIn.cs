@@ -34,7 +34,7 @@ namespace UnityEngine
 				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 				{
 					var candidate = Path.Combine(dir.FullName, name);
-					if (Directory.Exists(Path.Combine(candidate))) return candidate;
+					if (Directory.Exists(candidate)) return candidate;
 				}
 			}
 			return Path.Combine(Directory.GetCurrentDirectory(), name);
