@@ -83,6 +83,8 @@ public static class Scenes
 		var corner = Grid.isoToScr(new Vector3(Grid.LOCATION_X_SIZE, 0));
 		ground.size = new Vector2(2 * corner.x, 2 * corner.y);
 		ground.offset = new Vector2(0, corner.y);
+		// The view starts over the start farm, within the bounds that the map keeps it in.
+		background.transform.localPosition = -(Vector3)Grid.isoToScr(new Vector3(42, 15));
 		var controller = background.AddComponent<BackgroundController>();
 		controller.gridLayer.AddComponent<GridController>();
 		controller.parallax2 = Root("Parallax2").AddComponent<Parallax>();
@@ -91,12 +93,16 @@ public static class Scenes
 		controller.gates = Root("Gates").AddComponent<Gates>();
 		controller.gates.gates1 = Child(controller.gates.gameObject, "Gates1", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
 		controller.gates.gates2 = Child(controller.gates.gameObject, "Gates2", typeof(DepthPositioner)).GetComponent<DepthPositioner>();
-		controller.girl = BuildingObject("Girl", typeof(Girl), background).GetComponent<Girl>();
+		// The girl walks the map; she is no tap target, so she has no collider.
+		controller.girl = Child(background, "Girl", typeof(DepthPositioner), typeof(Girl)).GetComponent<Girl>();
 		controller.girl.moveSpeed = controller.girl.animationSpeed = 1;
 
-		// The truck drives on its road (the game reads its parent's space).
+		// The truck parks on its road beside the order house and drives off the map's edge (the game reads its
+		// parent's space); the road is part of the map.
 		var truck = Root("Truck");
-		truck.transform.SetParent(new GameObject("Road").transform, false);
+		var road = Child(background, "Road");
+		road.transform.localPosition = Grid.isoToScr(new Vector3(60, 0));
+		truck.transform.SetParent(road.transform, false);
 		BuildingParts(truck, typeof(Truck));
 
 		var gui = Root("Canvas");
@@ -108,6 +114,8 @@ public static class Scenes
 		Child(gui, "ServiceButtons", typeof(ResetScript));
 		main.FlyingChest = BuildingObject("FlyingChest", typeof(FlyingChest), gui);
 		main.AdsChest = BuildingObject("AdsChest", typeof(AdsChest), gui);
+		// At rest the chests wait outside the view, even zoomed out, out of the map's way.
+		main.FlyingChest.transform.localPosition = main.AdsChest.transform.localPosition = new Vector3(-25, 0);
 		Waypoints(main.FlyingChest.GetComponent<FlyingChest>().Waypoints, gui);
 		Waypoints(main.AdsChest.GetComponent<AdsChest>().Waypoints, gui);
 		Child(main.normalMode, "BottomGUI", typeof(BottomButtons));
@@ -144,6 +152,20 @@ public static class Scenes
 		Named(main.PanelsCollection, MainGUI.BOTTOM_ITEMS_PANEL).GetComponent<Animator>().StandInEndEvent("BottomPanel_hide", "DeactivatePanel");
 		Named(main.PanelsCollection, MainGUI.CRAFT_PANEL).GetComponent<Animator>().StandInEndEvent("Craft_hide", "DeactivatePanel");
 		Named(main.PanelsCollection, "SpeedUpPanel").StandInLacks(typeof(Animator));
+		// Each panel covers its own part of the screen (10 units high at the start's zoom): the bottom bar and the
+		// craft panel a strip along the bottom edge, the speed-up and advice bubbles a box above what they point at.
+		foreach (var strip in new[] { MainGUI.BOTTOM_ITEMS_PANEL, MainGUI.CRAFT_PANEL })
+		{
+			var rect = (RectTransform)Named(main.PanelsCollection, strip).transform;
+			rect.sizeDelta = new Vector2(18, 2);
+			rect.localPosition = new Vector3(0, -4);
+		}
+		foreach (var bubble in new[] { "SpeedUpPanel", "AdvicePanel" })
+		{
+			var rect = (RectTransform)Named(main.PanelsCollection, bubble).transform;
+			rect.sizeDelta = new Vector2(2, 1);
+			rect.pivot = new Vector2(0.5f, -0.6f);
+		}
 		// The bottom bar's item templates, which are Draggable, and its recipe hint.
 		var bar = Named(main.PanelsCollection, MainGUI.BOTTOM_ITEMS_PANEL);
 		foreach (var template in new[] { "Button", "ButtonDisabled" })

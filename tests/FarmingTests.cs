@@ -48,13 +48,7 @@ public class FarmingTests
 	// A finger taps the map on the cell.
 	static void Tap(Vector2 cell)
 	{
-		var touch = new Touch { position = At(GameManager.instance.background.gridLayer.transform.TransformPoint(Grid.isoToScr(cell - new Vector2(0.5f, 0.5f)))).position };
-		foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
-		{
-			touch.phase = phase;
-			Input.SetTouches(touch);
-			GameRun.Frames(1);
-		}
+		GameRun.Tap(GameManager.instance.background.gridLayer.transform, Grid.isoToScr(cell - new Vector2(0.5f, 0.5f)));
 	}
 
 	[Fact]
@@ -222,12 +216,27 @@ public class FarmingTests
 		Assert.Equal("No free space in the queue", GUI.transform.Find("AnimNewTextMessage(Clone)").GetComponent<AnimTextMessage>().text);
 	}
 
+	// An open panel covers only its part of the screen: the map around it still takes taps.
+	[Fact]
+	public void WithTheBarOpenOnABedATapOnTheTreeOpensItsPanel()
+	{
+		GameRun.Start();
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		var bed = Placed<BedBuilding>(1);
+		var tree = Placed<TreeBuilding>(10);
+		GameRun.Show(bed.transform, (tree.transform.position - bed.transform.position) / 2);
+		GameRun.Tap(bed.transform);
+		Assert.Equal(bed, GUI.Panels["BottomItemsPanel"].GetComponent<Panel>().Building);
+		GameRun.Tap(tree.transform);
+		Assert.Contains(GUI.Panels.Values, panel => panel.activeSelf && panel.GetComponent<Panel>().Building == tree);
+	}
+
 	[Fact]
 	public void TheGirlWalksAlongTheRoadToTheTappedCell()
 	{
 		GameRun.Start();
 		var girl = GameManager.instance.background.girl;
-		var road = new Vector2(10, 1);
+		var road = new Vector2(40, 1);
 		Tap(road);
 		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == road);
 	}

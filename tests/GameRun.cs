@@ -52,6 +52,47 @@ public static class GameRun
 			throw new Exception("Condition not met after " + maxFrames + " frames. Log:\n" + string.Join("\n", Log));
 	}
 
+	// A finger on the screen, a frame at each point: down at the first, moved through the others, lifted at the last.
+	public static void Finger(params Vector3[] points)
+	{
+		for (int i = 0; i < points.Length; i++)
+		{
+			Input.SetTouches(new Touch { position = points[i], phase = i == 0 ? TouchPhase.Began : i < points.Length - 1 ? TouchPhase.Moved : TouchPhase.Ended });
+			PlayerLoop.RunFrame();
+		}
+	}
+
+	// In the middle half of the screen, clear of the bottom bar's strip.
+	public static bool InMiddle(Vector3 world)
+	{
+		var away = Camera.main.WorldToScreenPoint(world) - new Vector3(Screen.width / 2f, Screen.height / 2f);
+		return Math.Abs(away.x) < Screen.width / 4f && Math.Abs(away.y) < Screen.height / 4f;
+	}
+
+	// A finger drags the map until the point (in the transform's space) is at the middle of the view, or as near as the
+	// map's edge lets it come; each stroke is longer than a tap.
+	public static void Show(Transform on, Vector3 local = default(Vector3))
+	{
+		var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+		for (int i = 0; i < 10; i++)
+		{
+			var away = Camera.main.WorldToScreenPoint(on.TransformPoint(local)) - centre;
+			if (away.magnitude < 40)
+				return;
+			var stroke = new Vector3(Mathf.Clamp(away.x, -Screen.width / 3f, Screen.width / 3f), Mathf.Clamp(away.y, -Screen.height / 3f, Screen.height / 3f));
+			Finger(centre + stroke / 2, centre - stroke / 2, centre - stroke / 2);
+		}
+	}
+
+	// A tap on what stands at the point, brought into the middle of the view first if it is not there.
+	public static void Tap(Transform on, Vector3 local = default(Vector3))
+	{
+		if (!InMiddle(on.TransformPoint(local)))
+			Show(on, local);
+		var at = Camera.main.WorldToScreenPoint(on.TransformPoint(local));
+		Finger(at, at);
+	}
+
 	public static bool Logged(string text)
 	{
 		return Log.Exists(line => line.Contains(text));

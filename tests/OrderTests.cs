@@ -41,7 +41,7 @@ public class OrderTests
 		Assert.Equal(new[] { 1, 2, 3 }, State.ordersHolder.list.Select(o => o.start_order_id));
 		var order = State.ordersHolder.list[1];
 		Give(order.cost);
-		house.OnClick();
+		GameRun.Tap(house.transform);
 		var orders = Window("Orders").GetComponent<OrdersWindow>();
 		orders.regions[order.region].pins[order.pin].pinObject.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
 		orders.SendCurrentOrder();
@@ -53,7 +53,7 @@ public class OrderTests
 		State.AddItems(new List<UserItem> { new UserItem(1, GameConfiguration.levels.dict[8].exp - State.getItemCount(1)) }, "test");
 		var coins = State.getItemCount(2);
 		var exp = State.getItemCount(1);
-		house.OnClick();
+		GameRun.Tap(GameManager.instance.Truck.transform);
 		Assert.Equal(coins + order.result.First(r => r.item_id == 2).item_count, State.getItemCount(2));
 		Assert.Equal(exp + order.result.First(r => r.item_id == 1).item_count, State.getItemCount(1));
 		Assert.DoesNotContain(order, State.ordersHolder.list);

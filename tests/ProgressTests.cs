@@ -36,7 +36,7 @@ public class ProgressTests
 
 	static void Tap(int buildingId)
 	{
-		GameManager.instance.location.PlacedBuildings[State.buildingsHolder.list.First(b => b.building_id == buildingId)].ProcessTouch();
+		GameRun.Tap(GameManager.instance.location.PlacedBuildings[State.buildingsHolder.list.First(b => b.building_id == buildingId)].transform);
 	}
 
 	static void TalkThrough()

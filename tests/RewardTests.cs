@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -27,6 +28,22 @@ public class RewardTests
 	{
 		PlayerLoop.Broadcast("OnApplicationPause");
 		GameRun.Start(folder);
+	}
+
+	// A finger taps the flying chest once it has flown into the middle of the view.
+	static void TapChest(GameObject chest)
+	{
+		GameRun.Until(() => GameRun.InMiddle(chest.transform.position));
+		GameRun.Tap(chest.transform);
+	}
+
+	// The player closes the window (the day's bonus window takes the bonus as it closes), and it goes.
+	static void Close(string name)
+	{
+		var window = GUI.Windows[name].GetComponent<Window>();
+		GameRun.Until(() => window.CanBeClosed);
+		window.closeWindow();
+		GameRun.Until(() => !window.gameObject.activeSelf);
 	}
 
 	// A farm past the tutorial, started again from its save.
@@ -98,8 +115,8 @@ public class RewardTests
 		AdsChest.CheckConditions();
 		var chest = GUI.AdsChest.GetComponent<AdsChest>();
 		Assert.True(chest.IsFlying);
-		chest.ProcessTouch();
-		Assert.True(Shown("VideoAD", "StatePlay"));
+		TapChest(chest.gameObject);
+		Assert.True(GUI.IsWindowVisible("VideoAD") && Shown("VideoAD", "StatePlay"));
 		var before = GameConfiguration.adsRewards.list.Select(r => GS.getItemCount(r.item_id)).ToList();
 		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
 		ads.Play();
@@ -116,7 +133,7 @@ public class RewardTests
 		Give(1, 1320);
 		GS.AdsDailyCount = GameConfiguration.adsConditions.list[0].daily_count - 1;
 		AdsChest.CheckConditions();
-		GUI.AdsChest.GetComponent<AdsChest>().ProcessTouch();
+		TapChest(GUI.AdsChest);
 		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
 		ads.Play();
 		ads.TakeReward();
@@ -130,9 +147,10 @@ public class RewardTests
 	{
 		var folder = TutorialDone(420);
 		var chest = GS.heroChests.list.Single();
+		Close("DailyBonusWindow");
 		var count = GS.getItemCount(chest.item_id);
 		Assert.True(GUI.FlyingChest.activeSelf);
-		GUI.FlyingChest.GetComponent<FlyingChest>().ProcessTouch();
+		TapChest(GUI.FlyingChest);
 		Assert.Equal(chest.item_count.ToString(), GUI.Windows["BubbleChest"].transform.Find("Reward/Text").GetComponent<Text>().text);
 		GUI.Windows["BubbleChest"].transform.Find("GreenButton").GetComponent<Button>().onClick.Invoke();
 		Assert.Equal(count + chest.item_count, GS.getItemCount(chest.item_id));
@@ -144,7 +162,8 @@ public class RewardTests
 	public void BelowLevelSevenTheChestShowsItsTeaser()
 	{
 		TutorialDone(60);
-		GUI.FlyingChest.GetComponent<FlyingChest>().ProcessTouch();
+		Close("DailyBonusWindow");
+		TapChest(GUI.FlyingChest);
 		Assert.True(Shown("TeaserWindow", "Chest"));
 		Assert.False(GUI.Windows["BubbleChest"].activeSelf);
 	}
@@ -194,17 +213,24 @@ public class RewardTests
 		GameRun.Start();
 		GameManager.instance.TutorialEngine.FinishAllTutorials();
 		var mine = GameManager.instance.location.PlacedBuildings.Values.OfType<MineBuilding>().Single();
-		mine.ProcessTouch();
+		GameRun.Tap(mine.transform);
 		Assert.True(Shown("TeaserWindow", "Mine"));
+		Close("TeaserWindow");
 		Give(1, 2100);
 		mine.userBuilding.status = 1;
-		mine.ProcessTouch();
+		GameRun.Tap(mine.transform);
 		return GUI.Windows["Mine"].GetComponent<MineWindow>();
 	}
 
+	// A finger drags the pick from the bar onto the mine, off the bar.
 	static void UsePick()
 	{
-		GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponent<BottomPanel>().InvokeCallback(GameConfiguration.GetItem(ItemConfiguration.ITEM_MINE_PICK));
+		GameRun.Frames(1);
+		var pick = GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponentsInChildren<Draggable>().Single(item => item.itemConfiguration == GameConfiguration.GetItem(ItemConfiguration.ITEM_MINE_PICK));
+		var mine = new PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+		pick.OnBeginDrag(mine);
+		pick.OnDrag(mine);
+		pick.OnEndDrag(mine);
 	}
 
 	[Fact]

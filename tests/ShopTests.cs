@@ -33,12 +33,8 @@ public class ShopTests
 		GameRun.Frames(40);
 		var at = building.transform.position;
 		var to = at + (Vector3)Grid.isoToScr(new Vector3(cellsX, cellsY));
-		var phases = new[] { TouchPhase.Began, TouchPhase.Ended, TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended };
-		for (int i = 0; i < phases.Length; i++)
-		{
-			Input.SetTouches(new Touch { position = Camera.main.WorldToScreenPoint(i < 3 ? at : to), phase = phases[i] });
-			GameRun.Frames(1);
-		}
+		GameRun.Finger(Camera.main.WorldToScreenPoint(at), Camera.main.WorldToScreenPoint(at));
+		GameRun.Finger(Camera.main.WorldToScreenPoint(at), Camera.main.WorldToScreenPoint(to), Camera.main.WorldToScreenPoint(to));
 	}
 
 	static Extension BuyablePlot()

@@ -33,6 +33,22 @@ public class StartTests
 			Assert.Equal(item.item_count, GameState.Instance.getItemCount(item.item_id));
 	}
 
+	// The view starts within the map, clear of the resting chests: a tap at its centre lands on the ground, where the
+	// girl walks, and the map stays where it is.
+	[Fact]
+	public void ATapAtTheCentreJustAfterTheStartWalksTheGirlThere()
+	{
+		GameRun.Start();
+		var map = GameManager.instance.background.transform.position;
+		var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+		var cell = Helpers.WorldToIso(Camera.main.ScreenToWorldPoint(centre));
+		GameRun.Finger(centre, centre);
+		GameRun.Until(() => Helpers.WorldToIso(GameManager.instance.background.girl.transform.position) == cell);
+		Assert.Equal(map, GameManager.instance.background.transform.position);
+		Assert.False(GameRun.Logged("Exception"));
+		Assert.False(GameManager.instance.GUI.Windows["ErrorWindow"].activeSelf);
+	}
+
 	[Fact]
 	public void TheFarmIsSavedOnPauseAndLoadedAgain()
 	{

@@ -156,21 +156,31 @@ namespace UnityEngine
 		}
 
 		// Unity's inspector leaves no engine-typed field empty in a built scene: blank placeholders stand for art and layout.
-		internal static void FillInspector(Component c)
+		// A field of one of the game's [Serializable] classes gets an empty instance, its own fields filled alike (to Unity's depth of 7).
+		internal static void FillInspector(Component c) { Fill(c, c, 0); }
+
+		static void Fill(object target, Component owner, int depth)
 		{
-			for (var t = c.GetType(); !IsEngine(t); t = t.BaseType)
+			for (var t = target.GetType(); t != typeof(object) && !IsEngine(t); t = t.BaseType)
 				foreach (var f in t.GetFields(Fields))
 				{
-					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(c) != null) continue;
-					var v = Blank(f.FieldType, f.Name, c);
-					if (v != null) f.SetValue(c, v);
+					if (!Serialized(f) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(target) != null) continue;
+					var v = Blank(f.FieldType, f.Name, owner, depth);
+					if (v != null) f.SetValue(target, v);
 				}
 		}
 
-		static object Blank(Type type, string name, Component owner)
+		static object Blank(Type type, string name, Component owner, int depth)
 		{
 			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+			if (ByValue(type))
+			{
+				if (depth >= 7) return null;
+				var data = New(type);
+				Fill(data, owner, depth + 1);
+				return data;
+			}
 			if (!IsEngine(type) || !typeof(Object).IsAssignableFrom(type) || type.IsAbstract) return null;
 			if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 			{
