@@ -75,7 +75,8 @@ public static class Scenes
 		loader.AddComponent<Loader>().gameManager = gameManagerPrefab;
 
 		Root("SoundPlayer").AddComponent<SoundPlayer>();
-		Root("EventSystem").AddComponent<EventSystem>();
+		// The event system runs the game's own input module, which drops the presses that a tutorial step does not allow.
+		Root("EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<CustomStandaloneInput>();
 
 		var background = Root("Background");
 		// The map's collider spans the grid: the view is held over it and a tap on open ground hits it.
@@ -171,8 +172,9 @@ public static class Scenes
 		foreach (var template in new[] { "Button", "ButtonDisabled" })
 			Child(bar.transform.Find("ScrollView/Viewport/Content").gameObject, template, typeof(Draggable));
 		Child(bar, "RecipePanel", typeof(RecipeHintPanel));
-		// The craft panel's running slot template, with its countdown.
-		Named(main.PanelsCollection, MainGUI.CRAFT_PANEL).transform.Find("CraftActive/CraftCounter/Text").gameObject.AddComponent<CountdownTimer>();
+		// The craft panel's running slot template, with its countdown, which redraws the panel when the craft ends.
+		var craft = Named(main.PanelsCollection, MainGUI.CRAFT_PANEL).GetComponent<CraftPanel>();
+		craft.transform.Find("CraftActive/CraftCounter/Text").gameObject.AddComponent<CountdownTimer>().callback.StandInPersistent(craft.RedrawContents);
 		// The buy window's item row template, which shows its hint when held.
 		Named(main.WindowsCollection, "BuyWindow").transform.Find("ItemContainer/Item").gameObject.AddComponent<ItemWithHint>();
 		Regions(Named(main.WindowsCollection, "Orders").GetComponent<OrdersWindow>(), 7, 3);
@@ -314,7 +316,11 @@ public static class Scenes
 				prefab.GetComponent<Building>().sizeY = footprint.height;
 			}
 			if (image.Value == 5)
+			{
+				// A pen's collider spans the ground where its animals stand and roam.
 				prefab.GetComponent<AnimalBuilding>().animalContainer = Child(prefab, "Animals");
+				prefab.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1.85f, -1), new Vector2(-1.85f, 0.6f), new Vector2(2.35f, 0.6f), new Vector2(2.35f, -1) };
+			}
 		}
 		var ext = new GameObject("ext");
 		Resources.Register("Buildings/ext", ext);
@@ -331,6 +337,8 @@ public static class Scenes
 			prefab.AddComponent<BoxCollider2D>();
 			prefab.AddComponent<DepthPositioner>();
 			prefab.AddComponent<Animal>().normalStates = new List<string> { "idle", Animal.NORMAL_GO };
+			// The catcher through which a tap finds the animal.
+			prefab.AddComponent<AnimalCollideCatcher>().animal = prefab.GetComponent<Animal>();
 			manager.animalList.Add(prefab);
 		}
 

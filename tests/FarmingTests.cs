@@ -169,6 +169,33 @@ public class FarmingTests
 		Assert.False(GameRun.Logged("Exception"));
 	}
 
+	// A tap on a cow standing in its pen: hungry, the pen's bar to feed it; fed, the speed-up panel of that cow, found
+	// through its catcher, rather than of the cow that the pen would show first.
+	[Fact]
+	public void ATapOnACowOffersItsFeedAndOnceFedItsOwnSpeedUp()
+	{
+		GameRun.Start();
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		var pen = Placed<AnimalBuilding>(30);
+		pen.ProcessTouch();
+		Drag("a_fc_6", pen);
+		Drag("a_fc_6", pen);
+		var cow = pen.animals[1];
+		GUI.HideAllPanels();
+		GameRun.Frames(2);
+		GameRun.Tap(cow.transform);
+		Assert.Equal(pen, GUI.Panels["BottomItemsPanel"].GetComponent<Panel>().Building);
+		Drag("cow-food", pen.animals[0]);
+		Drag("cow-food", cow);
+		Assert.True(cow.userAnimal.isEating);
+
+		GUI.HideAllPanels();
+		GameRun.Frames(2);
+		GameRun.Tap(cow.transform);
+		Assert.True(GUI.Panels["SpeedUpPanel"].activeSelf);
+		Assert.Equal(cow, GUI.Panels["SpeedUpPanel"].GetComponent<Panel>().Animal);
+	}
+
 	[Fact]
 	public void AFullPenTakesNoMoreCows()
 	{
@@ -201,6 +228,21 @@ public class FarmingTests
 		Assert.Equal(9, GS.getItemCount(3));
 		Assert.Equal(24, mill.userBuilding.building_id);
 		Assert.False(GameRun.Logged("Exception"));
+	}
+
+	// The running slot's countdown redraws the open panel when its craft ends, so that the collect button comes.
+	[Fact]
+	public void WhenACraftEndsTheOpenPanelOffersToCollectIt()
+	{
+		GameRun.Start();
+		GameConfiguration.recipeConfiguration.dict[300].time = 1;
+		var mill = Placed<CraftBuilding>(23);
+		mill.ProcessTouch();
+		Drag("cow-food", mill);
+		System.Threading.Thread.Sleep(2000);
+		Slot("cow-food_ready").onClick.Invoke();
+		Assert.Equal(6, GS.getItemCount(300));
+		Assert.Empty(mill.userBuilding.crafts);
 	}
 
 	[Fact]

@@ -131,6 +131,34 @@ public class GuidanceTests
 		Assert.Equal(400, Tutor.ClickableBuilding.userBuilding.configuration.sub_type);
 	}
 
+	// A finger pressed on an item of the bar, and lifted: the event system's module handles each in its frame.
+	static bool PressShowsHint(string item)
+	{
+		var bar = Gui.Panels["BottomItemsPanel"].transform;
+		EventSystem.current.pointerTarget = bar.gameObject.GetComponentsInChildren<Draggable>().Single(d => d.name == item).gameObject;
+		var touch = new Touch { position = Camera.main.WorldToScreenPoint(EventSystem.current.pointerTarget.transform.position) };
+		Input.SetTouches(touch);
+		GameRun.Frames(1);
+		var shown = bar.Find("RecipePanel").gameObject.activeSelf;
+		touch.phase = TouchPhase.Ended;
+		Input.SetTouches(touch);
+		GameRun.Frames(1);
+		EventSystem.current.pointerTarget = null;
+		return shown;
+	}
+
+	// While a step of the tutorial blocks input, the game's input module drops a press on what the step does not allow.
+	[Fact]
+	public void ATutorialStepLetsThroughOnlyThePressItAllows()
+	{
+		ToTheBeds();
+		Tutor.ClickableBuilding.ProcessTouch();
+		Assert.Equal("BottomItemsPanel/ScrollView/Viewport/Content/pl_1", Tutor.ClickableGuiElement);
+		GameRun.Frames(1);
+		Assert.False(PressShowsHint("pl_2"));
+		Assert.True(PressShowsHint("pl_1"));
+	}
+
 	[Fact]
 	public void WhileTheTutorialWantsAllBedsPlantedItKeepsPointingAtAnEmptyOne()
 	{

@@ -110,7 +110,7 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		static PointerEventData PointerData()
+		internal static PointerEventData PointerData()
 		{
 			return new PointerEventData { pointerCurrentRaycast = new RaycastResult { gameObject = EventSystem.current.pointerTarget } };
 		}
@@ -137,11 +137,35 @@ namespace UnityEngine.EventSystems
 
 	public class StandaloneInputModule : PointerInputModule
 	{
-		// A press selects the object under the pointer (or nothing), as a tap on a UI element does.
+		GameObject pressed;
+
+		// A press selects the object under the pointer (or nothing) and sends it the pointer down, as a tap on a UI element
+		// does; lifting the finger sends the pressed object the pointer up, and clicks its button if the finger is still over it.
 		public override void Process()
 		{
-			if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began)
-				EventSystem.current.SetSelectedGameObject(EventSystem.current.pointerTarget);
+			if (Input.touchCount == 0)
+				return;
+			var data = PointerData();
+			var target = data.pointerCurrentRaycast.gameObject;
+			var phase = Input.GetTouch(0).phase;
+			if (phase == TouchPhase.Began)
+			{
+				pressed = target;
+				EventSystem.current.SetSelectedGameObject(target);
+				Send<IPointerDownHandler>(target, handler => handler.OnPointerDown(data));
+			}
+			else if (phase == TouchPhase.Ended && pressed != null)
+			{
+				Send<IPointerUpHandler>(pressed, handler => handler.OnPointerUp(data));
+				var button = (UI.Button)pressed.Search(typeof(UI.Button));
+				if (pressed == target && button != null && button.interactable) button.onClick.Invoke();
+				pressed = null;
+			}
+		}
+
+		static void Send<T>(GameObject target, System.Action<T> send)
+		{
+			if (target != null) foreach (var c in target.components.ToArray()) if (c is T && !c.destroyed) send((T)(object)c);
 		}
 	}
 }

@@ -123,6 +123,16 @@ namespace UnityEngine
 					result = copy;
 					return true;
 				}
+				var unityEvent = v as Events.UnityEventBase;
+				if (unityEvent != null)
+				{
+					// The persistent listeners, pointed at the clone's own objects where they target the cloned tree.
+					var copy = (Events.UnityEventBase)Activator.CreateInstance(type);
+					foreach (var call in unityEvent.persistent)
+						copy.persistent.Add(call.Target is Object ? Delegate.CreateDelegate(call.GetType(), MapObject((Object)call.Target), call.Method) : call);
+					result = copy;
+					return true;
+				}
 				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 				{
 					var copy = (IList)Activator.CreateInstance(type);
@@ -156,7 +166,8 @@ namespace UnityEngine
 		}
 
 		// Unity's inspector leaves no engine-typed field empty in a built scene: blank placeholders stand for art and layout.
-		// A field of one of the game's [Serializable] classes gets an empty instance, its own fields filled alike (to Unity's depth of 7).
+		// A UnityEvent field gets an event with no listeners; a field of one of the game's [Serializable] classes gets an empty
+		// instance, its own fields filled alike (to Unity's depth of 7).
 		internal static void FillInspector(Component c) { Fill(c, c, 0); }
 
 		static void Fill(object target, Component owner, int depth)
@@ -173,7 +184,7 @@ namespace UnityEngine
 		static object Blank(Type type, string name, Component owner, int depth)
 		{
 			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) || typeof(Events.UnityEventBase).IsAssignableFrom(type)) return Activator.CreateInstance(type);
 			if (ByValue(type))
 			{
 				if (depth >= 7) return null;

@@ -1,6 +1,7 @@
-// Stand-in for Unity's UnityEngine.Events: runtime listeners only; an exception in a listener is logged and the others still run.
+// Stand-in for Unity's UnityEngine.Events: runtime listeners, and the persistent ones that the host declares for the scene (Instantiate copies those); an exception in a listener is logged and the others still run.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -11,10 +12,12 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		internal readonly List<Delegate> listeners = new List<Delegate>();
+		// Not in Unity's API: the listeners set in the inspector, declared by the host; RemoveAllListeners leaves them.
+		internal readonly List<Delegate> persistent = new List<Delegate>();
 		public void RemoveAllListeners() { listeners.Clear(); }
 		protected void Raise(params object[] args)
 		{
-			foreach (var l in listeners.ToArray())
+			foreach (var l in persistent.Concat(listeners).ToArray())
 			{
 				try { l.DynamicInvoke(args); }
 				catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
@@ -25,6 +28,7 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void StandInPersistent(UnityAction call) { persistent.Add(call); }
 		public void Invoke() { Raise(); }
 	}
 
