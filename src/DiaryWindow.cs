@@ -228,10 +228,10 @@ public class DiaryWindow : Window {
 				this._heroPresent.SetActive(false);
 			}
 			this._flyingPresent.transform.SetAsLastSibling();
-			// Type 2 rewards are items: the whole list is added, and its first icon is shown in
+			// Type 2 rewards are items: only the first is added, and its icon is shown in
 			// the gift. Other types are letters, marked by hiding the text.
 			if (list[0].hero_reward_type == 2) {
-				GameState.Instance.AddItems<UserHeroRewards>(list, "Unknown", 0, false);
+				GameState.Instance.AddItems<UserHeroRewards>(list.GetRange(0, 1), "Unknown", 0, false);
 				this._flyingPresent.transform.Find("Content").GetComponent<Image>().sprite = GameManager.instance.icons[GameConfiguration.GetItem(list[0].item_id).iconName];
 			}
 			else {

@@ -136,6 +136,21 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void OneTapOpensOnlyTheFirstPresent()
+	{
+		Farm(1, state =>
+		{
+			for (int i = 0; i < 2; i++)
+				state.heroRewards.add(new UserHeroRewards { hero_id = 1, hero_reward_type = 2, item_id = 480, item_count = 1 });
+			state.heroRewards.add(new UserHeroRewards { hero_id = 1, hero_reward_type = 1 });
+		});
+		var axes = State.getItemCount(480);
+		GUI.showWindow("Diary");
+		Opened<DiaryWindow>("Diary").GetPresent();
+		Assert.Equal(axes + 1, State.getItemCount(480));
+	}
+
+	[Fact]
 	public void Tutorial16StartsTheHeroTimerThenTheIndicatorOpensTheSuperOrder()
 	{
 		var folder = Farm(5, state => { state.CompletedTutorials.Remove("Tutorial_16"); state.completedHeroOrders.Add(1); });
