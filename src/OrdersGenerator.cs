@@ -344,7 +344,7 @@ public class OrdersGenerator
 		// Random goods are appended after any special-order cost, so the rewards below are
 		// computed over the combined cost.
 		UserOrder order = GetSpecialOrderModifications();
-		List<UserOrderCost> costItems = FillSlotsWithRandomItems(ChooseOrderSlotsCount());
+		List<UserOrderCost> costItems = FillSlotsWithRandomItems(Mathf.Min(ChooseOrderSlotsCount(), 6 - order.cost.Count));
 
 		for(int i = 0; i < costItems.Count; i++)
 			order.cost.Add(costItems[i]);

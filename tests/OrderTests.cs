@@ -77,6 +77,25 @@ public class OrderTests
 		Assert.False(GameRun.Logged("Exception"));
 	}
 
+	// A farm at level 19 that starts with no orders gets the special order first; its random slots
+	// differ from start to start, so the farm is started again a number of times.
+	[Fact]
+	public void TheSpecialOrderMadeAtAStartHoldsAtMostSixCostLines()
+	{
+		var folder = GameRun.NewFolder();
+		GameRun.Start(folder);
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		for (int i = 0; i < 20; i++)
+		{
+			State.itemsHolder.dict[1].item_count = GameConfiguration.levels.dict[19].exp;
+			State.ordersHolder = new StateHolder<UserOrder>(new List<UserOrder>());
+			PlayerLoop.Broadcast("OnApplicationPause");
+			GameRun.Start(folder);
+			Assert.Contains(State.ordersHolder.list, o => o.pattern == 1);
+			AssertOrderShapes();
+		}
+	}
+
 	[Fact]
 	public void AnOrderWithoutItsGoodsIsNotSent()
 	{
