@@ -269,7 +269,7 @@ public class ServerActions : MonoBehaviour{
                 this.StartCoroutine(SendRequest(request.name, request.parameters, request.callback, isResended));
                 break;
             case RequestObject.POST:
-                this.StartCoroutine(SendPostRequest(request.name, request.parameters, request.callback));
+                this.StartCoroutine(SendPostRequest(request.name, request.parameters, request.callback, isResended));
                 break;
         }
     }

@@ -96,6 +96,25 @@ public class StartTests
 	}
 
 	[Fact]
+	public void RetryOfAFailedUploadStoresTheSaveAndClosesTheDialog()
+	{
+		GameRun.Start();
+		var errorWindow = GameManager.instance.GUI.Windows["ErrorWindow"];
+		GameServer.Offline = true;
+		try
+		{
+			PlayerLoop.Broadcast("OnApplicationPause");
+			GameRun.Until(() => errorWindow.activeSelf && !errorWindow.GetComponent<ErrorWindow>().IsOpening);
+		}
+		finally { GameServer.Offline = false; }
+
+		errorWindow.transform.Find("GreenButton").GetComponent<Button>().onClick.Invoke();
+		GameRun.Frames(3);
+		Assert.Contains("\"state\":\"", File.ReadAllText(Path.Combine(StandIn.ServerPath, "server.json")));
+		GameRun.Until(() => !errorWindow.activeSelf);
+	}
+
+	[Fact]
 	public void EscapeOpensTheExitWindowAndItsConfirmQuits()
 	{
 		GameRun.Start();
