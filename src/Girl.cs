@@ -64,9 +64,9 @@ public class Girl : Building {
 	}
 
 	public void WalkTo(Vector2 goal) {
-		// Rejects goals off the map or on blocked cells of girlMap; free ground and roads are walkable.
+		// Rejects goals off the map or on blocked cells of girlMap, where 0 means walkable.
 		if (!GameManager.instance.location.InGameArea((int)goal.x, (int)goal.y) ||
-				GameManager.instance.location.girlMap[(int)goal.x, (int)goal.y] == LocationController.GIRL_MAP_BLOCKED) {
+				GameManager.instance.location.girlMap[(int)goal.x, (int)goal.y] != 0) {
 			Debug.Log("Can't go there");
 			return;
 		}

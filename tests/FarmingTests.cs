@@ -223,13 +223,15 @@ public class FarmingTests
 	}
 
 	[Fact]
-	public void TheGirlWalksAlongTheRoadToTheTappedCell()
+	public void TheGirlWalksAlongTheRoadToAFreeCellButNotOntoTheRoad()
 	{
 		GameRun.Start();
 		var girl = GameManager.instance.background.girl;
-		var road = new Vector2(10, 1);
-		Tap(road);
-		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == road);
+		Tap(new Vector2(10, 1));
+		Assert.True(GameRun.Logged("Can't go there"));
+		var free = new Vector2(12, 2);
+		Tap(free);
+		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == free);
 	}
 
 	[Fact]
