@@ -139,6 +139,17 @@ public class FarmingTests
 	}
 
 	[Fact]
+	public void TheCoinsAndExpOfClearedDebrisAreReportedToGameAnalytics()
+	{
+		GameRun.Start();
+		var trash = Placed<TrashBuilding>(60);
+		trash.ProcessTouch();
+		Drag("axe", trash);
+		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 10 Coins, Trash 0"));
+		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 3 Exp, Trash 0"));
+	}
+
+	[Fact]
 	public void DebrisNeedsItsOwnTool()
 	{
 		GameRun.Start();
