@@ -133,6 +133,17 @@ public class FarmingTests
 	}
 
 	[Fact]
+	public void TheCoinsAndExpOfClearedDebrisAreReportedToGameAnalytics()
+	{
+		GameRun.Start();
+		var trash = Placed<TrashBuilding>(60);
+		trash.ProcessTouch();
+		Drag("axe", trash);
+		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 10 Coins, Trash 0"));
+		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 3 Exp, Trash 0"));
+	}
+
+	[Fact]
 	public void DebrisNeedsItsOwnTool()
 	{
 		GameRun.Start();
@@ -274,13 +285,15 @@ public class FarmingTests
 	}
 
 	[Fact]
-	public void TheGirlWalksAlongTheRoadToTheTappedCell()
+	public void TheGirlWalksAlongTheRoadToAFreeCellButNotOntoTheRoad()
 	{
 		GameRun.Start();
 		var girl = GameManager.instance.background.girl;
-		var road = new Vector2(40, 1);
-		Tap(road);
-		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == road);
+		Tap(new Vector2(42, 1));
+		Assert.True(GameRun.Logged("Can't go there"));
+		var free = new Vector2(42, 2);
+		Tap(free);
+		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == free);
 	}
 
 	[Fact]
