@@ -51,13 +51,10 @@ namespace FyberPlugin
 	public sealed class Fyber
 	{
 		readonly string appId;
-		string userId;
 		Fyber(string appId) { this.appId = appId; }
 
 		public static Fyber With(string appId) { return new Fyber(appId); }
-		public Fyber WithUserId(string userId) { this.userId = userId; return this; }
-		public Fyber WithSecurityToken(string securityToken) { return this; }
-		public void Start() { Debug.Log("[Fyber] started for app " + appId + (userId == null ? "" : ", user " + userId)); }
+		public void Start() { Debug.Log("[Fyber] started for app " + appId); }
 	}
 
 	public class VirtualCurrencyRequester

@@ -18,8 +18,7 @@ namespace GameServerStandIn
 		class User
 		{
 			public int id, exp, money, diamonds;
-			public double pay_sum;
-			public string name, facebook_id, state, sys_info;
+			public string name, facebook_id, state;
 			public List<string> devices = new List<string>();
 		}
 
@@ -64,8 +63,6 @@ namespace GameServerStandIn
 				if (int.TryParse(Get(p, "exp"), out n)) me.exp = n;
 				if (int.TryParse(Get(p, "money"), out n)) me.money = n;
 				if (int.TryParse(Get(p, "diamonds"), out n)) me.diamonds = n;
-				double sum;
-				if (double.TryParse(Get(p, "pay_sum"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out sum)) me.pay_sum = sum;
 				string answer;
 				try { answer = Act(db, me, device, action, p); }
 				catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException) { answer = "fail"; }
@@ -88,7 +85,6 @@ namespace GameServerStandIn
 				case "save_state":
 					if (Get(p, "state") == null) return "fail";
 					me.state = Get(p, "state");
-					me.sys_info = Get(p, "sys_info");
 					return "ok";
 				case "get_friends":
 					var fb = (Get(p, "friends_ids") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);

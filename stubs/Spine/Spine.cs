@@ -1,36 +1,22 @@
-// Stand-in for the Spine runtime (Spine, Spine.Unity): records the animations and skin set; with no animation data each animation lasts one frame step, so a set animation reports Complete after one frame (a looping one at every loop).
+// Stand-in for the Spine runtime (Spine, Spine.Unity): keeps the animation set on each track; with no animation data each animation lasts one frame step, so a set animation reports Complete after one frame (a looping one at every loop). Skins and poses are not modelled.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
 namespace Spine
 {
-	public class Animation
-	{
-		public string Name { get; private set; }
-		internal Animation(string name) { Name = name; }
-	}
-
 	public class TrackEntry
 	{
-		public Animation Animation { get; internal set; }
 		public bool Loop { get; internal set; }
 		internal float time;
 		internal bool done;
 	}
 
-	public class Skin
-	{
-		public string Name { get; private set; }
-		internal Skin(string name) { Name = name; }
-	}
-
 	public class Skeleton
 	{
 		internal object owner;
-		public Skin Skin { get; private set; }
-		public void SetSkin(string skinName) { Skin = new Skin(skinName); }
-		// Bones and slots are not modelled, so there is no pose to reset.
+		// Skins, bones and slots are not modelled, so there is no skin to show and no pose to reset.
+		public void SetSkin(string skinName) { }
 		public void SetToSetupPose() { }
 	}
 
@@ -44,15 +30,8 @@ namespace Spine
 
 		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
 		{
-			var e = new TrackEntry { Animation = new Animation(animationName), Loop = loop };
+			var e = new TrackEntry { Loop = loop };
 			tracks[trackIndex] = e;
-			return e;
-		}
-
-		public TrackEntry GetCurrent(int trackIndex)
-		{
-			TrackEntry e;
-			tracks.TryGetValue(trackIndex, out e);
 			return e;
 		}
 

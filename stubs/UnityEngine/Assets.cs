@@ -16,8 +16,7 @@ namespace UnityEngine
 	}
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
 	}
 	public class Material : Object
 	{
@@ -211,10 +210,10 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public bool isPlaying { get; private set; }
 		public bool mute { get; set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		// No sound is played here.
+		public void Play() { }
+		public void Stop() { }
 	}
 
 	public class CanvasGroup : Behaviour
