@@ -13,8 +13,6 @@ namespace Facebook.Unity
 	public interface IResult
 	{
 		string RawResult { get; }
-		string Error { get; }
-		bool Cancelled { get; }
 	}
 	public interface IGraphResult : IResult { }
 	public interface ILoginResult : IResult { }
@@ -23,20 +21,13 @@ namespace Facebook.Unity
 	class Result : IGraphResult, ILoginResult, IAppRequestResult
 	{
 		public string RawResult { get; set; }
-		public string Error { get; set; }
-		public bool Cancelled { get; set; }
 	}
 
 	public class AccessToken
 	{
 		public static AccessToken CurrentAccessToken { get; internal set; }
 		public string UserId { get; private set; }
-		public string TokenString { get; private set; }
-		internal AccessToken(string userId)
-		{
-			UserId = userId;
-			TokenString = "token-" + userId;
-		}
+		internal AccessToken(string userId) { UserId = userId; }
 	}
 
 	public static class FB
@@ -51,16 +42,14 @@ namespace Facebook.Unity
 			if (onInitComplete != null) onInitComplete();
 		}
 
-		public static void ActivateApp() { Debug.Log("[Facebook] app activated"); }
-
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			var user = StandIn.Setting("GAME_FB_USER", null);
 			if (user != null) AccessToken.CurrentAccessToken = new AccessToken(user);
 			Debug.Log(user == null ? "[Facebook] login cancelled" : "[Facebook] logged in as " + user);
 			callback(user == null
-				? new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" }
-				: new Result { RawResult = "{\"user_id\":\"" + user + "\",\"access_token\":\"" + AccessToken.CurrentAccessToken.TokenString + "\"}" });
+				? new Result { RawResult = "{\"cancelled\":true}" }
+				: new Result { RawResult = "{\"user_id\":\"" + user + "\"}" });
 		}
 
 		public static void LogOut()
@@ -79,7 +68,7 @@ namespace Facebook.Unity
 				: query.StartsWith("/me") ? Profile(user.UserId)
 				: null;
 			Debug.Log("[Facebook] graph " + method + " " + query + (body == null ? ": refused" : ""));
-			callback(body == null ? new Result { Error = "Graph query not answered: " + query, RawResult = "{\"error\":{\"message\":\"not answered\"}}" } : new Result { RawResult = body });
+			callback(body == null ? new Result { RawResult = "{\"error\":{\"message\":\"not answered\"}}" } : new Result { RawResult = body });
 		}
 
 		static IEnumerable<string> Friends() { return StandIn.Setting("GAME_FB_FRIENDS", "").Split(',').Select(id => id.Trim()).Where(id => id != ""); }
@@ -91,8 +80,9 @@ namespace Facebook.Unity
 
 		public static void AppRequest(string message, IEnumerable<string> to, IEnumerable<object> filters, IEnumerable<string> excludeIds, int? maxRecipients, string data, string title, FacebookDelegate<IAppRequestResult> callback)
 		{
+			// No request is sent and no one answers it, so the result lists only the ids the call named.
 			Debug.Log("[Facebook] app request: " + message);
-			callback(new Result { RawResult = "{\"request\":\"1\",\"to\":[" + string.Join(",", Friends().Select(id => "\"" + id + "\"")) + "]}" });
+			callback(new Result { RawResult = "{\"to\":[" + string.Join(",", (to ?? Enumerable.Empty<string>()).Select(id => "\"" + id + "\"")) + "]}" });
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
