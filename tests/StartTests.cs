@@ -1,6 +1,7 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using GameServerStandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,17 +9,14 @@ using Xunit;
 
 public class StartTests
 {
-	[Fact]
-	public void ConfigurationAndGameStateLoadThroughTheGamesOwnCode()
+	// A new farm given 7 coins after its start; answers its folder, and the coins it has now.
+	static string FarmGivenCoins(out int coins)
 	{
-		GameConfiguration.LoadConfigurationFromServer(new JSONObject(File.ReadAllText(Path.Combine(StandIn.DataPath, "configuration.json"))));
-		Assert.True(GameConfiguration.buildings.dict.Count > 0);
-
-		var state = new GameState();
-		state.itemsHolder = new StateHolder<UserItem>(GameConfiguration.startInventoryConfiguration.list.Select(i => new UserItem(i.item_id, i.item_count)).ToList());
-		var loaded = DataSaver.DeserializeData<GameState>(DataSaver.SerializeData(state));
-		var coins = GameConfiguration.startInventoryConfiguration.list.First(i => i.item_id == 2).item_count;
-		Assert.Equal(coins, loaded.itemsHolder.dict[2].item_count);
+		var folder = GameRun.NewFolder();
+		GameRun.Start(folder);
+		GameState.Instance.AddItems(new List<UserItem> { new UserItem(2, 7) }, "test");
+		coins = GameState.Instance.getItemCount(2);
+		return folder;
 	}
 
 	[Fact]
@@ -36,30 +34,37 @@ public class StartTests
 	[Fact]
 	public void TheFarmIsSavedOnPauseAndLoadedAgain()
 	{
-		var folder = GameRun.NewFolder();
-		GameRun.Start(folder);
-		var coins = GameState.Instance.getItemCount(2);
-		GameState.Instance.AddItems(new System.Collections.Generic.List<UserItem> { new UserItem(2, 7) }, "test");
+		var folder = FarmGivenCoins(out var coins);
 		PlayerLoop.Broadcast("OnApplicationPause");
 		Assert.True(GameRun.Logged("_SAVE_ Saved on quit"));
 
 		GameRun.Start(folder);
 		Assert.True(GameRun.Logged("LOCAL SAVE"));
-		Assert.Equal(coins + 7, GameState.Instance.getItemCount(2));
+		Assert.Equal(coins, GameState.Instance.getItemCount(2));
+	}
+
+	// Moves the game's last save the given seconds back, so that its autosave clock moves on without waiting.
+	static void LastSaveAgo(int seconds)
+	{
+		typeof(GameManager).GetField("lastSaveTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameManager.instance, Helpers.GetCurrentTime() - seconds);
 	}
 
 	[Fact]
-	public void TheFarmIsSavedEveryTwentySecondsAndOnQuit()
+	public void TheFarmIsSavedEveryTwentySeconds()
 	{
-		GameRun.Start();
-		var saves = GameRun.Log.Count(l => l.Contains("_SAVE_ Save game"));
-		var start = DateTime.UtcNow;
-		GameRun.Until(() => GameRun.Log.Count(l => l.Contains("_SAVE_ Save game")) > saves, int.MaxValue);
-		Assert.True(DateTime.UtcNow - start > TimeSpan.FromSeconds(15));
-
-		Application.Quit();
+		var folder = FarmGivenCoins(out var coins);
+		Func<int> saves = () => GameRun.Log.Count(l => l.Contains("_SAVE_ Save game"));
+		var before = saves();
+		LastSaveAgo(10);
 		GameRun.Frames(1);
-		Assert.True(GameRun.Logged("GameState saved"));
+		Assert.Equal(before, saves());
+		LastSaveAgo(20);
+		GameRun.Frames(1);
+		Assert.Equal(before + 1, saves());
+
+		// The phone drops the game without a pause: the next start has the farm of the last save.
+		GameRun.Start(folder);
+		Assert.Equal(coins, GameState.Instance.getItemCount(2));
 	}
 
 	[Fact]
@@ -96,9 +101,9 @@ public class StartTests
 	}
 
 	[Fact]
-	public void EscapeOpensTheExitWindowAndItsConfirmQuits()
+	public void EscapeOpensTheExitWindowAndItsConfirmQuitsWithASave()
 	{
-		GameRun.Start();
+		var folder = FarmGivenCoins(out var coins);
 		Input.PressKey(KeyCode.Escape);
 		GameRun.Frames(10);
 		var exit = GameManager.instance.GUI.Windows["ExitWindow"];
@@ -108,5 +113,8 @@ public class StartTests
 		GameRun.Frames(1);
 		Assert.True(PlayerLoop.Quit);
 		Assert.True(GameRun.Logged("GameState saved"));
+
+		GameRun.Start(folder);
+		Assert.Equal(coins, GameState.Instance.getItemCount(2));
 	}
 }
