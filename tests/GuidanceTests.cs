@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -53,11 +54,13 @@ public class GuidanceTests
 		CloseWindow();
 	}
 
-	// A farmer past the tutorial who took today's daily bonus.
-	static string Farmer()
+	// A farmer past the tutorial who took today's daily bonus; whileNew runs at the first start, while the tutorial runs.
+	static string Farmer(Action whileNew = null)
 	{
 		var folder = GameRun.NewFolder();
 		GameRun.Start(folder);
+		if (whileNew != null)
+			whileNew();
 		for (int i = 0; i < 20; i++)
 			Gui.CheatClick();
 		Gui.transform.Find("ServiceButtons").GetComponent<ResetScript>().skipTutorial();
@@ -142,9 +145,12 @@ public class GuidanceTests
 	}
 
 	[Fact]
-	public void AHintIsShownAndClosingItRaisesAdviceClosed()
+	public void AHintIsShownOnlyPastTheTutorialAndClosingItRaisesAdviceClosed()
 	{
-		Farmer();
+		Farmer(() => {
+			GameRun.Frames(5);
+			Assert.False(Gui.Panels["AdvicePanel"].activeSelf);
+		});
 		var closed = 0;
 		EventManager.StartListening("EventManager.AdviceClosed", () => closed++);
 		var advice = Gui.Panels["AdvicePanel"].GetComponent<AdvicePanel>();
@@ -154,14 +160,6 @@ public class GuidanceTests
 
 		Gui.HideAllPanels();
 		Assert.Equal(1, closed);
-	}
-
-	[Fact]
-	public void NoHintIsShownWhileATutorialRuns()
-	{
-		GameRun.Start();
-		GameRun.Frames(5);
-		Assert.False(Gui.Panels["AdvicePanel"].activeSelf);
 	}
 
 	// The phone's clock shows about ten in the morning, when reminders may fall.
@@ -179,30 +177,32 @@ public class GuidanceTests
 		}
 	}
 
-	[Fact]
-	public void OnPauseTheRemindersAreScheduledAnewFromTheTimersAndTheReturnDays()
+	// The reminders of the last pause.
+	static List<string> Reminders()
 	{
-		Morning(() => {
-			GameRun.Start();
-			GameState.Instance.GetBuildingsBySubType(400)[0].finish_time = Helpers.GetCurrentTime() + 7200;
-			PlayerLoop.Broadcast("OnApplicationPause");
-		});
-		var reminders = GameRun.Log.SkipWhile(l => !l.Contains("[Notifications] cancelled all")).Where(l => l.Contains("[Notifications] scheduled")).ToList();
-		Assert.Contains("Farm - Your building is finished!", reminders[0]);
-		Assert.Equal(6, reminders.Count);
-		Assert.Contains("Your crops miss you", reminders[1]);
+		var cancelled = GameRun.Log.FindLastIndex(l => l.Contains("[Notifications] cancelled all"));
+		return GameRun.Log.Skip(cancelled).Where(l => l.Contains("[Notifications] scheduled")).ToList();
 	}
 
 	[Fact]
-	public void ATimerEndingInLessThanTenMinutesGetsNoReminder()
+	public void OnPauseTheRemindersAreScheduledAnewFromTheTimersOfTenMinutesOrMoreAndTheReturnDays()
 	{
+		List<string> soon = null, later = null;
 		Morning(() => {
 			GameRun.Start();
-			GameState.Instance.GetBuildingsBySubType(400)[0].finish_time = Helpers.GetCurrentTime() + 300;
+			var site = GameState.Instance.GetBuildingsBySubType(400)[0];
+			site.finish_time = Helpers.GetCurrentTime() + 300;
 			PlayerLoop.Broadcast("OnApplicationPause");
+			soon = Reminders();
+			site.finish_time = Helpers.GetCurrentTime() + 7200;
+			PlayerLoop.Broadcast("OnApplicationPause");
+			later = Reminders();
 		});
-		Assert.False(GameRun.Logged("Your building is finished!"));
-		Assert.True(GameRun.Logged("Your crops miss you"));
+		Assert.DoesNotContain(soon, l => l.Contains("Your building is finished!"));
+		Assert.Contains(soon, l => l.Contains("Your crops miss you"));
+		Assert.Contains("Farm - Your building is finished!", later[0]);
+		Assert.Equal(6, later.Count);
+		Assert.Contains("Your crops miss you", later[1]);
 	}
 
 	[Fact]

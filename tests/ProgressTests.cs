@@ -47,18 +47,7 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void ExpUpToTheNextLevelOpensLevelUpAndGrantsItsRewards()
-	{
-		Farm(1);
-		var coins = State.getItemCount(2);
-		Services.Plus1Level();
-		GameRun.Until(() => Shown("LevelUpWindow"));
-		Assert.Equal("2", GameObject.Find("Level").GetComponent<Text>().text);
-		Assert.Equal(coins + 20, State.getItemCount(2));
-	}
-
-	[Fact]
-	public void ExpShortOfTheNextLevelOnlyFillsTheBar()
+	public void ExpShortOfTheNextLevelOnlyFillsTheBarAndUpToItOpensLevelUpAndGrantsItsRewards()
 	{
 		Farm(1);
 		var exp = new List<ItemWithCount> { new ItemWithCount { item_id = 1, item_count = 10 } };
@@ -67,6 +56,12 @@ public class ProgressTests
 		GameRun.Frames(90);
 		Assert.Equal(50, GUI.normalMode.transform.Find("ExpProgress").GetComponent<ProgressBar.ProgressBarBehaviour>().Value);
 		Assert.False(Shown("LevelUpWindow"));
+
+		var coins = State.getItemCount(2);
+		Services.Plus1Level();
+		GameRun.Until(() => Shown("LevelUpWindow"));
+		Assert.Equal("2", GameObject.Find("Level").GetComponent<Text>().text);
+		Assert.Equal(coins + 20, State.getItemCount(2));
 	}
 
 	[Fact]
@@ -178,50 +173,45 @@ public class ProgressTests
 			Assert.True(Opened<TeaserWindow>("TeaserWindow").transform.Find(locked.Value).gameObject.activeSelf);
 			teaser.GetComponent<Window>().closeWindow(true);
 		}
-		State.itemsHolder.dict[1].item_count = GameConfiguration.levels.dict[6].exp;
-		Tap(57);
-		Opened<TeaserDungeonWindow>("TeaserDungeon");
-	}
-
-	[Fact]
-	public void BelowLevelSixTheElevatorShowsNoTeaser()
-	{
-		Farm(5);
+		// The elevator's teaser comes only from level 6.
+		State.itemsHolder.dict[1].item_count = GameConfiguration.levels.dict[5].exp;
 		Tap(57);
 		GameRun.Frames(10);
 		Assert.False(Shown("TeaserDungeon"));
+		State.itemsHolder.dict[1].item_count = GameConfiguration.levels.dict[6].exp;
+		Tap(57);
+		Assert.Equal("Available at level 8", Opened<TeaserDungeonWindow>("TeaserDungeon").transform.Find("RestrictionText").GetComponent<Text>().text);
 	}
 
-	// Takes the flying chest and gains a level, after which the game checks for the rate-me prompt.
-	static void TakeTheChestAndLevelUp()
+	// Gains a level, after which the game checks for the rate-me prompt.
+	static void LevelUp()
 	{
+		Services.Plus1Level();
+		Opened<Window>("LevelUpWindow").closeWindow();
+		GameRun.Frames(150);
+	}
+
+	[Fact]
+	public void AfterATakenChestRateMeShowsAgainADayAfterNotNowUntilNever()
+	{
+		Farm(7, state => state.RateMeCanceledTimes = 2);
 		GUI.FlyingChest.GetComponent<FlyingChest>().ProcessTouch();
 		Opened<Window>("BubbleChest").transform.Find("GreenButton").GetComponent<Button>().onClick.Invoke();
-		Services.Plus1Level();
-		Opened<Window>("LevelUpWindow").closeWindow();
-		GameRun.Frames(150);
-	}
-
-	[Fact]
-	public void AfterATakenChestRateMeShowsUntilNever()
-	{
-		Farm(7, state => state.RateMeCanceledTimes = 3);
-		TakeTheChestAndLevelUp();
+		LevelUp();
 		var rateMe = Opened<RateMeWindow>("RateMe");
-		Assert.Equal("Never", rateMe.transform.Find("Bubble/GreenNo/Text").GetComponent<Text>().text);
+		var no = rateMe.transform.Find("Bubble/GreenNo/Text").GetComponent<Text>();
+		Assert.NotEqual("Never", no.text);
 		rateMe.RateMeNever();
-		Services.Plus1Level();
-		Opened<Window>("LevelUpWindow").closeWindow();
-		GameRun.Frames(150);
+		LevelUp();
 		Assert.False(Shown("RateMe"));
-	}
 
-	[Fact]
-	public void RateMeWaitsADayAfterNotNow()
-	{
-		Farm(7, state => state.RateMeLastTime = Helpers.GetCurrentTime());
-		TakeTheChestAndLevelUp();
-		Assert.True(State.heroChests.list.Any(chest => chest.is_taken));
+		// A day after "not now" it asks again, and after the third cancel "no" means never.
+		State.RateMeLastTime -= 86400;
+		LevelUp();
+		rateMe = Opened<RateMeWindow>("RateMe");
+		Assert.Equal("Never", no.text);
+		rateMe.RateMeNever();
+		LevelUp();
 		Assert.False(Shown("RateMe"));
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -41,37 +42,35 @@ public class RewardTests
 	}
 
 	[Fact]
-	public void TheBankShowsThePacksAndThePaidPurchaseIsRefusedByTheReceiptCheck()
+	public void TheBankShowsThePacksAndAnUnpaidOrAPaidPurchaseGrantsNothing()
 	{
 		GameRun.Start();
+		Func<Transform> slot = () => GUI.Windows["Bank"].transform.Find("Content1/Slot1");
+		GUI.ShowBankWithGold();
+		Assert.Equal("200", slot().Find("TextProduct/TextCount").GetComponent<Text>().text);
 		GUI.ShowBankWithCrystals();
-		var slot = GUI.Windows["Bank"].transform.Find("Content1/Slot1");
-		Assert.Equal("10", slot.Find("TextProduct/TextCount").GetComponent<Text>().text);
+		Assert.Equal("10", slot().Find("TextProduct/TextCount").GetComponent<Text>().text);
 		var crystals = GS.getItemCount(3);
+		slot().GetComponent<Button>().onClick.Invoke();
+		Assert.False(GameRun.Logged("receipt"));
+		Assert.Equal(crystals, GS.getItemCount(3));
+
+		// Paid, the purchase meets the game's receipt check, which has no store key and refuses it.
 		StandInStore.Paid = true;
-		try { slot.GetComponent<Button>().onClick.Invoke(); }
+		try { slot().GetComponent<Button>().onClick.Invoke(); }
 		finally { StandInStore.Paid = false; }
 		Assert.True(GameRun.Logged("Invalid receipt, not unlocking content"));
 		Assert.Equal(crystals, GS.getItemCount(3));
 	}
 
 	[Fact]
-	public void AnUnpaidPurchaseGrantsNothing()
-	{
-		GameRun.Start();
-		GUI.ShowBankWithGold();
-		var slot = GUI.Windows["Bank"].transform.Find("Content1/Slot1");
-		Assert.Equal("200", slot.Find("TextProduct/TextCount").GetComponent<Text>().text);
-		var coins = GS.getItemCount(2);
-		slot.GetComponent<Button>().onClick.Invoke();
-		Assert.False(GameRun.Logged("receipt"));
-		Assert.Equal(coins, GS.getItemCount(2));
-	}
-
-	[Fact]
 	public void AnOfferWithinItsRestrictionsShowsTheBadgeWithItsCountdown()
 	{
 		GameRun.Start();
+		GUI.CheckActions();
+		Assert.Empty(GS.actionsHolder.list);
+		Assert.False(GUI.normalMode.transform.Find("Actions/Cascade").gameObject.activeSelf);
+
 		Give(1, 60);
 		GUI.CheckActions();
 		Assert.Equal(13, GS.actionsHolder.list.Single().action_id);
@@ -82,47 +81,29 @@ public class RewardTests
 	}
 
 	[Fact]
-	public void BelowTheOffersLevelNoOfferStarts()
-	{
-		GameRun.Start();
-		GUI.CheckActions();
-		Assert.Empty(GS.actionsHolder.list);
-		Assert.False(GUI.normalMode.transform.Find("Actions/Cascade").gameObject.activeSelf);
-	}
-
-	[Fact]
-	public void TheAdChestFliesAndTheWatchedVideosRewardIsTaken()
+	public void TheAdChestFliesAndTheWatchedVideosRewardIsTakenUpToTheDailyCount()
 	{
 		GameRun.Start();
 		Give(1, 1320);
 		AdsChest.CheckConditions();
 		var chest = GUI.AdsChest.GetComponent<AdsChest>();
-		Assert.True(chest.IsFlying);
-		chest.ProcessTouch();
-		Assert.True(Shown("VideoAD", "StatePlay"));
-		var before = GameConfiguration.adsRewards.list.Select(r => GS.getItemCount(r.item_id)).ToList();
 		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
-		ads.Play();
-		Assert.True(Shown("VideoAD", "StatePrize"));
-		ads.TakeReward();
-		var shown = ads.transform.Find("StatePrize/FlyingIcon/Text").GetComponent<Text>().text;
-		Assert.Contains(GameConfiguration.adsRewards.list.Where((r, i) => GS.getItemCount(r.item_id) == before[i] + r.item_count), r => shown == "+" + r.item_count);
-	}
-
-	[Fact]
-	public void AfterTheDailyCountOfVideosNoMoreArePlayed()
-	{
-		GameRun.Start();
-		Give(1, 1320);
-		GS.AdsDailyCount = GameConfiguration.adsConditions.list[0].daily_count - 1;
-		AdsChest.CheckConditions();
-		GUI.AdsChest.GetComponent<AdsChest>().ProcessTouch();
-		var ads = GUI.Windows["VideoAD"].GetComponent<AdsWindow>();
-		ads.Play();
-		ads.TakeReward();
-		Assert.True(Shown("VideoAD", "StateNoVideos"));
-		ads.closeWindow(true);
-		Assert.False(GUI.AdsChest.GetComponent<AdsChest>().IsFlying);
+		var daily = GameConfiguration.adsConditions.list[0].daily_count;
+		for (int video = 1; video <= daily; video++)
+		{
+			Assert.True(chest.IsFlying);
+			chest.ProcessTouch();
+			Assert.True(Shown("VideoAD", "StatePlay"));
+			var before = GameConfiguration.adsRewards.list.Select(r => GS.getItemCount(r.item_id)).ToList();
+			ads.Play();
+			Assert.True(Shown("VideoAD", "StatePrize"));
+			ads.TakeReward();
+			var shown = ads.transform.Find("StatePrize/FlyingIcon/Text").GetComponent<Text>().text;
+			Assert.Contains(GameConfiguration.adsRewards.list.Where((r, i) => GS.getItemCount(r.item_id) == before[i] + r.item_count), r => shown == "+" + r.item_count);
+			Assert.Equal(video == daily, Shown("VideoAD", "StateNoVideos"));
+			ads.closeWindow(true);
+		}
+		Assert.False(chest.IsFlying);
 	}
 
 	[Fact]
@@ -228,30 +209,26 @@ public class RewardTests
 		Assert.Empty(GS.mineRewardHolder.list);
 	}
 
-	static void TakeDailyBonus(int day)
+	// Takes the open daily bonus; answers the coins it gave.
+	static int TakeDailyBonus()
 	{
-		Assert.True(GUI.Windows["DailyBonusWindow"].activeSelf);
 		var coins = GS.getItemCount(2);
 		GUI.Windows["DailyBonusWindow"].GetComponent<DailyBonusWindow>().TakeDailyBonus();
-		Assert.Equal(coins + GameConfiguration.GetDailyReward(day).item_count, GS.getItemCount(2));
+		return GS.getItemCount(2) - coins;
 	}
 
 	[Fact]
-	public void TheDailyBonusOpensAtTheDaysFirstStartAndTheNextDayGivesTheNextReward()
+	public void TheDailyBonusOpensOnceAtTheDaysFirstStartAndTheNextDayGivesTheNextReward()
 	{
 		var folder = TutorialDone();
-		TakeDailyBonus(1);
-		GS.NextDailyBonusAt = Helpers.GetCurrentTime() - 60;
-		Restart(folder);
-		TakeDailyBonus(2);
-	}
-
-	[Fact]
-	public void TheBonusTakenTodayIsNotOfferedAgain()
-	{
-		var folder = TutorialDone();
-		TakeDailyBonus(1);
+		Assert.True(GUI.Windows["DailyBonusWindow"].activeSelf);
+		Assert.Equal(GameConfiguration.GetDailyReward(1).item_count, TakeDailyBonus());
 		Restart(folder);
 		Assert.False(GUI.Windows["DailyBonusWindow"].activeSelf);
+
+		GS.NextDailyBonusAt = Helpers.GetCurrentTime() - 60;
+		Restart(folder);
+		Assert.True(GUI.Windows["DailyBonusWindow"].activeSelf);
+		Assert.Equal(GameConfiguration.GetDailyReward(2).item_count, TakeDailyBonus());
 	}
 }
