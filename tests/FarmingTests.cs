@@ -230,6 +230,11 @@ public class FarmingTests
 		var road = new Vector2(10, 1);
 		Tap(road);
 		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == road);
+		GameRun.Frames(30);
+		var stop = girl.transform.localPosition;
+		GameRun.Frames(5);
+		Assert.Equal(stop, girl.transform.localPosition);
+		Assert.Equal(road, (Vector2)Helpers.WorldToIso(girl.transform.position));
 	}
 
 	[Fact]

@@ -46,7 +46,8 @@ public class ShopTests
 		return GameManager.instance.location.extensions.Select(e => e.GetComponent<Extension>()).First(e => e.transform.Find("Available").gameObject.activeSelf);
 	}
 
-	static void Finalize()
+	// Taps the action of the open FinalizeWindow: finalize, buy land or upgrade.
+	static void ConfirmFinalizeWindow()
 	{
 		Gui.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().DoAction();
 	}
@@ -112,7 +113,7 @@ public class ShopTests
 		var bricks = State.getItemCount(1050);
 		var site = Placed(20);
 		site.ProcessTouch();
-		Finalize();
+		ConfirmFinalizeWindow();
 		Assert.True(site.userBuilding.Finalized);
 		Assert.Equal(bricks - 1, State.getItemCount(1050));
 	}
@@ -124,7 +125,7 @@ public class ShopTests
 		Take(1050, State.getItemCount(1050));
 		var site = Placed(20);
 		site.ProcessTouch();
-		Finalize();
+		ConfirmFinalizeWindow();
 		Assert.False(site.userBuilding.Finalized);
 		Assert.True(Gui.IsWindowVisible("BuyWindow"));
 	}
@@ -137,7 +138,7 @@ public class ShopTests
 		var coins = State.getItemCount(2);
 		var plot = BuyablePlot();
 		plot.OnClick();
-		Finalize();
+		ConfirmFinalizeWindow();
 		Assert.Equal(coins - 100, State.getItemCount(2));
 		Assert.True(plot.userExtension.isBuilding);
 
@@ -201,7 +202,7 @@ public class ShopTests
 
 		State.AddItems(new List<UserItem> { new UserItem(1053, 1), new UserItem(1054, 1), new UserItem(1055, 1) }, "test");
 		window.Find("GreenButtonBig").GetComponent<Button>().onClick.Invoke();
-		Finalize();
+		ConfirmFinalizeWindow();
 		Assert.Equal(2, storehouse.userBuilding.configuration.level);
 		Assert.Equal(0, State.getItemCount(1053));
 	}
@@ -215,8 +216,8 @@ public class ShopTests
 		tree.userTree.finishTime = Helpers.GetCurrentTime() - 1;
 		var apples = State.getItemCount(150);
 		tree.ProcessTouch();
-		Finalize();
-		Finalize();
+		ConfirmFinalizeWindow();
+		ConfirmFinalizeWindow();
 		Assert.Equal(apples, State.getItemCount(150));
 		Assert.Equal(2, State.GetBuildingsByType(6)[0].configuration.level);
 	}
