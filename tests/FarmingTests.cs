@@ -294,6 +294,11 @@ public class FarmingTests
 		var free = new Vector2(42, 2);
 		Tap(free);
 		GameRun.Until(() => (Vector2)Helpers.WorldToIso(girl.transform.position) == free);
+		GameRun.Frames(30);
+		var stop = girl.transform.localPosition;
+		GameRun.Frames(5);
+		Assert.Equal(stop, girl.transform.localPosition);
+		Assert.Equal(free, (Vector2)Helpers.WorldToIso(girl.transform.position));
 	}
 
 	[Fact]
