@@ -116,7 +116,7 @@ public class FarmingTests
 	}
 
 	[Fact]
-	public void TheAxeClearsDebrisFromTheMapAndTheState()
+	public void TheAxeClearsDebrisFromTheMapAndTheStateAndItsRewardsAreReportedToGameAnalytics()
 	{
 		GameRun.Start();
 		var trash = Placed<TrashBuilding>(60);
@@ -130,15 +130,6 @@ public class FarmingTests
 		Assert.True(trash == null);
 		Assert.DoesNotContain(userBuilding, GS.buildingsHolder.list);
 		Assert.True(GameManager.instance.location.cellIsFree(userBuilding.coords_x, userBuilding.coords_y, LocationController.CELL_TYPE_BUILDING));
-	}
-
-	[Fact]
-	public void TheCoinsAndExpOfClearedDebrisAreReportedToGameAnalytics()
-	{
-		GameRun.Start();
-		var trash = Placed<TrashBuilding>(60);
-		trash.ProcessTouch();
-		Drag("axe", trash);
 		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 10 Coins, Trash 0"));
 		Assert.True(GameRun.Logged("[GameAnalytics] resource Source: 3 Exp, Trash 0"));
 	}

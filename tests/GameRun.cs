@@ -62,10 +62,12 @@ public static class GameRun
 		}
 	}
 
+	public static Vector3 Centre { get { return new Vector3(Screen.width / 2f, Screen.height / 2f); } }
+
 	// In the middle half of the screen, clear of the bottom bar's strip.
 	public static bool InMiddle(Vector3 world)
 	{
-		var away = Camera.main.WorldToScreenPoint(world) - new Vector3(Screen.width / 2f, Screen.height / 2f);
+		var away = Camera.main.WorldToScreenPoint(world) - Centre;
 		return Math.Abs(away.x) < Screen.width / 4f && Math.Abs(away.y) < Screen.height / 4f;
 	}
 
@@ -73,14 +75,13 @@ public static class GameRun
 	// map's edge lets it come; each stroke is longer than a tap.
 	public static void Show(Transform on, Vector3 local = default(Vector3))
 	{
-		var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
 		for (int i = 0; i < 10; i++)
 		{
-			var away = Camera.main.WorldToScreenPoint(on.TransformPoint(local)) - centre;
+			var away = Camera.main.WorldToScreenPoint(on.TransformPoint(local)) - Centre;
 			if (away.magnitude < 40)
 				return;
 			var stroke = new Vector3(Mathf.Clamp(away.x, -Screen.width / 3f, Screen.width / 3f), Mathf.Clamp(away.y, -Screen.height / 3f, Screen.height / 3f));
-			Finger(centre + stroke / 2, centre - stroke / 2, centre - stroke / 2);
+			Finger(Centre + stroke / 2, Centre - stroke / 2, Centre - stroke / 2);
 		}
 	}
 

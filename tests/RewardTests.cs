@@ -208,7 +208,7 @@ public class RewardTests
 	{
 		GameRun.Frames(1);
 		var pick = GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponentsInChildren<Draggable>().Single(item => item.itemConfiguration == GameConfiguration.GetItem(ItemConfiguration.ITEM_MINE_PICK));
-		var mine = new PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+		var mine = new PointerEventData { position = GameRun.Centre };
 		pick.OnBeginDrag(mine);
 		pick.OnDrag(mine);
 		pick.OnEndDrag(mine);

@@ -39,9 +39,8 @@ public class StartTests
 	{
 		GameRun.Start();
 		var map = GameManager.instance.background.transform.position;
-		var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
-		var cell = Helpers.WorldToIso(Camera.main.ScreenToWorldPoint(centre));
-		GameRun.Finger(centre, centre);
+		var cell = Helpers.WorldToIso(Camera.main.ScreenToWorldPoint(GameRun.Centre));
+		GameRun.Finger(GameRun.Centre, GameRun.Centre);
 		GameRun.Until(() => Helpers.WorldToIso(GameManager.instance.background.girl.transform.position) == cell);
 		Assert.Equal(map, GameManager.instance.background.transform.position);
 		Assert.False(GameRun.Logged("Exception"));
