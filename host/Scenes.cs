@@ -115,10 +115,12 @@ public static class Scenes
 		Child(gui, "ServiceButtons", typeof(ResetScript));
 		main.FlyingChest = BuildingObject("FlyingChest", typeof(FlyingChest), gui);
 		main.AdsChest = BuildingObject("AdsChest", typeof(AdsChest), gui);
-		// At rest the chests wait outside the view, even zoomed out, out of the map's way.
-		main.FlyingChest.transform.localPosition = main.AdsChest.transform.localPosition = new Vector3(-25, 0);
-		Waypoints(main.FlyingChest.GetComponent<FlyingChest>().Waypoints, gui);
-		Waypoints(main.AdsChest.GetComponent<AdsChest>().Waypoints, gui);
+		// At rest the chests wait outside the view, even zoomed out, out of the map's way; each flies a path of its
+		// own, the ad chest's below the flying chest's, so that the two never cover each other.
+		main.FlyingChest.transform.localPosition = new Vector3(-25, 0);
+		main.AdsChest.transform.localPosition = new Vector3(-25, -2);
+		Waypoints(main.FlyingChest.GetComponent<FlyingChest>().Waypoints, gui, Vector3.zero);
+		Waypoints(main.AdsChest.GetComponent<AdsChest>().Waypoints, gui, new Vector3(0, -2));
 		Child(main.normalMode, "BottomGUI", typeof(BottomButtons));
 		main.normalMode.transform.Find("ExpProgress/Image/Lable_Level").GetComponent<Text>().text = "1";
 		// The exp bar calls MainGUI back when it has filled up.
@@ -267,13 +269,13 @@ public static class Scenes
 		return go;
 	}
 
-	// The points a flying chest travels through.
-	static void Waypoints(List<GameObject> waypoints, GameObject parent)
+	// The points a flying chest travels through, from the first one on.
+	static void Waypoints(List<GameObject> waypoints, GameObject parent, Vector3 first)
 	{
 		for (int i = 0; i < 3; i++)
 		{
 			var point = Child(parent, "Waypoint" + i);
-			point.transform.localPosition = new Vector3(i * 2, i, 0);
+			point.transform.localPosition = first + new Vector3(i * 2, i, 0);
 			waypoints.Add(point);
 		}
 	}

@@ -140,6 +140,20 @@ public class RewardTests
 	}
 
 	[Fact]
+	public void AtLevelTwelveTheAdChestAndTheDailyChestFlyApartAndEachTapOpensItsOwnWindow()
+	{
+		TutorialDone(1320);
+		Close("DailyBonusWindow");
+		Assert.True(GUI.AdsChest.GetComponent<AdsChest>().IsFlying && GUI.FlyingChest.activeSelf);
+		TapChest(GUI.AdsChest);
+		Assert.True(GUI.IsWindowVisible("VideoAD"));
+		Assert.False(GUI.Windows["BubbleChest"].activeSelf);
+		GUI.Windows["VideoAD"].GetComponent<Window>().closeWindow(true);
+		TapChest(GUI.FlyingChest);
+		Assert.True(GUI.IsWindowVisible("BubbleChest"));
+	}
+
+	[Fact]
 	public void BelowLevelSevenTheChestShowsItsTeaser()
 	{
 		TutorialDone(60);
