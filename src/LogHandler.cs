@@ -44,7 +44,7 @@ public class LogHandler : MonoBehaviour
 	
 	private void HandleError(string errorString)
 	{
-		// Default dialog action quits the app; only the host-resolve and update cases replace it.
+		// Default dialog action quits the app; only the retry and update cases replace it.
 		Action action = Application.Quit;
 		var message = new List<string>();
 		message.Add(LanguageManager.Instance.GetTextValue("error_oops"));
@@ -96,12 +96,14 @@ public class LogHandler : MonoBehaviour
 			{
 				message.Add(LanguageManager.Instance.GetTextValue("unavailable"));
 				message.Add(LanguageManager.Instance.GetTextValue("retry"));
+				message.Add("false");
+				action = () => { GameManager.instance.GetComponent<ServerActions>().ResendLastOne(); };
 			} else
 			{
 				message.Add(LanguageManager.Instance.GetTextValue("error_crushed"));
 				message.Add(LanguageManager.Instance.GetTextValue("ok"));
 			}
-			// Outside the preloader, a response timeout offers retry but keeps the quit action.
+			// Outside the preloader, a response timeout offers retry as a host-resolve failure does.
 			GameManager.instance.GUI.showWindow("ErrorWindow", message, action);
 		}
 	}

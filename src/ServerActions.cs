@@ -31,7 +31,7 @@ public class ServerActions : MonoBehaviour{
         }
     }
     
-    public const string SERVER_NAME = "http://game-server.example/mobile/";
+    public const string SERVER_NAME = "https://game-server.example/mobile/";
     public const string SERVER_FAIL_MESSAGE = "fail";
     public const int RESPONSE_TIMEOUT = 10;
 
@@ -284,7 +284,7 @@ public class ServerActions : MonoBehaviour{
         }
         else
         {
-            parameters.AddRange(getDafaultParams());
+            parameters = getDafaultParams(new List<KeyValuePair<string, string>>(parameters));
         }
 
         parameters.Add(new KeyValuePair<string, string>("action", actionName));
@@ -292,7 +292,7 @@ public class ServerActions : MonoBehaviour{
         foreach (var parameter in parameters)
         {
             getterString += getterString == SERVER_NAME ? "?" : "&";
-            getterString += string.Format("{0}={1}", parameter.Key, parameter.Value);
+            getterString += string.Format("{0}={1}", parameter.Key, Uri.EscapeDataString(parameter.Value ?? ""));
         }
 
         if (sendTime == 0)
@@ -321,7 +321,11 @@ public class ServerActions : MonoBehaviour{
             }
             if (www.error == "Cannot connect to destination host")
             {
-                this.StartCoroutine(SendRequest(actionName, parameters, callback));
+                SendRequest(lastRequest, isResended);
+            }
+            else
+            {
+                throw new Exception(www.error);
             }
         }
         else
@@ -353,7 +357,7 @@ public class ServerActions : MonoBehaviour{
         }
         else
         {
-            parameters.AddRange(getDafaultParams());
+            parameters = getDafaultParams(new List<KeyValuePair<string, string>>(parameters));
         }
         WWWForm form = new WWWForm();
 
@@ -391,7 +395,11 @@ public class ServerActions : MonoBehaviour{
             {
                 
 
-                this.StartCoroutine(SendPostRequest(actionName, parameters, callback));
+                SendRequest(lastRequest, isResended);
+            }
+            else
+            {
+                throw new Exception(www.error);
             }
         }
         else

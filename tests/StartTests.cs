@@ -133,6 +133,54 @@ public class StartTests
 		GameRun.Frames(3);
 		Assert.Contains("\"state\":\"", File.ReadAllText(Path.Combine(StandIn.ServerPath, "server.json")));
 		GameRun.Until(() => !errorWindow.activeSelf);
+
+		// A server that can't be connected to for longer than the response timeout offers the same retry.
+		Func<int> uploads = () => GameRun.Log.Count(line => line.Contains("_SAVE_ Uploaded"));
+		var saved = uploads();
+		GameManager.instance.ServerActions.sendTime -= ServerActions.RESPONSE_TIMEOUT + 1;
+		GameServer.Error = "Cannot connect to destination host";
+		try
+		{
+			PlayerLoop.Broadcast("OnApplicationPause");
+			GameRun.Until(() => errorWindow.activeSelf && !errorWindow.GetComponent<ErrorWindow>().IsOpening);
+		}
+		finally { GameServer.Error = null; }
+		Assert.True(GameRun.Logged("Response timeout"));
+
+		errorWindow.transform.Find("GreenButton").GetComponent<Button>().onClick.Invoke();
+		GameRun.Until(() => !errorWindow.activeSelf);
+		Assert.False(PlayerLoop.Quit);
+		Assert.Equal(saved + 1, uploads());
+	}
+
+	// A network error that no branch names is shown, for a friends refresh (GET) as for the save's upload (POST).
+	[Fact]
+	public void AnUnnamedNetworkErrorIsShown()
+	{
+		GameRun.Start();
+		// The start's own requests are answered first.
+		GameRun.Frames(5);
+		Func<int> shown = () => GameRun.Log.Count(line => line.StartsWith("Exception") && line.Contains("Unknown Error"));
+		GameServer.Error = "Unknown Error";
+		try
+		{
+			GameManager.instance.lastFriendsTime -= GameManager.FRIENDS_UPDATE_TIME;
+			GameRun.Frames(3);
+			Assert.Equal(1, shown());
+			PlayerLoop.Broadcast("OnApplicationPause");
+			GameRun.Frames(3);
+			Assert.Equal(2, shown());
+		}
+		finally { GameServer.Error = null; }
+		Assert.True(GameManager.instance.GUI.Windows["ErrorWindow"].activeSelf);
+	}
+
+	// A save long enough that gzip hands it back in several reads comes back whole.
+	[Fact]
+	public void ALongSaveComesBackWhole()
+	{
+		var text = string.Join(",", Enumerable.Range(0, 20000).Select(i => (i * 7919 % 100003).ToString()));
+		Assert.Equal(text, StringCompressor.DecompressString(StringCompressor.CompressString(text)));
 	}
 
 	[Fact]

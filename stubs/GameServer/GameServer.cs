@@ -14,6 +14,8 @@ namespace GameServerStandIn
 		public static bool Failing;
 		// While true the server can't be reached (the phone is offline).
 		public static bool Offline;
+		// While set, every request fails with this network error.
+		public static string Error;
 
 		class User
 		{

@@ -53,6 +53,7 @@ namespace UnityEngine.Networking
 			var texture = downloadHandler as DownloadHandlerTexture;
 			if (texture != null) texture.texture = new Texture2D(1, 1);
 			else if (GameServer.Offline) error = "Cannot resolve destination host";
+			else if (GameServer.Error != null) error = GameServer.Error;
 			else
 			{
 				try { downloadHandler.text = GameServer.Handle(url, form); }
