@@ -48,8 +48,11 @@ public class FriendsWindow : Window {
 			// The linked flag is cleared up front so a failed link never leaves it set; saving is
 			// paused until the server decides which save to keep.
 			GameState.Instance.FacebookIdIsSet = false;
-			this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(false);
-			this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(true);
+			// The link card is drawn on the friends tab only; an invite from another tab has none.
+			if ( this._currentFBTab != null ) {
+				this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(false);
+				this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(true);
+			}
 			GameManager.instance.ServerActions.sendSavePaused = true;
 			if ( FB.IsLoggedIn == false ) {
 				var perms = new List<string>( ) {
@@ -60,14 +63,17 @@ public class FriendsWindow : Window {
 
 				FB.LogInWithReadPermissions( perms, result => {
 					// Friends are reloaded after login whether it succeeded or not; on failure the
-					// link button comes back and the spinner hides.
+					// link button comes back, the spinner hides and saving resumes.
 					GameManager.instance.GetFriends( ( ) => {
 						if ( FB.IsLoggedIn == true ) {
 							this.SetFacebookId( );
 
 						} else {
-							this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
-							this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+							if ( this._currentFBTab != null ) {
+								this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
+								this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+							}
+							GameManager.instance.ServerActions.sendSavePaused = false;
 						}
 					}, true );
 				} );
@@ -85,8 +91,10 @@ public class FriendsWindow : Window {
 		// the player picks a save before the reward is given.
 		GameManager.instance.ServerActions.SetFacebookId( AccessToken.CurrentAccessToken.UserId, downloadHandler => {
 			if ( downloadHandler.text != "ok" ) {
-				this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
-				this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+				if ( this._currentFBTab != null ) {
+					this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
+					this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+				}
 				JSONObject result = new JSONObject( downloadHandler.text, -2, false, false );
 				GameManager.instance.GUI.showWindow( "SavingsWindow", result, ( ) => {
 					GameManager.instance.ServerActions.sendSavePaused = false;
@@ -115,8 +123,10 @@ public class FriendsWindow : Window {
 				// On "ok" the current device save is kept; only then is the link marked set and
 				// saving resumed.
 				GameManager.instance.ServerActions.PickSave( DeviceIdentifier.DeviceId, handler => {
-					this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
-					this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+					if ( this._currentFBTab != null ) {
+						this._currentFBTab.transform.Find("GreenButtonBig").gameObject.SetActive(true);
+						this._currentFBTab.transform.Find("Spinner").gameObject.SetActive(false);
+					}
 					GameState.Instance.FacebookIdIsSet = true;
 					SaveHolder.instance.UserFBId = Convert.ToInt64( AccessToken.CurrentAccessToken.UserId );
 					GameManager.instance.ServerActions.sendSavePaused = false;
@@ -391,9 +401,9 @@ public class FriendsWindow : Window {
 			if ( GameManager.instance.facebookPictures.ContainsKey( friendObject["facebook_id"].i.ToString() ) ) {
 				friendCard.transform.Find("Avatar").GetComponent<Image>().sprite = GameManager.instance.facebookPictures[friendObject["facebook_id"].i.ToString( )];
 			} else {
-				// Add throws if this id is already waiting, so one social id on two cards in the
-				// same draw would fail here.
-				this._unfilledFacebookPictures.Add( friendObject["facebook_id"].i.ToString(), friendCard.transform.Find("Avatar").gameObject );
+				// One social id can be on two cards of the same draw (needs-help lists a friend from
+				// both lists); the later card takes the waiting place.
+				this._unfilledFacebookPictures[friendObject["facebook_id"].i.ToString()] = friendCard.transform.Find("Avatar").gameObject;
 			}
 		}
 
@@ -419,8 +429,9 @@ public class FriendsWindow : Window {
 			if ( friendObject["facebook_id"].IsNull == true || friendObject["facebook_id"].IsNull == false && GameManager.instance.userFacebookFriends.Contains( friendObject["facebook_id"].i.ToString() ) == false ) {
 				friend.transform.Find("ButtonCancel").gameObject.SetActive( true );
 
-				// The cancel button is not cleared before adding, so it keeps its earlier listener
-				// when the card is redrawn through this method.
+				// The cancel button is cleared before adding, as the card is redrawn through this
+				// method after each action.
+				friend.transform.Find("ButtonCancel").GetComponent<Button>().onClick.RemoveAllListeners();
 				friend.transform.Find("ButtonCancel").GetComponent<Button>().onClick.AddListener( ( ) => {
 					GameManager.instance.ServerActions.RemoveFriend( friendId, downloadHandler => {
 					} );
@@ -552,8 +563,9 @@ public class FriendsWindow : Window {
 
 				GameManager.instance.ServerActions.AddFriend( friendId, downloadHandler => {
 					// A reply of "1" means the add completed as a mutual friendship, so the row
-					// moves on from outgoing requests to friends.
-					if ( downloadHandler.text == "1" ) {
+					// moves on from outgoing requests to friends, unless the player has cancelled it
+					// meanwhile.
+					if ( downloadHandler.text == "1" && GameManager.instance.outRequests.Any( outRequest => outRequest["id"].i.ToString() == friendId ) ) {
 						GameManager.instance.userFriends.Add( GameManager.instance.outRequests.Where( randomFriend => randomFriend["id"].i.ToString() == friendId ).ToList( )[0] );
 						GameManager.instance.outRequests.RemoveAll( outRequest => outRequest["id"].i.ToString() == friendId );
 						GameManager.instance.inRequests.RemoveAll( inRequest => inRequest["id"].i.ToString() == friendId );

@@ -76,7 +76,7 @@ public class SettingsWindow : Window
 			// Hides the button so the flow cannot be started twice while it is in progress.
 			_facebookButtonText.transform.parent.gameObject.SetActive(false);
 			// Pauses save uploads while the account is being linked; the server callbacks in
-			// SetFacebookId resume them.
+			// SetFacebookId resume them, as does a login that ends without the user signed in.
 			GameManager.instance.ServerActions.sendSavePaused = true;
 			if(!FB.IsLoggedIn)
 			{
@@ -92,6 +92,7 @@ public class SettingsWindow : Window
 						else
 						{
 							_facebookButtonText.transform.parent.gameObject.SetActive(true);
+							GameManager.instance.ServerActions.sendSavePaused = false;
 						}
                     }, true);
 				});

@@ -232,16 +232,62 @@ public class FriendTests : IDisposable
 		Assert.True(GameState.Instance.FacebookIdIsSet);
 	}
 
+	// A sign-in cancelled from the settings or from the friends tab's link card links nothing, and the saves go on
+	// reaching the server.
 	[Fact]
-	public void ACancelledSignInLinksNothing()
+	public void ACancelledSignInLinksNothingAndSavesGoOn()
 	{
 		Play("a");
+		Func<int> uploads = () => GameRun.Log.FindAll(line => line.Contains("_SAVE_ Uploaded")).Count;
 		var settings = Settings();
 		settings.FacebookButtonAction();
 		GameRun.Frames(5);
 		Assert.False(FB.IsLoggedIn);
 		Assert.False(GameState.Instance.FacebookIdIsSet);
 		Assert.True(settings.transform.Find("Facebook/FacebookButton").gameObject.activeSelf);
+		var saved = uploads();
+		PlayerLoop.Broadcast("OnApplicationPause");
+		GameRun.Frames(3);
+		Assert.Equal(saved + 1, uploads());
+
+		Friends(1).FBLogin();
+		GameRun.Frames(5);
+		Assert.False(GameState.Instance.FacebookIdIsSet);
+		PlayerLoop.Broadcast("OnApplicationPause");
+		GameRun.Frames(3);
+		Assert.Equal(saved + 2, uploads());
+	}
+
+	// b signs in through the invite on the needs-help tab, where no link card is drawn. Friend a, who asked for help
+	// with two boxes, accepted b's help with one and signs in after b's friends were loaded: the next help refresh
+	// lists a from the rewards and from the open requests, on two cards, while a's picture is still on its way.
+	[Fact]
+	public void TheNeedsHelpTabShowsAFriendFromBothListsWhileThePictureLoads()
+	{
+		Other("a", "request_help&object_type=boat&object_id=1&object_sub_id=0");
+		Other("a", "request_help&object_type=boat&object_id=1&object_sub_id=1");
+		Other("b", "add_friend&friend_id=1");
+		Other("a", "add_friend&friend_id=2");
+		Other("b", "help_user&friend_id=1&object_type=boat&object_id=1&object_sub_id=0");
+		Other("a", "accept_user_help&friend_id=2&object_type=boat&object_id=1&object_sub_id=0");
+		Environment.SetEnvironmentVariable("GAME_FB_USER", "100");
+		Play("b");
+		Friends(4).FBInvite();
+		GameRun.Frames(10);
+		Assert.True(GameState.Instance.FacebookIdIsSet);
+
+		Other("a", "set_facebook_id&facebook_id=200");
+		GameManager.instance.lastHelpRequestsTime -= GameManager.HELP_REQUESTS_UPDATE_TIME;
+		GameRun.Until(() => GameManager.instance.helpRewards.Exists(help => !help["facebook_id"].IsNull));
+		Assert.False(GameManager.instance.facebookPictures.ContainsKey("200"));
+		var content = Friends(4).transform.Find("Panel/ScrollView/Viewport/Content");
+		var avatars = new List<Image>();
+		foreach (Transform card in content)
+			if (card.gameObject.activeSelf && card.Find("TextName").GetComponent<Text>().text == "Player 200")
+				avatars.Add(card.Find("Avatar").GetComponent<Image>());
+		Assert.Equal(2, avatars.Count);
+		Assert.Equal("2", Window("FriendsWindow").transform.Find("Panel/TabActive/Tab4/Indicator").GetComponent<ButtonIndicator>().contentNumber.GetComponent<Text>().text);
+		GameRun.Until(() => avatars[1].sprite != null);
 	}
 
 	[Fact]
