@@ -49,7 +49,7 @@ public class Adviser
         do
         {
             // Starts after the last shown type; if nothing applies, the loop stops after one full
-            // circle and returns null.
+            // circle (on the first call, -1, at the last type) and returns null.
             currentAdviceIndex = (currentAdviceIndex + 1) % _adviceTypes.Count;
             nextAdvice = GetAdviceWithType(_adviceTypes[currentAdviceIndex]);
             if (nextAdvice != null)
@@ -57,7 +57,7 @@ public class Adviser
                 break;
             }
         }
-        while (currentAdviceIndex != _lastAdviceIndex);
+        while (currentAdviceIndex != (_lastAdviceIndex + _adviceTypes.Count) % _adviceTypes.Count);
 
         // Remembers where the search stopped, so the next call continues from the following type.
         _lastAdviceIndex = currentAdviceIndex;

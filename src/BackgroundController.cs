@@ -545,7 +545,10 @@ public class BackgroundController : MonoBehaviour
 	{
 		GameState.Instance.buildingsHolder.delete (currentlySelected.userBuilding);
 		currentlySelected.gameObject.SetActive (false);
-		Destroy (currentlySelected);
+		GameManager.instance.location.buildings.Remove (currentlySelected.gameObject);
+		GameManager.instance.location.PlacedBuildings.Remove (currentlySelected.userBuilding);
+		Destroy (currentlySelected.gameObject);
+		currentlySelected = null;
 	}
 
 

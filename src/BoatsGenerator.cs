@@ -278,7 +278,8 @@ public class BoatsGenerator {
 
     /// <summary>
     /// Builds a random reward whose size depends on the boat's number of cost entries. Building
-    /// materials come first, then filler, then possibly mining tools.
+    /// materials come first, then, with room left, storage materials and extension tools, then
+    /// filler, then possibly mining tools.
     /// </summary>
     private static List<UserBoatReward> GenerateRandomBoatReward(int costBoxesCount) {
         var newBoatReward = new List<UserBoatReward>();
@@ -336,7 +337,7 @@ public class BoatsGenerator {
         }
 
         var extensionsCount = GameState.Instance.extensionsHolder.list.Count;
-        if (newBoatReward.Count - costBoxesCount > 1) {
+        if (costBoxesCount - newBoatReward.Count > 1) {
             var storageLevel = GameState.Instance.GetBuildingsByType(6)[0].configuration.level - 1;
             if (storageLevel == 0) {
                 if (GameState.Instance.getItemCount(ItemConfiguration.ITEM_ANGLE_IRON) == 0) {
@@ -362,7 +363,7 @@ public class BoatsGenerator {
                 });
             }
 
-            if (newBoatReward.Count - costBoxesCount > 0) {
+            if (costBoxesCount - newBoatReward.Count > 0) {
                 GameState.Instance.BoatsWithoutExtensionMaterials ++;
                 if (extensionsCount >= ExtensionsCountWithoutTools && GameState.Instance.getItemCount(ItemConfiguration.ITEM_GLOVES) == 0) {
                     newBoatReward.Add(new UserBoatReward {

@@ -45,15 +45,17 @@ public class PathFinder {
                 else if (!CanWalk(child.x, child.y, map))
                     continue;
 
-                if (GetNodeWithCoord(child.x, child.y, open) == null) {
+                Node openChild = GetNodeWithCoord(child.x, child.y, open);
+                if (openChild == null) {
                     child.parent = currentNode;
                     // The G given by GetNeigbourNodes is only the step cost; here it becomes the
                     // full cost from the start.
                     child.G = CalculateG(currentNode, child);
                     open.Add(child);
-                } else if (currentNode.G < child.G) {
-                    child.parent = currentNode;
-                    child.G = CalculateG(currentNode.parent, child);
+                } else if (CalculateG(currentNode, child) < openChild.G) {
+                    // A cheaper way to a node already in the open list becomes its way.
+                    openChild.parent = currentNode;
+                    openChild.G = CalculateG(currentNode, openChild);
                 }
             }
 

@@ -292,6 +292,26 @@ public class FarmingTests
 		Assert.Equal(free, (Vector2)Helpers.WorldToIso(girl.transform.position));
 	}
 
+	// Past the beds and along the row below the pens, the girl heads straight for the cell: she never steps back on
+	// either axis.
+	[Fact]
+	public void TheGirlWalksToACellWithoutSteppingBack()
+	{
+		GameRun.Start();
+		var girl = GameManager.instance.background.girl;
+		var goal = new Vector2(50, 11);
+		var cells = new List<Vector2> { Helpers.WorldToIso(girl.transform.position) };
+		Tap(goal);
+		for (int i = 0; i < 600 && cells.Last() != goal; i++)
+		{
+			GameRun.Frames(1);
+			cells.Add(Helpers.WorldToIso(girl.transform.position));
+		}
+		Assert.Equal(goal, cells.Last());
+		for (int i = 1; i < cells.Count; i++)
+			Assert.True(cells[i].x >= cells[i - 1].x && cells[i].y <= cells[i - 1].y, cells[i - 1] + " to " + cells[i]);
+	}
+
 	[Fact]
 	public void TheGirlDoesNotWalkOntoBlockedGround()
 	{

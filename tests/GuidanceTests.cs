@@ -190,6 +190,26 @@ public class GuidanceTests
 		Assert.Equal(1, closed);
 	}
 
+	// A farm where nothing asks for a hint (the bakery built, every bed growing) starts again: the first look for a
+	// hint finds none, and the game runs on.
+	[Fact]
+	public async System.Threading.Tasks.Task WithNothingToHintAtAStartTheGameRunsOnWithoutAHint()
+	{
+		var folder = Farmer();
+		GameManager.instance.location.PlacedBuildings.Values.First(b => b.userBuilding.building_id == 20).ProcessTouch();
+		GameRun.Until(() => Gui.IsWindowVisible("FinalizeWindow") && !Gui.Windows["FinalizeWindow"].GetComponent<Window>().IsOpening);
+		Gui.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().DoAction();
+		GameRun.Frames(10);
+		Placed(1)[0].ProcessTouch();
+		Drag("pl_1", Placed(1));
+		Assert.All(Placed(1), bed => Assert.True(((BedBuilding)bed).HasSeed));
+		PlayerLoop.Broadcast("OnApplicationPause");
+
+		var start = System.Threading.Tasks.Task.Run(() => { GameRun.Start(folder); GameRun.Frames(30); });
+		Assert.True(await System.Threading.Tasks.Task.WhenAny(start, System.Threading.Tasks.Task.Delay(20000)) == start, "the game froze");
+		Assert.False(Gui.Panels["AdvicePanel"].activeSelf);
+	}
+
 	// The phone's clock shows about ten in the morning, when reminders may fall.
 	static void Morning(Action run)
 	{

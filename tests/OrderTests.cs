@@ -149,6 +149,41 @@ public class OrderTests
 		Assert.False(GameRun.Logged("Exception"));
 	}
 
+	// Boats of four or five boxes have room past the building materials: with the storage at its first level, each
+	// brings the first of angle iron, nails and paint that the player lacks. The second boat's slot is sailed over.
+	[Fact]
+	public void ABoatOfFourOrMoreBoxesBringsTheStorageMaterialThePlayerLacks()
+	{
+		var dock = Farm<DockBuilding>(10);
+		dock.OnClick();
+		var docks = Window("DockWindow").GetComponent<DocksWindow>();
+		State.AddItems(new List<UserItem> { new UserItem(3, 20) }, "test");
+		docks.BuyNewBoat();
+		var storage = new[] { 1053, 1054, 1055 };
+		var seen = 0;
+		for (int sailed = 0; sailed < 20 && storage.Any(id => State.getItemCount(id) == 0); sailed++)
+		{
+			var boat = State.boatsHolder.list.Single(b => b.index == 1);
+			var boxes = Window("DockWindow").transform.Find("Mask/Ship2/ShipBack/Mask/BoxesGroup/Boxes/BoxesX" + boat.cost.Count);
+			Give(boat.cost.Select(c => new UserItem(c.item_id, c.need_item_count)).ToList());
+			for (int i = 1; i <= boat.cost.Count; i++)
+			{
+				boxes.Find("ShipBox" + i).GetComponent<Button>().onClick.Invoke();
+				docks.LoadBox();
+			}
+			State.AddItems(new List<UserItem> { new UserItem(3, 100) }, "test");
+			docks.SpeedUpShip(1);
+			if (boat.cost.Count >= 4)
+			{
+				Assert.Contains(boat.result, r => r.item_id == storage.First(id => State.getItemCount(id) == 0));
+				seen++;
+			}
+			docks.CollectBoxes(1);
+			Assert.NotEqual(boat, State.boatsHolder.list.Single(b => b.index == 1));
+		}
+		Assert.InRange(seen, 1, 3);
+	}
+
 	[Fact]
 	public void TheDockShowsItsTeaserBelowLevelFive()
 	{

@@ -102,6 +102,25 @@ public class ShopTests
 		Assert.Equal(MainGUI.MODE_NORMAL, Gui.currentGameMode);
 	}
 
+	// The start-map editor: a tap selects a building and its delete button takes it off the map for good.
+	[Fact]
+	public void TheStartMapEditorDeletesTheSelectedBuilding()
+	{
+		GameRun.Start();
+		Gui.setMode(MainGUI.MODE_STARTMAP_EDIT);
+		var tree = Placed(10);
+		var treeObject = tree.gameObject;
+		GameRun.Tap(tree.transform);
+		Assert.Equal(tree, GameManager.instance.background.currentlySelected);
+		Gui.editStartMode.transform.Find("DeleteButton").GetComponent<Button>().onClick.Invoke();
+		GameRun.Frames(1);
+		Assert.True(treeObject == null);
+		Assert.DoesNotContain(treeObject, GameManager.instance.location.buildings);
+		Assert.DoesNotContain(tree.userBuilding, GameManager.instance.location.PlacedBuildings.Keys);
+		Assert.DoesNotContain(tree.userBuilding, State.buildingsHolder.list);
+		Assert.Null(GameManager.instance.background.currentlySelected);
+	}
+
 	[Fact]
 	public void ABuildSiteIsFinalizedForItsCost()
 	{
