@@ -38,9 +38,8 @@ public class AnimalBuilding : Building {
 
                 GameState.Instance.TryToBuy(cost, "Animal", AnimalConfiguration.buildingAnimal[userBuilding.configuration.sub_type].ToString(), delegate {
                     addAnimal(null, cost);
+                    AnalyticsProcessor.TrackAnimalBuy(AnimalConfiguration.buildingAnimal[userBuilding.configuration.sub_type], GameState.Instance.getUserAnimals(userBuilding.id).Count);
                 }, true, false);
-
-                AnalyticsProcessor.TrackAnimalBuy(AnimalConfiguration.buildingAnimal[userBuilding.configuration.sub_type], GameState.Instance.getUserAnimals(userBuilding.id).Count);
             }
         });
 

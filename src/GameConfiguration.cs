@@ -151,6 +151,7 @@ public class GameConfiguration {
 		roomConfiguration = new StateHolder<RoomConfiguration>(LoadRecordsFromString<RoomConfiguration>("rooms", config));
         roomCostConfiguration = new StateHolder<RoomCostConfiguration>(LoadRecordsFromString<RoomCostConfiguration>("rooms_cost", config));
         roomCollectionItemConfiguration = new StateHolder<RoomCollectionItemConfiguration>(LoadRecordsFromString<RoomCollectionItemConfiguration>("rooms_collection_items", config));
+        collectionRewardConfiguration = new StateHolder<CollectionRewardConfiguration>(LoadRecordsFromString<CollectionRewardConfiguration>("rooms_collection_rewards", config));
         adsConditions = new StateHolder<AdsConditionsConfiguration>(LoadRecordsFromString<AdsConditionsConfiguration>("ads_conditions", config));
         adsRewards = new StateHolder<AdsRewardsConfiguration>(LoadRecordsFromString<AdsRewardsConfiguration>("ads_rewards", config));
 
@@ -542,10 +543,10 @@ public class GameConfiguration {
 		}
 
 		// UnityEngine.Random.Range with int arguments excludes the upper bound, so randomValue
-		// falls in 0..sum inclusive. Each reward owns the slice that ends at its running total.
-		// For example, probs 30 and 70 give sum 100: a value of 0..30 picks the first reward and
+		// falls in 1..sum inclusive. Each reward owns the slice that ends at its running total.
+		// For example, probs 30 and 70 give sum 100: a value of 1..30 picks the first reward and
 		// 31..100 picks the second.
-		int randomValue = UnityEngine.Random.Range(0, sum + 1);
+		int randomValue = UnityEngine.Random.Range(1, sum + 1);
 
 		int temp = 0;
 
@@ -704,7 +705,9 @@ public class GameConfiguration {
     public static List<ItemConfiguration> GetRoomItems(int roomId) {
         List<ItemConfiguration> result = new List<ItemConfiguration>();
         foreach (RoomCollectionItemConfiguration roomItemConfig in roomCollectionItemConfiguration.list) {
-            result.Add(GetItem(roomItemConfig.item_id));
+            if (roomItemConfig.room_id == roomId) {
+                result.Add(GetItem(roomItemConfig.item_id));
+            }
         }
 
         return result;

@@ -164,6 +164,7 @@ public class GameManager : MonoBehaviour, IStoreListener
             // check it instance has another istance on it, self-destruct.
             // you can get a reference to the object this script is attached to with gameObject
             Destroy(gameObject);
+            return;
         }
 
         // Make this a persistent object
@@ -302,12 +303,12 @@ public class GameManager : MonoBehaviour, IStoreListener
             GUI.showWindow("ExitWindow", null, Application.Quit);
         }
         // Canceled orders are checked every frame unless the Orders window is open.
-        if(GUI == null || !(GUI.Windows.ContainsKey("Orders") && GUI.Windows["Orders"].activeSelf))
+        if(GUI != null && !(GUI.Windows.ContainsKey("Orders") && GUI.Windows["Orders"].activeSelf))
         {
             GameState.Instance.CheckCanceledOrders(() => GUI.UpdateIndicators());
         }
 
-        if (GUI == null || !(GUI.Windows.ContainsKey("DockWindow") && GUI.Windows["DockWindow"].activeSelf))
+        if (GUI != null && GUI.Windows.ContainsKey("DockWindow") && !GUI.Windows["DockWindow"].activeSelf)
         {
             GUI.Windows["DockWindow"].GetComponent<DocksWindow>().CheckBoatsForDelivery();
         }
@@ -497,8 +498,9 @@ public class GameManager : MonoBehaviour, IStoreListener
         using (var www = UnityWebRequest.GetTexture(userInfo["picture"]["data"]["url"].str.Replace("\\", string.Empty)))
         {
             yield return www.Send();
-            // The sprite is stored only if the profile is still known when the download ends.
-            if (facebookInfo.ContainsKey(userInfo["id"].str))
+            // The sprite is stored only if the download succeeded and the profile is still known
+            // when it ends.
+            if (!www.isError && facebookInfo.ContainsKey(userInfo["id"].str))
             {
                 var texture = DownloadHandlerTexture.GetContent(www);
                 facebookPictures.Add(userInfo["id"].str, Sprite.Create(DownloadHandlerTexture.GetContent(www), new Rect(0f, 0f, texture.width, texture.height), new Vector2(0f, 0f)));
@@ -997,8 +999,7 @@ public class GameManager : MonoBehaviour, IStoreListener
 
     /// <summary>
     /// The flags are set only when the setting was on, so the restore in OnAdFinished turns back on
-    /// only what the ad turned off. They are never reset to false here, so once set they stay set
-    /// for later ads.
+    /// only what the ad turned off; the restore clears them again for later ads.
     /// </summary>
     void OnAdStarted(Ad ad)
     {
@@ -1040,10 +1041,12 @@ public class GameManager : MonoBehaviour, IStoreListener
             if (SoundEnabledBeforeAd)
             {
                 SoundPlayer.instance.SetSoundsEnabled(true);
+                SoundEnabledBeforeAd = false;
             }
             if (MusicEnabledBeforeAd)
             {
                 SoundPlayer.instance.SetMusicEnabled(true);
+                MusicEnabledBeforeAd = false;
             }
         }
     }
@@ -1055,10 +1058,12 @@ public class GameManager : MonoBehaviour, IStoreListener
         if (SoundEnabledBeforeAd)
         {
             SoundPlayer.instance.SetSoundsEnabled(true);
+            SoundEnabledBeforeAd = false;
         }
         if (MusicEnabledBeforeAd)
         {
             SoundPlayer.instance.SetMusicEnabled(true);
+            MusicEnabledBeforeAd = false;
         }
     }
 

@@ -416,7 +416,7 @@ public class GameState
 		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < 10 || result.item_id > 99).ToList();
 		AddItems(itemResults, "Order", order.pattern);
 		FlyingIcon.AnimateIcons(itemResults, transform);
-		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == 2);
+		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == 2 && userOrder != order);
 		ordersHolder.delete(order);
 		OrdersGenerator.CheckCount();
 
@@ -636,7 +636,7 @@ public class GameState
 			}
 		}
 		Debug.Log("START NEW GAME");
-		FillGameState(savedState);
+		FillGameState(null);
 	}
 
 	private void FillGameState(GameState savedState){

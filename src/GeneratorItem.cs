@@ -188,7 +188,7 @@ public class GeneratorItem : WeightedItem {
 					}
 				}
 
-				if (generatorItems[j].itemConfiguration.item_building_type == generatorItems[i].itemConfiguration.item_building_type) {
+				if (generatorItems[j].itemConfiguration.item_sub_type == generatorItems[i].itemConfiguration.item_sub_type) {
 					generatorItems[i].sameFactoryProducts.Add(generatorItems[j]);
 				}
 			}

@@ -85,7 +85,7 @@ public class Girl : Building {
 		nextPoint = Grid.isoToScr(new Vector3(path[0].x - 0.72f, path[0].y - 0.36f));
 		path.RemoveAt(0);
 
-		SetGirlObject(STATE_GO, (nextPoint.y < start.y), (nextPoint.x < start.x));
+		SetGirlObject(STATE_GO, (nextPoint.y < transform.localPosition.y), (nextPoint.x < transform.localPosition.x));
 	}
 
 	/// <summary>

@@ -686,9 +686,9 @@ public class OrdersGenerator
 		res.Add(6, 0);
 		for(int i = 0; i < GameState.Instance.ordersHolder.list.Count; i++)
 		{
-			// Records only whether an order with that many cost lines is open, as 0 or 1, and
-			// throws for an order with more than six cost lines.
-			res[GameState.Instance.ordersHolder.list[i].cost.Count] = 1;
+			// Counts the open orders with that many cost lines, and throws for an order with more
+			// than six cost lines.
+			res[GameState.Instance.ordersHolder.list[i].cost.Count]++;
 		}
 		return res;
 	}
