@@ -278,8 +278,8 @@ public class BoatsGenerator {
 
     /// <summary>
     /// Builds a random reward whose size depends on the boat's number of cost entries. Building
-    /// materials come first, then, with room left, storage materials and extension tools, then
-    /// filler, then possibly mining tools.
+    /// materials come first, then filler, then, with room left, storage materials and extension
+    /// tools, then filler up to the box count, then possibly mining tools.
     /// </summary>
     private static List<UserBoatReward> GenerateRandomBoatReward(int costBoxesCount) {
         var newBoatReward = new List<UserBoatReward>();
