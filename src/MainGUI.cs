@@ -766,9 +766,9 @@ public class MainGUI : MonoBehaviour
     {
         Debug.Log("Apply bulding");
 
-        // Paying happens here before placement, and it reads currentlySelected, so it assumes a
-        // selection whenever editFromShop is true.
-        if (editFromShop)
+        // Paying happens here before placement, and it reads currentlySelected; when the repeat
+        // purchase failed nothing is selected, so nothing is paid and edit mode is left below.
+        if (editFromShop && GameManager.instance.background.currentlySelected != null)
         {
             // Building was just bought
             GameState.Instance.DecreaseItems(GameConfiguration.GetBuildingCost(GameManager.instance.background.currentlySelected.userBuilding.building_id), "Building", GameManager.instance.background.currentlySelected.userBuilding.building_id.ToString());

@@ -67,6 +67,23 @@ public class ShopTests
 		Assert.Single(GameState.Instance.GetBuildingsBySubType(1301));
 	}
 
+	// The coins run out with the placed building: the next one is not bought, and the finish button leaves edit mode.
+	[Fact]
+	public void WhenTheNextBuildingCannotBeBoughtTheFinishButtonLeavesEditMode()
+	{
+		GameRun.Start();
+		Take(2, State.getItemCount(2) - 20);
+		Shop(ShopWindow.TabIndexDecorations, "dc_flowerbed");
+		Gui.buttonSave.onClick.Invoke();
+		Assert.True(Gui.IsWindowVisible("BuyWindow"));
+		Gui.Windows["BuyWindow"].GetComponent<BuyWindow>().onAction(false);
+		Gui.buttonEnd.onClick.Invoke();
+		Assert.Equal(MainGUI.MODE_NORMAL, Gui.currentGameMode);
+		Assert.Equal(0, State.getItemCount(2));
+		Assert.Single(State.GetBuildingsBySubType(1301));
+		Assert.False(GameRun.Logged("Exception"));
+	}
+
 	[Fact]
 	public void ABuildingAboveTheLevelCannotBeBought()
 	{
