@@ -110,7 +110,9 @@ public class FinalizeWindow : Window {
 				_timer.SetActive (false);
 				// Takes the first type 6 building, so at least one must exist or this throws.
 				float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).specific_1;
-				float upgradeMaxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id + 1).specific_1;
+				// At the last level there is no next building, and the capacity stays as it is.
+				BuildingConfiguration nextLevel = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id + 1);
+				float upgradeMaxCount = nextLevel != null ? nextLevel.specific_1 : maxCount;
 				float itemsCount = GameState.Instance.GetValuableItemsCount ();
 				// The fill width is the bar width times the filled share: with 120 of 200 held on
 				// a 300 wide bar the mask is 180 wide. Values above the maximum overflow the bar.
@@ -119,8 +121,8 @@ public class FinalizeWindow : Window {
 				_warehouseLabel.transform.Find("Text").GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("finalize_window_kg_to_kg"), maxCount, upgradeMaxCount);
 				_itemsContainer.SetActive (true);
 				Helpers.RemoveAllInactiveChildren(_itemsContainer);
-				// Unlike the finish branch there is no empty check; an empty list still becomes
-				// the cost, and DoAction then reads index 0 of it.
+				// Unlike the finish branch an empty list still becomes the cost: at the last level
+				// there are no rows, and DoAction then does nothing.
 				List <BuildingCostConfiguration> allNextLevelItems = Helpers.GetAllItemsWithFieldValueFromList <BuildingCostConfiguration>(GameConfiguration.buildingsCost.list, "building_id", userBuilding.configuration.id + 1);
 				_callbackCost = allNextLevelItems;
 				foreach (BuildingCostConfiguration item in allNextLevelItems) {
@@ -192,7 +194,8 @@ public class FinalizeWindow : Window {
 	/// <summary>
 	/// A cost list goes through TryToBuy, and the window closes and runs the callback only in its
 	/// success handler. Without a cost, the window closes only when a payload was given; otherwise
-	/// the callback runs and the window stays open.
+	/// the callback runs and the window stays open. The storehouse's empty list at its last level
+	/// does nothing.
 	/// </summary>
 	public void DoAction () {
 		if (_callback != null) {
@@ -206,7 +209,7 @@ public class FinalizeWindow : Window {
 						// storehouse or land purchase.
 						CheckUserQuests();
 					}, true);
-				} else if (_callbackCost is List<BuildingCostConfiguration>) {
+				} else if (_callbackCost is List<BuildingCostConfiguration> && (_callbackCost as List<BuildingCostConfiguration>).Count > 0) {
 					GameState.Instance.TryToBuy((_callbackCost as List<BuildingCostConfiguration>), "Building", (_callbackCost as List<BuildingCostConfiguration>)[0].building_id.ToString(), () => {
 						closeWindow(true);
 						_callback();

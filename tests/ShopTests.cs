@@ -220,6 +220,30 @@ public class ShopTests
 		Assert.Equal(0, State.getItemCount(1053));
 	}
 
+	// The storehouse is raised to its last level; there its button offers no further level and takes nothing.
+	[Fact]
+	public void TheStorehouseAtItsLastLevelIsNotUpgradedFurther()
+	{
+		GameRun.Start();
+		var storehouse = Placed(40);
+		storehouse.ProcessTouch();
+		var upgrade = Gui.Windows["StorageWindow"].transform.Find("GreenButtonBig").GetComponent<Button>();
+		for (int count = 1; count <= 4; count++)
+		{
+			State.AddItems(new List<UserItem> { new UserItem(1053, count), new UserItem(1054, count), new UserItem(1055, count) }, "test");
+			upgrade.onClick.Invoke();
+			ConfirmFinalizeWindow();
+		}
+		Assert.Equal(5, storehouse.userBuilding.configuration.level);
+
+		State.AddItems(new List<UserItem> { new UserItem(1053, 1) }, "test");
+		upgrade.onClick.Invoke();
+		ConfirmFinalizeWindow();
+		Assert.Equal(44, storehouse.userBuilding.building_id);
+		Assert.Equal(1, State.getItemCount(1053));
+		Assert.False(GameRun.Logged("Exception"));
+	}
+
 	[Fact]
 	public void AFullStorehouseTakesNoHarvestAndOffersItsUpgrade()
 	{
