@@ -42,8 +42,8 @@ public class MineWindow : Window
         _mineBuilding = (MineBuilding)payload;
         
         
-        // Every cart starts hidden and disabled; one is then re-enabled per stored reward, so at
-        // most three rewards are expected.
+        // Every cart starts hidden and disabled; one is then re-enabled per stored reward other
+        // than item_id 3, as when the tool was used, so at most three rewards are expected.
         _disabledCarts.Clear();
         foreach (var cart in _carts)
         {
@@ -54,6 +54,10 @@ public class MineWindow : Window
         _disabledCarts.Add(2);
         for(int i = 0; i < GameState.Instance.mineRewardHolder.list.Count; i++)
         {
+            if (GameState.Instance.mineRewardHolder.list[i].item_id == 3)
+            {
+                continue;
+            }
             _carts[i].SetActive(true);
             _carts[i].GetComponent< Animator >().Play("Cart" + (i+1)+"_idle");
             _disabledCarts.Remove(i);

@@ -217,11 +217,11 @@ public class RewardTests
 		return GUI.Windows["Mine"].GetComponent<MineWindow>();
 	}
 
-	// A finger drags the pick from the bar onto the mine, off the bar.
-	static void UsePick()
+	// A finger drags the tool from the bar onto the mine, off the bar.
+	static void Use(int tool)
 	{
 		GameRun.Frames(1);
-		var pick = GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponentsInChildren<Draggable>().Single(item => item.itemConfiguration == GameConfiguration.GetItem(ItemConfiguration.ITEM_MINE_PICK));
+		var pick = GUI.Panels[MainGUI.BOTTOM_ITEMS_PANEL].GetComponentsInChildren<Draggable>().Single(item => item.itemConfiguration == GameConfiguration.GetItem(tool));
 		var mine = new PointerEventData { position = GameRun.Centre };
 		pick.OnBeginDrag(mine);
 		pick.OnDrag(mine);
@@ -233,10 +233,34 @@ public class RewardTests
 	{
 		var mine = Mine();
 		Give(ItemConfiguration.ITEM_MINE_PICK, 1);
-		UsePick();
+		Use(ItemConfiguration.ITEM_MINE_PICK);
 		var reward = GS.mineRewardHolder.list.Single().item_id;
 		mine.PickCart(0);
 		Assert.Equal(1, GS.getItemCount(reward));
+		Assert.Empty(GS.mineRewardHolder.list);
+	}
+
+	// Dynamite that also finds two lots of crystals fills one cart; the mine is left and opened again, and the
+	// carts are picked in turn: the one cart gives all three rewards.
+	[Fact]
+	public void CrystalsFoundInTheMineGetNoCartOfTheirOwnWhenTheMineIsOpenedAgain()
+	{
+		var mine = Mine();
+		for (int i = 0; i < 2; i++)
+			GameConfiguration.mineRewardConfiguration.list.Add(new MineRewardConfiguration { cost_item_id = ItemConfiguration.ITEM_MINE_DYNAMITE, item_id = 3, f = 1 });
+		Give(ItemConfiguration.ITEM_MINE_DYNAMITE, 1);
+		Use(ItemConfiguration.ITEM_MINE_DYNAMITE);
+		Assert.Equal(new[] { 463, 3, 3 }, GS.mineRewardHolder.list.Select(r => r.item_id));
+		Close("Mine");
+		GameRun.Tap(GameManager.instance.location.PlacedBuildings.Values.OfType<MineBuilding>().Single().transform);
+		Assert.Equal(new[] { true, false, false }, new[] { "Cart1", "Cart2", "Cart3" }.Select(cart => Shown("Mine", cart)));
+
+		var crystals = GS.getItemCount(3);
+		var found = GS.getItemCount(463);
+		for (int cart = 0; cart < 3; cart++)
+			mine.PickCart(cart);
+		Assert.Equal(crystals + 2, GS.getItemCount(3));
+		Assert.Equal(found + 1, GS.getItemCount(463));
 		Assert.Empty(GS.mineRewardHolder.list);
 	}
 
@@ -244,7 +268,7 @@ public class RewardTests
 	public void WithoutAToolTheMineOffersToBuyIt()
 	{
 		Mine();
-		UsePick();
+		Use(ItemConfiguration.ITEM_MINE_PICK);
 		Assert.True(GUI.Windows["BuyWindow"].activeSelf);
 		Assert.Empty(GS.mineRewardHolder.list);
 	}
