@@ -267,7 +267,8 @@ public class OrdersWindow : Window
         var newOrderId = -1;
         foreach (var orderId in GameState.Instance.ordersHolder.dict.Keys)
         {
-            if (!_pins.ContainsKey(orderId))
+            // An order with finish == -1 gets no pin, as in RedrawPins.
+            if (!_pins.ContainsKey(orderId) && GameState.Instance.ordersHolder.dict[orderId].finish != -1)
             {
                 DrawPin(orderId, GameState.Instance.ordersHolder.dict[orderId]);
                 newOrderId = orderId;

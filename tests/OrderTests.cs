@@ -77,6 +77,42 @@ public class OrderTests
 		Assert.False(GameRun.Logged("Exception"));
 	}
 
+	// An order sent by truck has no pin while it waits for its reward; when a cancelled order's wait is sped up, the
+	// pin that comes is the new order's. The farm is started again at level 8, which fills its free slots with random
+	// orders, the ones that can be cancelled.
+	[Fact]
+	public void WhenACancelEndsTheNewOrderGetsAPinAndTheOrderOnTheTruckNone()
+	{
+		var folder = GameRun.NewFolder();
+		GameRun.Start(folder);
+		GameManager.instance.TutorialEngine.FinishAllTutorials();
+		State.NextDailyBonusAt = Helpers.GetCurrentTime() + 86400;
+		State.AddItems(new List<UserItem> { new UserItem(1, GameConfiguration.levels.dict[8].exp) }, "test");
+		PlayerLoop.Broadcast("OnApplicationPause");
+		GameRun.Start(folder);
+		var house = GameManager.instance.location.PlacedBuildings.Values.OfType<OrdersBuilding>().First();
+		var orders = Window("Orders").GetComponent<OrdersWindow>();
+		System.Func<UserOrder, Button> pin = order => orders.regions[order.region].pins[order.pin].pinObject.transform.GetChild(0).GetComponent<Button>();
+		var sent = State.ordersHolder.list[1];
+		Give(sent.cost);
+		GameRun.Tap(house.transform);
+		pin(sent).onClick.Invoke();
+		orders.SendCurrentOrder();
+		Assert.Equal(-1, sent.finish);
+
+		GameRun.Tap(house.transform);
+		var cancelled = State.ordersHolder.list.Last(o => o.pattern == 0 && o.start_order_id == 0);
+		pin(cancelled).onClick.Invoke();
+		orders.CancelCurrentOrder();
+		var before = State.ordersHolder.list.ToList();
+		orders.SpeedUpCurrentCanceledOrder();
+		GameRun.Frames(2);
+		var fresh = State.ordersHolder.list.Single(o => !before.Contains(o));
+		var pinned = orders.regions.SelectMany(r => r.pins).SelectMany(p => p.pinObject.transform.Cast<Transform>()).Select(p => p.GetComponent<TabSwitcher>().customTabId).ToList();
+		Assert.Contains(fresh.id, pinned);
+		Assert.DoesNotContain(sent.id, pinned);
+	}
+
 	// A farm at level 19 that starts with no orders gets the special order first; its random slots
 	// differ from start to start, so the farm is started again a number of times.
 	[Fact]
