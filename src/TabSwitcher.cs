@@ -34,6 +34,18 @@ public class TabSwitcher : MonoBehaviour
     }
 
     /// <summary>
+    /// Enabling again adds back a tab that OnDisable removed; on the first enabling Awake has
+    /// already added it.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (parentTabSwitcher != null && !(parentTabSwitcher as TabSwitcher).tabs.Contains(this))
+        {
+            (parentTabSwitcher as TabSwitcher).tabs.Add(this);
+        }
+    }
+
+    /// <summary>
     /// Disabling removes the tab, so indices passed to SelectTab shift for the remaining tabs.
     /// </summary>
     private void OnDisable()
