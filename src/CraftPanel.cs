@@ -28,7 +28,7 @@ public class CraftPanel : Panel
     {
         _animatorPrefix = "Craft";
         // The templates are looked up by name in the scene and hidden, so RedrawContents can clone
-        // them and then remove every inactive child, which are the templates' clones left from
+        // them and then remove every active child, which are the templates' clones left from
         // before.
         _exampleReadyCraft = GameObject.Find("CraftReady");
         _exampleReadyCraft.SetActive(false);
@@ -172,7 +172,8 @@ public class CraftPanel : Panel
                 emptyCraft.name = "empty";
                 emptyCraft.SetActive(true);
             }
-            else if (!hasPlaceForNextCraft)
+            // At the last level there is no upgrade to buy, and the remaining slots are locked.
+            else if (!hasPlaceForNextCraft && GameConfiguration.GetNextLevelBuilding(GameConfiguration.GetBuilding(Building.userBuilding.building_id)) != null)
             {
                 hasPlaceForNextCraft = true;
 

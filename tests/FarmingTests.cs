@@ -232,6 +232,25 @@ public class FarmingTests
 		Assert.False(GameRun.Logged("Exception"));
 	}
 
+	// The bakery's last level has four slots: past them there is no upgrade to buy, and the last two are locked.
+	[Fact]
+	public void AtItsLastLevelTheBakeryOffersNoUpgrade()
+	{
+		GameRun.Start();
+		GS.AddItems(new List<UserItem> { new UserItem(3, 30) }, "test");
+		var bakery = Placed<CraftBuilding>(20);
+		bakery.ProcessTouch();
+		GUI.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().DoAction();
+		GameRun.Frames(30);
+		bakery.ProcessTouch();
+		Slot("CraftBuy(Clone)").onClick.Invoke();
+		Slot("CraftBuy(Clone)").onClick.Invoke();
+		Assert.Equal(22, bakery.userBuilding.building_id);
+		GameRun.Frames(1);
+		Assert.Equal(2, GUI.Panels["Craft"].transform.Cast<Transform>().Count(slot => slot.name == "CraftBuyLocked(Clone)"));
+		Assert.False(GameRun.Logged("Exception"));
+	}
+
 	// The running slot's countdown redraws the open panel when its craft ends, so that the collect button comes.
 	[Fact]
 	public void WhenACraftEndsTheOpenPanelOffersToCollectIt()
