@@ -18,6 +18,7 @@ public class BottomButtons : MonoBehaviour
 		if (IsHidden)
 		{
 			gameObject.SetActive(false);
+			return;
 		}
 		GetComponent<Animator>().Play("BottomGUI_hide");
 	}

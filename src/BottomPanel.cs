@@ -149,6 +149,8 @@ public class BottomPanel : Panel
 		}
 
 		_cursorHand.SetActive(false);
+		// The old loop's tweens go too, so their OnComplete starts no second loop.
+		DOTween.Kill(_cursorHand.transform, false);
 		if (_tutorialHandItem != null)
 		{
 			StopCoroutine("startDraggingAmination");
@@ -265,6 +267,8 @@ public class BottomPanel : Panel
 		}
 
 		_cursorHand.SetActive(false);
+		// The old loop's tweens go too, so their OnComplete starts no second loop.
+		DOTween.Kill(_cursorHand.transform, false);
 		if (_tutorialHandItem != null)
 		{
 			StopCoroutine("startDraggingAmination");
@@ -324,6 +328,8 @@ public class BottomPanel : Panel
 		_animalCropItem.transform.SetParent (_itemsContainer.transform, false);
 
 		_cursorHand.SetActive(false);
+		// The old loop's tweens go too, so their OnComplete starts no second loop.
+		DOTween.Kill(_cursorHand.transform, false);
 		if (_tutorialHandItem != null)
 		{
 			StopCoroutine("startDraggingAmination");

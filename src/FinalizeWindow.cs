@@ -169,6 +169,8 @@ public class FinalizeWindow : Window {
 					created.transform.Find("ItemCounter/Have").GetComponent<Text>().text = GameState.Instance.getItemCount(item.item_id).ToString();
 					created.GetComponent<ItemWithHint>().Init (GameConfiguration.GetItem (item.item_id), created.GetComponent<RectTransform>());
 				}
+			} else {
+				_itemsContainer.SetActive (false);
 			}
 			_titleImage.GetComponent<Image>().sprite = GameManager.instance.icons["9x9_i"];
 			_titleLabel.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("finalize_window_extension_buy");

@@ -48,7 +48,8 @@ public class Indicator : MonoBehaviour {
 		animation.state.ClearTracks();
 		gameObject.SetActive(true);
 		animation.state.SetAnimation(0, "Alert" + indicatorType, true);
-		// Added on every show, so handlers pile up over repeated show and hide.
+		// Removed first, so repeated show and hide keep a single handler.
+		animation.state.Complete -= SetIdleIndicator;
 		animation.state.Complete += SetIdleIndicator;
 	}
 

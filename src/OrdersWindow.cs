@@ -657,8 +657,9 @@ public class OrdersWindow : Window
                 }
 
                 // During the cooldown after a send, the active button still shows but with its
-                // progress overlay, which makes SendCurrentOrder return early.
-                if (now >= _nextOrderAvailabilityTime)
+                // progress overlay, which makes SendCurrentOrder return early. The cooldown is in
+                // milliseconds.
+                if (Helpers.GetCurrentTimeInMilliseconds() >= _nextOrderAvailabilityTime)
                 {
                     _sendButtonInactive.SetActive(false);
                     _sendButtonActive.SetActive(true);
@@ -685,7 +686,7 @@ public class OrdersWindow : Window
                 // inactive button is shown without a countdown.
                 if (GameState.Instance.HasItems(order.cost))
                 {
-                    if (now >= _nextOrderAvailabilityTime)
+                    if (Helpers.GetCurrentTimeInMilliseconds() >= _nextOrderAvailabilityTime)
                     {
                         _sendButtonInactive.SetActive(false);
                         _sendButtonActive.SetActive(true);

@@ -410,9 +410,10 @@ public class ShopWindow : Window {
 
 				var spriteState = tab.spriteState;
 				tab.image.sprite = this._selectedTabSprite;
-				// spriteState is a struct copy that is never assigned back, so the pressedSprite
-				// changes here do not reach the button.
+				// spriteState is a struct copy, so it is assigned back for the pressedSprite change
+				// to reach the button.
 				spriteState.pressedSprite = this._deselectedTabSprite;
+				tab.spriteState = spriteState;
 
 				tab.transform.Find ("Image").GetComponent<Image> ().color = new Color (1, 1, 1, 1);
 				tab.transform.Find ("Text").gameObject.SetActive (true);
@@ -422,6 +423,7 @@ public class ShopWindow : Window {
 				var spriteState = tab.spriteState;
 				tab.image.sprite = this._deselectedTabSprite;
 				spriteState.pressedSprite = this._selectedTabSprite;
+				tab.spriteState = spriteState;
 
 				tab.transform.Find ("Image").GetComponent<Image> ().color = new Color (1, 1, 1, 0.68f);
 				tab.transform.Find ("Text").gameObject.SetActive (false);

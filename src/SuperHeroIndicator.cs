@@ -189,13 +189,16 @@ public class SuperHeroIndicator : MonoBehaviour
 			    _items.SetActive(false);
 			    _check.SetActive(true);
 
-			    // Marking typhoonTimer as 1 makes later Check calls treat the storm as inactive,
-			    // and the indicator hides itself.
-			    GameState.Instance.typhoonTimer = 1;
-			    // Adds zero of item 11, which changes no count.
-			    GameState.Instance.AddItems(new List<ItemWithCount>() {new ItemWithCount {item_id = 11, item_count = 0} }, source: "Unknown");
-			    
-			    gameObject.SetActive(false);
+			    // For the storm, marking typhoonTimer as 1 makes later Check calls treat it as
+			    // inactive, and the indicator hides itself; a super order keeps its check mark.
+			    if (_heroId == 2)
+			    {
+				    GameState.Instance.typhoonTimer = 1;
+				    // Adds zero of item 11, which changes no count.
+				    GameState.Instance.AddItems(new List<ItemWithCount>() {new ItemWithCount {item_id = 11, item_count = 0} }, source: "Unknown");
+				    
+				    gameObject.SetActive(false);
+			    }
 		    }
 	    }
 

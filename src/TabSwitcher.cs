@@ -104,8 +104,8 @@ public class TabSwitcher : MonoBehaviour
     {
         for (int i = 0; i < tabs.Count; ++i)
         {
-            // The TabSwitcher is compared with a Button, which refer to different components.
-            if (tabs[i] != button)
+            // The tab's own Button is compared with the clicked one.
+            if (tabs[i].GetComponent<Button>() != button)
             {
                 tabs[i].GetComponent<TabSwitcher>().DeselectThisTab();
             }
