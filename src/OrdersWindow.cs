@@ -267,7 +267,8 @@ public class OrdersWindow : Window
         var newOrderId = -1;
         foreach (var orderId in GameState.Instance.ordersHolder.dict.Keys)
         {
-            if (!_pins.ContainsKey(orderId))
+            // An order with finish == -1 gets no pin, as in RedrawPins.
+            if (!_pins.ContainsKey(orderId) && GameState.Instance.ordersHolder.dict[orderId].finish != -1)
             {
                 DrawPin(orderId, GameState.Instance.ordersHolder.dict[orderId]);
                 newOrderId = orderId;
@@ -656,8 +657,9 @@ public class OrdersWindow : Window
                 }
 
                 // During the cooldown after a send, the active button still shows but with its
-                // progress overlay, which makes SendCurrentOrder return early.
-                if (now >= _nextOrderAvailabilityTime)
+                // progress overlay, which makes SendCurrentOrder return early. The cooldown is in
+                // milliseconds.
+                if (Helpers.GetCurrentTimeInMilliseconds() >= _nextOrderAvailabilityTime)
                 {
                     _sendButtonInactive.SetActive(false);
                     _sendButtonActive.SetActive(true);
@@ -684,7 +686,7 @@ public class OrdersWindow : Window
                 // inactive button is shown without a countdown.
                 if (GameState.Instance.HasItems(order.cost))
                 {
-                    if (now >= _nextOrderAvailabilityTime)
+                    if (Helpers.GetCurrentTimeInMilliseconds() >= _nextOrderAvailabilityTime)
                     {
                         _sendButtonInactive.SetActive(false);
                         _sendButtonActive.SetActive(true);

@@ -34,6 +34,18 @@ public class TabSwitcher : MonoBehaviour
     }
 
     /// <summary>
+    /// Enabling again adds back a tab that OnDisable removed; on the first enabling Awake has
+    /// already added it.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (parentTabSwitcher != null && !(parentTabSwitcher as TabSwitcher).tabs.Contains(this))
+        {
+            (parentTabSwitcher as TabSwitcher).tabs.Add(this);
+        }
+    }
+
+    /// <summary>
     /// Disabling removes the tab, so indices passed to SelectTab shift for the remaining tabs.
     /// </summary>
     private void OnDisable()
@@ -92,8 +104,8 @@ public class TabSwitcher : MonoBehaviour
     {
         for (int i = 0; i < tabs.Count; ++i)
         {
-            // The TabSwitcher is compared with a Button, which refer to different components.
-            if (tabs[i] != button)
+            // The tab's own Button is compared with the clicked one.
+            if (tabs[i].GetComponent<Button>() != button)
             {
                 tabs[i].GetComponent<TabSwitcher>().DeselectThisTab();
             }

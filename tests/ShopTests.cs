@@ -67,6 +67,23 @@ public class ShopTests
 		Assert.Single(GameState.Instance.GetBuildingsBySubType(1301));
 	}
 
+	// The coins run out with the placed building: the next one is not bought, and the finish button leaves edit mode.
+	[Fact]
+	public void WhenTheNextBuildingCannotBeBoughtTheFinishButtonLeavesEditMode()
+	{
+		GameRun.Start();
+		Take(2, State.getItemCount(2) - 20);
+		Shop(ShopWindow.TabIndexDecorations, "dc_flowerbed");
+		Gui.buttonSave.onClick.Invoke();
+		Assert.True(Gui.IsWindowVisible("BuyWindow"));
+		Gui.Windows["BuyWindow"].GetComponent<BuyWindow>().onAction(false);
+		Gui.buttonEnd.onClick.Invoke();
+		Assert.Equal(MainGUI.MODE_NORMAL, Gui.currentGameMode);
+		Assert.Equal(0, State.getItemCount(2));
+		Assert.Single(State.GetBuildingsBySubType(1301));
+		Assert.False(GameRun.Logged("Exception"));
+	}
+
 	[Fact]
 	public void ABuildingAboveTheLevelCannotBeBought()
 	{
@@ -220,6 +237,30 @@ public class ShopTests
 		ConfirmFinalizeWindow();
 		Assert.Equal(2, storehouse.userBuilding.configuration.level);
 		Assert.Equal(0, State.getItemCount(1053));
+	}
+
+	// The storehouse is raised to its last level; there its button offers no further level and takes nothing.
+	[Fact]
+	public void TheStorehouseAtItsLastLevelIsNotUpgradedFurther()
+	{
+		GameRun.Start();
+		var storehouse = Placed(40);
+		storehouse.ProcessTouch();
+		var upgrade = Gui.Windows["StorageWindow"].transform.Find("GreenButtonBig").GetComponent<Button>();
+		for (int count = 1; count <= 4; count++)
+		{
+			State.AddItems(new List<UserItem> { new UserItem(1053, count), new UserItem(1054, count), new UserItem(1055, count) }, "test");
+			upgrade.onClick.Invoke();
+			ConfirmFinalizeWindow();
+		}
+		Assert.Equal(5, storehouse.userBuilding.configuration.level);
+
+		State.AddItems(new List<UserItem> { new UserItem(1053, 1) }, "test");
+		upgrade.onClick.Invoke();
+		ConfirmFinalizeWindow();
+		Assert.Equal(44, storehouse.userBuilding.building_id);
+		Assert.Equal(1, State.getItemCount(1053));
+		Assert.False(GameRun.Logged("Exception"));
 	}
 
 	[Fact]
