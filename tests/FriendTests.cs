@@ -238,7 +238,7 @@ public class FriendTests : IDisposable
 	public void ACancelledSignInLinksNothingAndSavesGoOn()
 	{
 		Play("a");
-		Func<int> uploads = () => GameRun.Log.FindAll(line => line.Contains("_SAVE_ Uploaded")).Count;
+		Func<int> uploads = () => GameRun.Count("_SAVE_ Uploaded");
 		var settings = Settings();
 		settings.FacebookButtonAction();
 		GameRun.Frames(5);

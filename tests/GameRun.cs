@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 // Boots the game as host/ does, in a folder of its own, and steps its frames without waiting.
@@ -97,5 +98,10 @@ public static class GameRun
 	public static bool Logged(string text)
 	{
 		return Log.Exists(line => line.Contains(text));
+	}
+
+	public static int Count(string text)
+	{
+		return Log.Count(line => line.Contains(text));
 	}
 }

@@ -135,7 +135,7 @@ public class StartTests
 		GameRun.Until(() => !errorWindow.activeSelf);
 
 		// A server that can't be connected to for longer than the response timeout offers the same retry.
-		Func<int> uploads = () => GameRun.Log.Count(line => line.Contains("_SAVE_ Uploaded"));
+		Func<int> uploads = () => GameRun.Count("_SAVE_ Uploaded");
 		var saved = uploads();
 		GameManager.instance.ServerActions.sendTime -= ServerActions.RESPONSE_TIMEOUT + 1;
 		GameServer.Error = "Cannot connect to destination host";
