@@ -45,13 +45,13 @@ public class FlyingChest : Building {
 	
 	public override void OnClick (bool fromSwype = false, string swypeType = "", int swypeItemId = 0) {
 		int userLevel = GameState.Instance.getUserLevel();
-		// Level 7, the same as CHEST_LEVEL, is required to open; lower levels see the teaser for
-		// level 7.
-		if (userLevel >= 7) {
+		// CHEST_LEVEL is required to open; lower levels see the chest teaser, which names that
+		// level.
+		if (userLevel >= CHEST_LEVEL) {
 			Destroy(gameObject);
-			GameManager.instance.GUI.showWindow("BubbleChest", (object)_chest, () => {});
+			GameManager.instance.GUI.showWindow("BubbleChest", _chest, () => {});
 		} else {
-			GameManager.instance.GUI.showWindow("TeaserWindow", (object)7, () => {});
+			GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_CHEST, () => {});
 		}
 	}
 	
