@@ -96,7 +96,7 @@ public class AdsChest : Building
                 (condition.payer == -1 || (condition.payer == 1 && GameState.Instance.PaySum > 0) ||
                  (condition.payer == 0 && GameState.Instance.PaySum == 0)) &&
                 (condition.ltv == -1 || (condition.ltv > 0 && GameState.Instance.PaySum >= condition.ltv)) &&
-                (condition.diamonds == -1 || GameState.Instance.getItemCount(3) >= condition.diamonds) &&
+                (condition.diamonds == -1 || GameState.Instance.getItemCount(ItemConfiguration.ITEM_DIAMONDS) >= condition.diamonds) &&
                 (!string.IsNullOrEmpty(condition.country) ? condition.country.Equals(Application.systemLanguage.ToString()) : true)
             )
             .OrderByDescending(condition => condition.id).ToList();

@@ -37,8 +37,8 @@ public class AnalyticsProcessor
 		_params.Add ("fields_num", GameState.Instance.GetBuildingsByType (1).Count.ToString ());
 		// bool.ToString gives "True" or "False", so is_paid is sent as one of those strings.
 		_params.Add ("is_paid", (GameState.Instance.PaySum > 0).ToString ());
-		_params.Add ("crystals_balance", GameState.Instance.getItemCount (3).ToString ());
-		_params.Add ("coin_balance", GameState.Instance.getItemCount (2).ToString ());
+		_params.Add ("crystals_balance", GameState.Instance.getItemCount (ItemConfiguration.ITEM_DIAMONDS).ToString ());
+		_params.Add ("coin_balance", GameState.Instance.getItemCount (ItemConfiguration.ITEM_MONEY).ToString ());
 		_params.Add ("task_skipped_num", GameState.Instance.OrdersCanceledCount.ToString ());
 
 		if (_addParams != null) {

@@ -68,7 +68,7 @@ public class FlyingChest : Building {
 		int chestsTakenToday = GameState.Instance.heroChests.list.Count(heroChest => heroChest.is_taken);
 		if (chestsTakenToday == 0) {
 			return new UserChest() {
-				item_id = 3,
+				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 3,
 				hard_paid = false,
 				is_taken = false,
@@ -78,7 +78,7 @@ public class FlyingChest : Building {
 			};
 		} else if (chestsTakenToday == 1) {
 			return new UserChest() {
-				item_id = 3,
+				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 5,
 				hard_paid = true,
 				is_taken = false,
@@ -92,7 +92,7 @@ public class FlyingChest : Building {
 			int rand = UnityEngine.Random.Range(0, userLevel >= 15 ? 100 : 80);
 			if (rand < 20) {
 				return new UserChest() {
-					item_id = 3,
+					item_id = ItemConfiguration.ITEM_DIAMONDS,
 					item_count = UnityEngine.Random.Range(4, 6),
 					hard_paid = false,
 					is_taken = false,
@@ -102,7 +102,7 @@ public class FlyingChest : Building {
 				};
 			} else if (rand < 30) {
 				return new UserChest() {
-					item_id = 2,
+					item_id = ItemConfiguration.ITEM_MONEY,
 					item_count = GameConfiguration.GetDailyReward(4).item_count,
 					hard_paid = false,
 					is_taken = false,

@@ -102,7 +102,7 @@ public class FriendsWindow : Window {
 						new UserOrderResult[] {
 						new UserOrderResult {
 							// Both link paths grant the same reward of five of item 3.
-							item_id = 3,
+							item_id = ItemConfiguration.ITEM_DIAMONDS,
 							item_count = 5
 						}
 					} );
@@ -133,7 +133,7 @@ public class FriendsWindow : Window {
 					var rewardItems = new List<UserOrderResult>(
 						new UserOrderResult[] {
 						new UserOrderResult {
-							item_id = 3,
+							item_id = ItemConfiguration.ITEM_DIAMONDS,
 							item_count = 5
 						}
 					} );
@@ -478,7 +478,7 @@ public class FriendsWindow : Window {
 				this.setFriendCardAction( friend, friendId, friendObject );
 
 				var rewardItems = new List<UserItem>( ) {
-					new UserItem( 5, 1 )
+					new UserItem( ItemConfiguration.ITEM_TICKET, 1 )
 				};
 				GameState.Instance.AddItems( rewardItems, "Boat", 0, false );
 				FlyingIcon.AnimateIcons( rewardItems, friend.transform.Find("Avatar") );

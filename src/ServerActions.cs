@@ -443,7 +443,7 @@ public class ServerActions : MonoBehaviour{
         if (GameState.Instance.isLoaded)
         {
             parameters.Add(new KeyValuePair<string, string>("pay_sum", GameState.Instance.PaySum.ToString(CultureInfo.InvariantCulture)));
-            parameters.Add(new KeyValuePair<string, string>("exp", GameState.Instance.getItemCount(1).ToString(CultureInfo.InvariantCulture)));
+            parameters.Add(new KeyValuePair<string, string>("exp", GameState.Instance.getItemCount((int) Item.EXP).ToString(CultureInfo.InvariantCulture)));
             parameters.Add(new KeyValuePair<string, string>("money", GameState.Instance.getItemCount((int) Item.MONEY).ToString(CultureInfo.InvariantCulture)));
             parameters.Add(new KeyValuePair<string, string>("diamonds", GameState.Instance.getItemCount((int) Item.DIAMONDS).ToString(CultureInfo.InvariantCulture)));
         }
