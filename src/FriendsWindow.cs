@@ -296,13 +296,13 @@ public class FriendsWindow : Window {
 
 		if ( childCounter == 0 ) {
 			this._noFriendsText.SetActive( true );
-			if ( this._currentActiveTab == 1 ) {
+			if ( this._currentActiveTab == TAB_MY_FRIENDS ) {
 				this._noFriendsText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_text_no_friends" );
-			} else if ( this._currentActiveTab == 2 ) {
+			} else if ( this._currentActiveTab == TAB_RANDOM_FRIENDS ) {
 				this._noFriendsText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_text_all_invited" );
-			} else if ( this._currentActiveTab == 3 ) {
+			} else if ( this._currentActiveTab == TAB_HELPED ) {
 				this._noFriendsText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_text_no_helped" );
-			} else if ( this._currentActiveTab == 4 ) {
+			} else if ( this._currentActiveTab == TAB_NEEDS_HELP ) {
 				this._noFriendsText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_text_no_need" );
 			}
 
@@ -324,10 +324,10 @@ public class FriendsWindow : Window {
 			var currentTime = Helpers.GetCurrentTime();
 			// The list refreshes every 600 seconds; for example, 120 seconds after the last load
 			// the text shows 08:00 remaining.
-			if ( currentTime >= GameManager.instance.lastFriendsTime + 600 ) {				
+			if ( currentTime >= GameManager.instance.lastFriendsTime + GameManager.FRIENDS_UPDATE_TIME ) {				
 				this._bottomText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_refreshing" );
 			} else {
-				this._bottomText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_refresh_in" ) + Helpers.SecondsToHHMMSS( GameManager.instance.lastFriendsTime + 600 - currentTime );
+				this._bottomText.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue( "friend_panel_refresh_in" ) + Helpers.SecondsToHHMMSS( GameManager.instance.lastFriendsTime + GameManager.FRIENDS_UPDATE_TIME - currentTime );
 			}
 		}
 
@@ -357,8 +357,8 @@ public class FriendsWindow : Window {
 		this._activeTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").gameObject.SetActive( newRequestsCount > 0 );
 		this._inactiveTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").gameObject.SetActive( newRequestsCount > 0 );
 		if ( newRequestsCount > 0 ) {
-			this._activeTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, newRequestsCount );
-			this._inactiveTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, newRequestsCount );
+			this._activeTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, newRequestsCount );
+			this._inactiveTabs[TAB_RANDOM_FRIENDS - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, newRequestsCount );
 		}
 
 		// Counts distinct helpers with at least one unaccepted help.
@@ -366,8 +366,8 @@ public class FriendsWindow : Window {
 		this._activeTabs[TAB_HELPED - 1].transform.Find("Indicator").gameObject.SetActive( rewardedHelpRequests > 0 );
 		this._inactiveTabs[TAB_HELPED - 1].transform.Find("Indicator").gameObject.SetActive( rewardedHelpRequests > 0 );
 		if ( rewardedHelpRequests > 0 ) {
-			this._activeTabs[TAB_HELPED - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, rewardedHelpRequests );
-			this._inactiveTabs[TAB_HELPED - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, rewardedHelpRequests );
+			this._activeTabs[TAB_HELPED - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, rewardedHelpRequests );
+			this._inactiveTabs[TAB_HELPED - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, rewardedHelpRequests );
 		}
 
 		int requestsInProgress = GameManager.instance.friendsHelpRequests.Where( help => help["out_user_id"].i == 0 ).GroupBy( help => help["in_user_id"].i ).Select( g => g.First( ) ).ToList( ).Count;
@@ -377,8 +377,8 @@ public class FriendsWindow : Window {
 		this._activeTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").gameObject.SetActive( needsHelpTotal > 0 );
 		this._inactiveTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").gameObject.SetActive( needsHelpTotal > 0 );
 		if ( needsHelpTotal > 0 ) {
-			this._activeTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, needsHelpTotal );
-			this._inactiveTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( 0, 2, needsHelpTotal );
+			this._activeTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, needsHelpTotal );
+			this._inactiveTabs[TAB_NEEDS_HELP - 1].transform.Find("Indicator").GetComponent<ButtonIndicator>().setState( ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, needsHelpTotal );
 		}
 	}
 
