@@ -34,7 +34,7 @@ public class AnalyticsProcessor
 		_params.Add ("level_num", GameState.Instance.getUserLevel (-1).ToString ());
 		_params.Add ("tasks_finished_num", GameState.Instance.OrdersCompleteCount.ToString ());
 		_params.Add ("boats_sent_num", GameState.Instance.BoatsSendCount.ToString ());
-		_params.Add ("fields_num", GameState.Instance.GetBuildingsByType (1).Count.ToString ());
+		_params.Add ("fields_num", GameState.Instance.GetBuildingsByType (BuildingConfiguration.BUILDING_TYPE_PLANT).Count.ToString ());
 		// bool.ToString gives "True" or "False", so is_paid is sent as one of those strings.
 		_params.Add ("is_paid", (GameState.Instance.PaySum > 0).ToString ());
 		_params.Add ("crystals_balance", GameState.Instance.getItemCount (ItemConfiguration.ITEM_DIAMONDS).ToString ());

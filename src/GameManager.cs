@@ -639,7 +639,7 @@ public class GameManager : MonoBehaviour, IStoreListener
         foreach (var userBuilding in GameState.Instance.buildingsHolder.list)
         {
             // Only buildings whose configuration type is 5 are looked up as animal buildings here.
-            if (userBuilding.configuration.type == 5)
+            if (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS)
             {
                 var animalBuilding = location.PlacedBuildings[userBuilding] as AnimalBuilding;
                 if (animalBuilding != null)
@@ -865,7 +865,7 @@ public class GameManager : MonoBehaviour, IStoreListener
             var userLevel = GameState.Instance.getUserLevel(-1, false);
 
 	        // The flying chest is hidden on a friend's farm and below user level 3.
-	        if (instance.atFriendsFarm || userLevel < 3)
+	        if (instance.atFriendsFarm || userLevel < FlyingChest.CHEST_FLY_START_LEVEL)
 			{
 				GUI.FlyingChest.SetActive(false);
 			}
