@@ -16,6 +16,6 @@ public class TeaserDungeonWindow : Window
 		base.Init(payload, callback);
 		
 		// The number 8 is formatted into the localized restriction text.
-		_restrictionText.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("teaser_dungeon_restriction_text"), 8);
+		_restrictionText.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("teaser_dungeon_restriction_text"), ElevatorBuilding.ELEVATOR_LEVEL);
 	}
 }

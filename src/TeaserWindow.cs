@@ -63,7 +63,7 @@ public class TeaserWindow : Window
 			_typhoon.SetActive(true);
 			// The number passed here fills the first placeholder of the localized hero text.
 			_typhoonTimer.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("teaser_window_hero_1"),
-			                                                        6);
+			                                                        SuperHeroIndicator.TYPHOON_LEVEL);
 			_mine.SetActive(false);
 			_airport.SetActive(false);
 			_goodStall.SetActive(false);
@@ -76,7 +76,7 @@ public class TeaserWindow : Window
 			_mine.SetActive(true);
 			// The number is the player level shown in "available at"; each feature below passes
 			// its own fixed level, for example the mine at 15 and the airport at 50.
-			_mineRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), 15);
+			_mineRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), MineBuilding.MINE_LEVEL);
 			_typhoon.SetActive(false);
 			_airport.SetActive(false);
 			_goodStall.SetActive(false);
@@ -87,7 +87,7 @@ public class TeaserWindow : Window
 		else if ((int)payload == TEASER_AIRPORT)
 		{
 			_airport.SetActive(true);
-			_airportRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), 50);
+			_airportRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), AirportBuilding.AIRPORT_LEVEL);
 			_typhoon.SetActive(false);
 			_mine.SetActive(false);
 			_goodStall.SetActive(false);
@@ -98,7 +98,7 @@ public class TeaserWindow : Window
 		else if ((int)payload == TEASER_GOOD_STALL)
 		{
 			_goodStall.SetActive(true);
-			_goodStallRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), 19);
+			_goodStallRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), GoodStallBuilding.GOOD_STALL_LEVEL);
 			_typhoon.SetActive(false);
 			_mine.SetActive(false);
 			_airport.SetActive(false);
@@ -120,7 +120,7 @@ public class TeaserWindow : Window
 		else if ((int)payload == TEASER_DOCK)
 		{
 			_dock.SetActive(true);
-			_dockRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), 5);
+			_dockRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), DockBuilding.BOATS_LEVEL);
 			_typhoon.SetActive(false);
 			_mine.SetActive(false);
 			_airport.SetActive(false);
@@ -131,7 +131,7 @@ public class TeaserWindow : Window
 		else if ((int)payload == TEASER_CHEST)
 		{
 			_chest.SetActive(true);
-			_chestRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), 7);
+			_chestRestriction.GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("shop_available_at"), FlyingChest.CHEST_LEVEL);
 			_typhoon.SetActive(false);
 			_mine.SetActive(false);
 			_airport.SetActive(false);
