@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 public class Preloader : MonoBehaviour
 {
 	// The version ServerActions sends with every request.
-	const int APP_VERSION = 5;
+	public const int APP_VERSION = 5;
 	const string FYBER_APP_ID = "YOUR_FYBER_APP_ID";
 	const string MAIN_SCENE = "UserLocation";
 

@@ -36,7 +36,7 @@ public class ResetScript : MonoBehaviour {
         var parameters = new List<KeyValuePair<string, string>>()
         {
             new KeyValuePair<string, string> ("device", DeviceIdentifier.DeviceId),
-            new KeyValuePair<string, string> ("version", 5.ToString())
+            new KeyValuePair<string, string> ("version", Preloader.APP_VERSION.ToString())
         };
         parameters.Add(new KeyValuePair<string, string>("action", "delete_save"));
 

@@ -428,7 +428,7 @@ public class ServerActions : MonoBehaviour{
         List<KeyValuePair<string, string>> parameters = inputParameters != null ? inputParameters : new List<KeyValuePair<string, string>>();
 
         parameters.Add(new KeyValuePair<string, string>("device", DeviceIdentifier.DeviceId));
-        parameters.Add(new KeyValuePair<string, string>("version", 5.ToString()));
+        parameters.Add(new KeyValuePair<string, string>("version", Preloader.APP_VERSION.ToString()));
 
         if (AppMetricaPush.Instance.Token != null)
         {
