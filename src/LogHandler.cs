@@ -58,7 +58,6 @@ public class LogHandler : MonoBehaviour
 				// Extra "false" entry is passed to the dialog as a fourth message item for retry
 				// dialogs only.
 				message.Add("false");
-				var script = GetComponent<Preloader>();
 				GameObject holderObject = GameObject.Find("Canvas");
 				// Retry resends the last server request through the ServerActions on the
 				// preloader's Canvas.
