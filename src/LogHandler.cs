@@ -80,9 +80,9 @@ public class LogHandler : MonoBehaviour
 				message.Add(LanguageManager.Instance.GetTextValue("error_crushed"));
 				message.Add(LanguageManager.Instance.GetTextValue("ok"));
 			}
-			GameObject copy = transform.Find("ErrorWindow").gameObject;
-			copy.GetComponent<ErrorWindow>().Init(message, action);
-			copy.SetActive(true);
+			GameObject errorWindow = transform.Find("ErrorWindow").gameObject;
+			errorWindow.GetComponent<ErrorWindow>().Init(message, action);
+			errorWindow.SetActive(true);
 		} else
 		{
 			if (errorString.IndexOf("Cannot resolve destination host") != -1)
