@@ -33,11 +33,11 @@ public static class Scenes
 	// The Building class of each configuration type.
 	static readonly Dictionary<int, Type> buildingClasses = new Dictionary<int, Type>
 	{
-		{ 1, typeof(BedBuilding) }, { 2, typeof(TreeBuilding) }, { 3, typeof(CraftBuilding) }, { 4, typeof(TrashBuilding) },
-		{ 5, typeof(AnimalBuilding) }, { 6, typeof(WarehouseBuilding) }, { 7, typeof(OrdersBuilding) }, { 8, typeof(HouseBuilding) },
-		{ 9, typeof(DockBuilding) }, { 10, typeof(AirportBuilding) }, { 11, typeof(MineBuilding) }, { 12, typeof(DecorBuilding) },
-		{ 13, typeof(FenceBuilding) }, { 14, typeof(CustomRoadBuilding) }, { 15, typeof(CustomRoadBuilding) },
-		{ 16, typeof(GoodStallBuilding) }, { 18, typeof(LotteryBuilding) }, { 21, typeof(ElevatorBuilding) },
+		{ BuildingConfiguration.BUILDING_TYPE_PLANT, typeof(BedBuilding) }, { BuildingConfiguration.BUILDING_TYPE_TREE, typeof(TreeBuilding) }, { BuildingConfiguration.BUILDING_TYPE_FACTORY, typeof(CraftBuilding) }, { BuildingConfiguration.BUILDING_TYPE_TRASH, typeof(TrashBuilding) },
+		{ BuildingConfiguration.BUILDING_TYPE_ANIMALS, typeof(AnimalBuilding) }, { BuildingConfiguration.BUILDING_TYPE_WAREHOUSE, typeof(WarehouseBuilding) }, { BuildingConfiguration.BUILDING_TYPE_DESK, typeof(OrdersBuilding) }, { BuildingConfiguration.BUILDING_TYPE_HOUSE, typeof(HouseBuilding) },
+		{ BuildingConfiguration.BUILDING_TYPE_BERTH, typeof(DockBuilding) }, { BuildingConfiguration.BUILDING_TYPE_AIRPORT, typeof(AirportBuilding) }, { BuildingConfiguration.BUILDING_TYPE_MINE, typeof(MineBuilding) }, { BuildingConfiguration.BUILDING_TYPE_DECOR, typeof(DecorBuilding) },
+		{ BuildingConfiguration.BUILDING_TYPE_FENCE, typeof(FenceBuilding) }, { BuildingConfiguration.BUILDING_TYPE_ROAD, typeof(CustomRoadBuilding) }, { BuildingConfiguration.BUILDING_TYPE_ROAD_CUSTOM, typeof(CustomRoadBuilding) },
+		{ BuildingConfiguration.BUILDING_TYPE_GOOD_STALL, typeof(GoodStallBuilding) }, { BuildingConfiguration.BUILDING_TYPE_LOTTERY, typeof(LotteryBuilding) }, { BuildingConfiguration.BUILDING_TYPE_ELEVATOR, typeof(ElevatorBuilding) },
 	};
 
 	static GameObject gameManagerPrefab;
@@ -304,7 +304,7 @@ public static class Scenes
 		var images = GameConfiguration.buildings.list.GroupBy(b => b.image).ToDictionary(g => g.Key, g => g.First().type);
 		foreach (var fallback in new[] { "fc_21", "dc_topiary1", "trsh_3", "fc_5" })
 			if (!images.ContainsKey(fallback))
-				images[fallback] = fallback.StartsWith("trsh") ? 4 : fallback.StartsWith("dc") ? 12 : 3;
+				images[fallback] = fallback.StartsWith("trsh") ? BuildingConfiguration.BUILDING_TYPE_TRASH : fallback.StartsWith("dc") ? BuildingConfiguration.BUILDING_TYPE_DECOR : BuildingConfiguration.BUILDING_TYPE_FACTORY;
 		foreach (var image in images)
 		{
 			var prefab = new GameObject(image.Key);
@@ -317,7 +317,7 @@ public static class Scenes
 				prefab.GetComponent<Building>().sizeX = footprint.width;
 				prefab.GetComponent<Building>().sizeY = footprint.height;
 			}
-			if (image.Value == 5)
+			if (image.Value == BuildingConfiguration.BUILDING_TYPE_ANIMALS)
 			{
 				// A pen's collider spans the ground where its animals stand and roam.
 				prefab.GetComponent<AnimalBuilding>().animalContainer = Child(prefab, "Animals");
