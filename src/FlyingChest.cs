@@ -65,8 +65,8 @@ public class FlyingChest : Building {
 	public static UserChest Generate () {
 		int userLevel = GameState.Instance.getUserLevel();
 		// Counts every taken chest in the list, with no date filter.
-		int chestsTakenToday = GameState.Instance.heroChests.list.Count(heroChest => heroChest.is_taken);
-		if (chestsTakenToday == 0) {
+		int chestsTaken = GameState.Instance.heroChests.list.Count(heroChest => heroChest.is_taken);
+		if (chestsTaken == 0) {
 			return new UserChest() {
 				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 3,
@@ -76,7 +76,7 @@ public class FlyingChest : Building {
 				time_created = Helpers.GetCurrentTime(),
 				time_opened = -1
 			};
-		} else if (chestsTakenToday == 1) {
+		} else if (chestsTaken == 1) {
 			return new UserChest() {
 				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 5,
