@@ -370,9 +370,9 @@ public class GameManager : MonoBehaviour, IStoreListener
 
         // The friend IDs sent are taken from the "id" field of each server friend, joined by
         // commas.
-        var facebookFriends = userFriends.Select(userFriend => userFriend["id"].i.ToString()).ToList();
+        var friendIds = userFriends.Select(userFriend => userFriend["id"].i.ToString()).ToList();
 
-        ServerActions.GetHelpRequests(string.Join(",", facebookFriends.ToArray()), downloadHandler =>
+        ServerActions.GetHelpRequests(string.Join(",", friendIds.ToArray()), downloadHandler =>
         {
             var json = new JSONObject(downloadHandler.text);
 
@@ -644,12 +644,12 @@ public class GameManager : MonoBehaviour, IStoreListener
                 var animalBuilding = location.PlacedBuildings[userBuilding] as AnimalBuilding;
                 if (animalBuilding != null)
                 {
-                    foreach (var building in animalBuilding.animals)
+                    foreach (var animal in animalBuilding.animals)
                     {
                         if (CheckNotifications(
-                                building.userAnimal.finish_time,
+                                animal.userAnimal.finish_time,
                                 LanguageManager.Instance.GetTextValue("notification_title"),
-                                GameConfiguration.GetTranslation(GameConfiguration.GetAnimal(building.userAnimal.animal_id).notification.ToString())))
+                                GameConfiguration.GetTranslation(GameConfiguration.GetAnimal(animal.userAnimal.animal_id).notification.ToString())))
                         {
                             // This break leaves only the animal loop of the current building; the
                             // outer loop goes on, and CheckNotifications returns true at once for
