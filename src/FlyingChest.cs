@@ -45,13 +45,13 @@ public class FlyingChest : Building {
 	
 	public override void OnClick (bool fromSwype = false, string swypeType = "", int swypeItemId = 0) {
 		int userLevel = GameState.Instance.getUserLevel();
-		// Level 7, the same as CHEST_LEVEL, is required to open; lower levels see the teaser for
-		// level 7.
-		if (userLevel >= 7) {
+		// CHEST_LEVEL is required to open; lower levels see the chest teaser, which names that
+		// level.
+		if (userLevel >= CHEST_LEVEL) {
 			Destroy(gameObject);
-			GameManager.instance.GUI.showWindow("BubbleChest", (object)_chest, () => {});
+			GameManager.instance.GUI.showWindow("BubbleChest", _chest, () => {});
 		} else {
-			GameManager.instance.GUI.showWindow("TeaserWindow", (object)7, () => {});
+			GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_CHEST, () => {});
 		}
 	}
 	
@@ -65,10 +65,10 @@ public class FlyingChest : Building {
 	public static UserChest Generate () {
 		int userLevel = GameState.Instance.getUserLevel();
 		// Counts every taken chest in the list, with no date filter.
-		int chestsTakenToday = GameState.Instance.heroChests.list.Count(heroChest => heroChest.is_taken);
-		if (chestsTakenToday == 0) {
+		int chestsTaken = GameState.Instance.heroChests.list.Count(heroChest => heroChest.is_taken);
+		if (chestsTaken == 0) {
 			return new UserChest() {
-				item_id = 3,
+				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 3,
 				hard_paid = false,
 				is_taken = false,
@@ -76,9 +76,9 @@ public class FlyingChest : Building {
 				time_created = Helpers.GetCurrentTime(),
 				time_opened = -1
 			};
-		} else if (chestsTakenToday == 1) {
+		} else if (chestsTaken == 1) {
 			return new UserChest() {
-				item_id = 3,
+				item_id = ItemConfiguration.ITEM_DIAMONDS,
 				item_count = 5,
 				hard_paid = true,
 				is_taken = false,
@@ -92,7 +92,7 @@ public class FlyingChest : Building {
 			int rand = UnityEngine.Random.Range(0, userLevel >= 15 ? 100 : 80);
 			if (rand < 20) {
 				return new UserChest() {
-					item_id = 3,
+					item_id = ItemConfiguration.ITEM_DIAMONDS,
 					item_count = UnityEngine.Random.Range(4, 6),
 					hard_paid = false,
 					is_taken = false,
@@ -102,7 +102,7 @@ public class FlyingChest : Building {
 				};
 			} else if (rand < 30) {
 				return new UserChest() {
-					item_id = 2,
+					item_id = ItemConfiguration.ITEM_MONEY,
 					item_count = GameConfiguration.GetDailyReward(4).item_count,
 					hard_paid = false,
 					is_taken = false,

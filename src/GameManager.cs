@@ -370,9 +370,9 @@ public class GameManager : MonoBehaviour, IStoreListener
 
         // The friend IDs sent are taken from the "id" field of each server friend, joined by
         // commas.
-        var facebookFriends = userFriends.Select(userFriend => userFriend["id"].i.ToString()).ToList();
+        var friendIds = userFriends.Select(userFriend => userFriend["id"].i.ToString()).ToList();
 
-        ServerActions.GetHelpRequests(string.Join(",", facebookFriends.ToArray()), downloadHandler =>
+        ServerActions.GetHelpRequests(string.Join(",", friendIds.ToArray()), downloadHandler =>
         {
             var json = new JSONObject(downloadHandler.text);
 
@@ -639,17 +639,17 @@ public class GameManager : MonoBehaviour, IStoreListener
         foreach (var userBuilding in GameState.Instance.buildingsHolder.list)
         {
             // Only buildings whose configuration type is 5 are looked up as animal buildings here.
-            if (userBuilding.configuration.type == 5)
+            if (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS)
             {
                 var animalBuilding = location.PlacedBuildings[userBuilding] as AnimalBuilding;
                 if (animalBuilding != null)
                 {
-                    foreach (var building in animalBuilding.animals)
+                    foreach (var animal in animalBuilding.animals)
                     {
                         if (CheckNotifications(
-                                building.userAnimal.finish_time,
+                                animal.userAnimal.finish_time,
                                 LanguageManager.Instance.GetTextValue("notification_title"),
-                                GameConfiguration.GetTranslation(GameConfiguration.GetAnimal(building.userAnimal.animal_id).notification.ToString())))
+                                GameConfiguration.GetTranslation(GameConfiguration.GetAnimal(animal.userAnimal.animal_id).notification.ToString())))
                         {
                             // This break leaves only the animal loop of the current building; the
                             // outer loop goes on, and CheckNotifications returns true at once for
@@ -865,7 +865,7 @@ public class GameManager : MonoBehaviour, IStoreListener
             var userLevel = GameState.Instance.getUserLevel(-1, false);
 
 	        // The flying chest is hidden on a friend's farm and below user level 3.
-	        if (instance.atFriendsFarm || userLevel < 3)
+	        if (instance.atFriendsFarm || userLevel < FlyingChest.CHEST_FLY_START_LEVEL)
 			{
 				GUI.FlyingChest.SetActive(false);
 			}

@@ -58,7 +58,6 @@ public class LogHandler : MonoBehaviour
 				// Extra "false" entry is passed to the dialog as a fourth message item for retry
 				// dialogs only.
 				message.Add("false");
-				var script = GetComponent<Preloader>();
 				GameObject holderObject = GameObject.Find("Canvas");
 				// Retry resends the last server request through the ServerActions on the
 				// preloader's Canvas.
@@ -81,9 +80,9 @@ public class LogHandler : MonoBehaviour
 				message.Add(LanguageManager.Instance.GetTextValue("error_crushed"));
 				message.Add(LanguageManager.Instance.GetTextValue("ok"));
 			}
-			GameObject copy = transform.Find("ErrorWindow").gameObject;
-			copy.GetComponent<ErrorWindow>().Init(message, action);
-			copy.SetActive(true);
+			GameObject errorWindow = transform.Find("ErrorWindow").gameObject;
+			errorWindow.GetComponent<ErrorWindow>().Init(message, action);
+			errorWindow.SetActive(true);
 		} else
 		{
 			if (errorString.IndexOf("Cannot resolve destination host") != -1)
