@@ -473,11 +473,11 @@ public class OrdersGenerator
 		float socketGold = 0f;
 		float socketXP = 0f;
 		KeyValuePair<int, int> costSum = CalculateSumOfItems( items );
-		socketGold = (float)costSum.Value;
-		socketXP = (float)costSum.Key;
+		socketGold = costSum.Value;
+		socketXP = costSum.Key;
 
-		float neededXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
-		float levelUppXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_xp_mp;
+		float neededXP = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
+		float levelUppXP = LevelConfiguration.getCurrentLevelConfiguration().order_xp_mp;
 
 		Dictionary<int, float> levelUppGold = new Dictionary<int, float>();
 		levelUppGold.Add(1, 1.5f);
@@ -495,8 +495,8 @@ public class OrdersGenerator
 
 		// Both rewards have a floor of 14 and of 30 to 50% of order_need_xp; experience is also
 		// capped at 2.5 to 3 times order_need_xp.
-		socketGold = Mathf.Max ( (float)14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), ynorth*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
-		socketXP = Mathf.Max ( (float)14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xmin2*socketXP*levelUppXP) );
+		socketGold = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), ynorth*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
+		socketXP = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xmin2*socketXP*levelUppXP) );
 
 		// Key is experience and Value is coin, the same order CalculateSumOfItems uses.
 		return new KeyValuePair<int, int>( Mathf.RoundToInt(socketXP), Mathf.RoundToInt(socketGold) );
@@ -509,8 +509,8 @@ public class OrdersGenerator
 
 		for(int i = 0; i < items.Count; i++)
 		{
-			sum1 += (float)GameConfiguration.GetItem(items[i].item_id).orders_exp;
-			sum2 += (float)GameConfiguration.GetItem(items[i].item_id).orders_money;
+			sum1 += GameConfiguration.GetItem(items[i].item_id).orders_exp;
+			sum2 += GameConfiguration.GetItem(items[i].item_id).orders_money;
 		}
 
 		return new KeyValuePair<int, int>( Mathf.RoundToInt(sum1), Mathf.RoundToInt(sum2) );
@@ -520,7 +520,7 @@ public class OrdersGenerator
 	{
 		List<UserOrderCost> items = new List<UserOrderCost>();
 		List<GeneratorItem> fittableItems = GeneratorItem.PrepareFittableItems( 1 );
-		float neededXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
+		float neededXP = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
 		float xpPerItem = UnityEngine.Random.Range(0.3f, 0.6f)*neededXP;
 		// About half the orders start with 1 to 4 seed slots, and the remaining slots take
 		// products.
@@ -672,7 +672,7 @@ public class OrdersGenerator
 	{
 		// Experience budget for an order: order_need_xp divided by a random 1.5 to 3. Example: 90
 		// gives 30 to 60.
-		return (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp / UnityEngine.Random.Range(1.5f, 3f);
+		return LevelConfiguration.getCurrentLevelConfiguration().order_need_xp / UnityEngine.Random.Range(1.5f, 3f);
 	}
 	
 	public static Dictionary<int, int> getOrdersCountBySlots()
