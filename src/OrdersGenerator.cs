@@ -470,8 +470,8 @@ public class OrdersGenerator
 	public static KeyValuePair<int, int> CalculateOrderValue( List<UserOrderCost> items )
 	{
 		int userLevel = GameState.Instance.getUserLevel(-1, false);
-		float socketGold = 0f;
-		float socketXP = 0f;
+		float socketGold;
+		float socketXP;
 		KeyValuePair<int, int> costSum = CalculateSumOfItems( items );
 		socketGold = costSum.Value;
 		socketXP = costSum.Key;
