@@ -284,7 +284,6 @@ public class BoatsGenerator {
     private static List<UserBoatReward> GenerateRandomBoatReward(int costBoxesCount) {
         var newBoatReward = new List<UserBoatReward>();
         var userLevel = GameState.Instance.getUserLevel();
-        var itemsCount = GameState.Instance.bagHolder.dict_item2count;
 
         var currentBuildFinalizeItems = GetCurrentBuildingsFinalizeItems();
         var notBuildFinalizeItems = GetNotBuiltBuildingsFinalizeItems();
