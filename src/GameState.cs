@@ -406,9 +406,9 @@ public class GameState
 	public void GetOrderReward(UserOrder order, Transform transform) {
 		// For pattern 0, lastStartOrderId only moves forward. Patterns 1 and 2 record the start
 		// order id in completedHeroOrders, which may then hold duplicates.
-		if (order.pattern == 0 && order.start_order_id > lastStartOrderId) {
+		if (order.pattern == UserOrder.PATTERN_NORMAL && order.start_order_id > lastStartOrderId) {
 			lastStartOrderId = order.start_order_id;
-		} else if (order.pattern == 1 || order.pattern == 2) {
+		} else if (order.pattern == UserOrder.PATTERN_SPECIAL || order.pattern == UserOrder.PATTERN_SUPER) {
 			completedHeroOrders.Add(order.start_order_id);
 		}
 		// This is the complement of the filter in SendOrder, so each reward entry is credited
@@ -416,14 +416,14 @@ public class GameState
 		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < 10 || result.item_id > 99).ToList();
 		AddItems(itemResults, "Order", order.pattern);
 		FlyingIcon.AnimateIcons(itemResults, transform);
-		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == 2 && userOrder != order);
+		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER && userOrder != order);
 		ordersHolder.delete(order);
 		OrdersGenerator.CheckCount();
 
 		// The indicator animates only when regenerating orders added a new pattern-2 order. It
 		// assumes that order has at least one reward in the 10..99 range.
-		if (ordersHolder.list.Count( userOrder => userOrder.pattern == 2) > lastSuperCount) {
-			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == 2).ToList()[0].result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10+1, order.result.Count);
+		if (ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER) > lastSuperCount) {
+			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10+1, order.result.Count);
 		}
 
 		GameManager.instance.TutorialEngine.Process();

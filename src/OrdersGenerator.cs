@@ -43,7 +43,7 @@ public class OrdersGenerator
 
 	public static void CheckSuperOrders(){
 		// At most one super order (pattern 2) may be open at a time.
-		List<UserOrder> gSuperOrders = GameState.Instance.getOrdersByPattern(2);
+		List<UserOrder> gSuperOrders = GameState.Instance.getOrdersByPattern(UserOrder.PATTERN_SUPER);
 		if( gSuperOrders.Count > 0 )
 			return;
 		int userLevel = GameState.Instance.getUserLevel(-1, false);
@@ -76,7 +76,7 @@ public class OrdersGenerator
 		List<SpecialOrderCostConfiguration> orderCost = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderCostConfiguration>( GameConfiguration.specialOrderCostConfiguration.list, "special_order_id", idOrderSel );
 		List<SpecialOrderRewardConfiguration> orderResult = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderRewardConfiguration>( GameConfiguration.specialOrderRewardConfiguration.list, "special_order_id", idOrderSel );
 		UserOrder gStart = new UserOrder();
-		gStart.pattern = 2;
+		gStart.pattern = UserOrder.PATTERN_SUPER;
 		gStart.start_order_id = idOrderSel;
 		UserOrderCost costItem;
 		for( sm = 0; sm < orderCost.Count; sm++ ){
@@ -225,7 +225,7 @@ public class OrdersGenerator
 		UserOrder order = new UserOrder();
 		if( userLevel < 6 )
 			return order;
-		List<UserOrder> gSpecialOrders = GameState.Instance.getOrdersByPattern(1);
+		List<UserOrder> gSpecialOrders = GameState.Instance.getOrdersByPattern(UserOrder.PATTERN_SPECIAL);
 		// At most one special order (pattern 1) may be open at a time.
 		if( gSpecialOrders.Count > 0 ){
 			return order;
@@ -268,7 +268,7 @@ public class OrdersGenerator
 		if( idOrderSel == -1 )
 			return order;
 
-		order.pattern = 1;
+		order.pattern = UserOrder.PATTERN_SPECIAL;
 		order.start_order_id = idOrderSel;
 		List<SpecialOrderConfiguration> orderStarter = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderConfiguration>( GameConfiguration.specialOrderConfiguration.list, "id", idOrderSel );
 		List<SpecialOrderCostConfiguration> orderCost = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderCostConfiguration>( GameConfiguration.specialOrderCostConfiguration.list, "special_order_id", idOrderSel );
@@ -314,7 +314,7 @@ public class OrdersGenerator
 
 		Dictionary<int, int> heroItemsCount = new Dictionary<int, int>();
 		foreach(UserOrder order in GameState.Instance.ordersHolder.list){
-			if( order.pattern == 2 ){
+			if( order.pattern == UserOrder.PATTERN_SUPER ){
 				continue;
 			}
 			// Every order except a super order is expected to carry exactly one hero reward; an
