@@ -137,7 +137,7 @@ public class GameState
 		else
 			itemsHolder.dict.TryGetValue(itemId, out userItem);
 		if (userItem != null) {
-			if (itemId >= 10 && itemId <= 99) {
+			if (itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && itemId <= ItemConfiguration.ITEM_MAX_HERO_ID) {
 				// Counts in the 10..99 range are tracked in hundreds: a gain that crosses a
 				// multiple of 100 snaps the count down to that multiple and grants exactly one
 				// reward, whatever the number of boundaries crossed. Example: 180 + 250 = 430, so
@@ -393,7 +393,7 @@ public class GameState
 		TryToBuy(order.cost, "Order", order.pattern.ToString(), delegate {
 			// Sending credits only the rewards in the 10..99 range. The rest is credited later in
 			// GetOrderReward, and finish = -1 marks the order as sent but unclaimed.
-			List<UserOrderResult> itemResults = order.result.Where(result => result.item_id >= 10 && result.item_id <= 99).ToList();
+			List<UserOrderResult> itemResults = order.result.Where(result => result.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && result.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList();
 			AddItems(itemResults, "Order", order.pattern);
 			FlyingIcon.AnimateIcons(itemResults, GameManager.instance.GUI.Windows["Orders"].transform);
 			order.finish = -1;
@@ -413,7 +413,7 @@ public class GameState
 		}
 		// This is the complement of the filter in SendOrder, so each reward entry is credited
 		// exactly once across send and claim.
-		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < 10 || result.item_id > 99).ToList();
+		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < ItemConfiguration.ITEM_MIN_HERO_ID || result.item_id > ItemConfiguration.ITEM_MAX_HERO_ID).ToList();
 		AddItems(itemResults, "Order", order.pattern);
 		FlyingIcon.AnimateIcons(itemResults, transform);
 		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER && userOrder != order);
@@ -423,7 +423,7 @@ public class GameState
 		// The indicator animates only when regenerating orders added a new pattern-2 order. It
 		// assumes that order has at least one reward in the 10..99 range.
 		if (ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER) > lastSuperCount) {
-			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10+1, order.result.Count);
+			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - 10+1, order.result.Count);
 		}
 
 		GameManager.instance.TutorialEngine.Process();

@@ -203,7 +203,7 @@ public class OrdersGenerator
 				resultItem.item_id = orderResult[i].item_id;
 				// From starter order 3 on, hero reputation rewards (ids 10 to 99) are rolled
 				// randomly instead of taken from configuration.
-				if( nextStartOrderId > 2 && orderResult[i].item_id >= 10 && orderResult[i].item_id <= 99 ){
+				if( nextStartOrderId > 2 && orderResult[i].item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && orderResult[i].item_id <= ItemConfiguration.ITEM_MAX_HERO_ID ){
 					resultItem.item_count = GetRandomHeroReputation();
 				}
 				else{
@@ -308,7 +308,7 @@ public class OrdersGenerator
 	public static int GetRandomHeroItemId(){
 
 		List<int> availableHeroItems = GameState.Instance.itemsHolder.list
-			.Where(item => item.item_id >= 10 && item.item_id <= 99)
+			.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID)
 			.Select(item => item.item_id)
 			.ToList();
 
@@ -319,7 +319,7 @@ public class OrdersGenerator
 			}
 			// Every order except a super order is expected to carry exactly one hero reward; an
 			// order without one makes indexing [0] throw.
-			int heroItemId = order.result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id;
+			int heroItemId = order.result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id;
 			
 			if( !heroItemsCount.ContainsKey(heroItemId) ){
 				heroItemsCount.Add(heroItemId, 1);
@@ -369,7 +369,7 @@ public class OrdersGenerator
 		// A special order already carries a hero reward; its amount is rerolled and no second hero
 		// reward is added.
 		for(int i=0; i < order.result.Count; i++){
-			if( order.result[i].item_id >= 10 && order.result[i].item_id <= 99 ){
+			if( order.result[i].item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && order.result[i].item_id <= ItemConfiguration.ITEM_MAX_HERO_ID ){
 				heroItemId = order.result[i].item_id;
 				order.result[i].item_count = GetRandomHeroReputation();
 			}
