@@ -94,7 +94,7 @@ public class GameState
 	}
 
 	public int getUserLevel(int userExp = -1, bool meVisitingFriend = false){
-		int currentExp = userExp != -1 ? userExp : getItemCount(1, meVisitingFriend);
+		int currentExp = userExp != -1 ? userExp : getItemCount(ItemConfiguration.ITEM_EXP, meVisitingFriend);
 		int currentLevel = 1;
 		for (int i = 1; i <= GameConfiguration.levels.dict.Keys.Max(); i++) {
 			if (currentExp >= GameConfiguration.levels.dict[i].exp) {
@@ -176,7 +176,7 @@ public class GameState
 				itemsHolder.add(item);
 		}
 		
-		if (itemId == 2)
+		if (itemId == ItemConfiguration.ITEM_MONEY)
 			SoundPlayer.instance.PlayMoney();
 
 		// Item-specific and general change events fire after every credit, including a credit that
@@ -326,7 +326,7 @@ public class GameState
 		} else {
 			List<UserItem> absentItems = GetAbsentItems(items, meVisitingFriend);
 			if (absentItems.Count > 0) {
-				if (absentItems[0].item_id == 3) {
+				if (absentItems[0].item_id == ItemConfiguration.ITEM_DIAMONDS) {
 					GameManager.instance.GUI.ShowBankWithCrystals();
 				} else {
 					// GetAbsentItems is recomputed here rather than reusing absentItems.

@@ -44,7 +44,7 @@ public class LotteryGenerator
         // 1. Gems reward
         ItemWithCount chest_1 = new ItemWithCount
         {
-            item_id = 3,
+            item_id = ItemConfiguration.ITEM_DIAMONDS,
             item_count = UnityEngine.Random.Range(2, 5)
         };
         if (goingChestType == CHEST_CONTENT_GEMS)
@@ -55,7 +55,7 @@ public class LotteryGenerator
         // 2. More gems reward
         ItemWithCount chest_2 = new ItemWithCount
         {
-            item_id = 3,
+            item_id = ItemConfiguration.ITEM_DIAMONDS,
             item_count = UnityEngine.Random.Range(0, 100) >= 15 ? UnityEngine.Random.Range(16, 20) : UnityEngine.Random.Range(8, 10)
         };
         if (goingChestType == CHEST_CONTENT_MORE_GEMS)
@@ -67,7 +67,7 @@ public class LotteryGenerator
         // Coins count = Daily soft reward at day 4 * [2...4]
         ItemWithCount chest_3 = new ItemWithCount
         {
-            item_id = 2,
+            item_id = ItemConfiguration.ITEM_MONEY,
             item_count = UnityEngine.Random.Range(GameConfiguration.GetDailyReward(4).item_count * 2, GameConfiguration.GetDailyReward(4).item_count * 4)
         };
         if (goingChestType == CHEST_CONTENT_MONEY)

@@ -355,12 +355,12 @@ public class OrdersGenerator
 		UserOrderResult resultItem = new UserOrderResult();
 		// Item 2 receives the coin part (Value) and item 1 the experience part (Key) of
 		// CalculateOrderValue.
-		resultItem.item_id = 2;
+		resultItem.item_id = ItemConfiguration.ITEM_MONEY;
 		resultItem.item_count = orderValue.Value;
 		order.result.Add(resultItem);
 		
 		resultItem = new UserOrderResult();
-		resultItem.item_id = 1;
+		resultItem.item_id = ItemConfiguration.ITEM_EXP;
 		resultItem.item_count = orderValue.Key;
 		order.result.Add(resultItem);
 
