@@ -115,7 +115,7 @@ public class Adviser
                 {
                     // Uses the first building of type 6 as the warehouse; that is also assumed to
                     // exist.
-                    UserBuilding warehouseBuilding = _gameState.GetBuildingsByType(6)[0];
+                    UserBuilding warehouseBuilding = _gameState.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
                     Building locationWarehouseBuilding = _gameManager.location.GetBuildingWithUserBuilding(warehouseBuilding);
                     return new AdviceHolder(AdviceType.UpdateWarehouse, locationWarehouseBuilding);
                 }
@@ -188,7 +188,7 @@ public class Adviser
 
     private bool HasFullWarehouse()
     {
-        float additional = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+        float additional = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
         float sum = GameState.Instance.GetValuableItemsCount();
 
         // Counts as full within 3 of capacity, e.g. capacity 100 and 97 items.

@@ -337,7 +337,7 @@ public class BoatsGenerator {
 
         var extensionsCount = GameState.Instance.extensionsHolder.list.Count;
         if (costBoxesCount - newBoatReward.Count > 1) {
-            var storageLevel = GameState.Instance.GetBuildingsByType(6)[0].configuration.level - 1;
+            var storageLevel = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].configuration.level - 1;
             if (storageLevel == 0) {
                 if (GameState.Instance.getItemCount(ItemConfiguration.ITEM_ANGLE_IRON) == 0) {
                     newBoatReward.Add(new UserBoatReward {
@@ -453,7 +453,7 @@ public class BoatsGenerator {
         // Applies only to boats with fewer than 5 cost entries and only once the first type-11
         // building is finalized. Range(0,100) <= v passes with a chance of v+1 in 100, so the more
         // tools the player holds, the rarer this gets.
-        if (costBoxesCount < 5 && GameState.Instance.GetBuildingsByType(11).Count > 0 && GameState.Instance.GetBuildingsByType(11)[0].Finalized) {
+        if (costBoxesCount < 5 && GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE).Count > 0 && GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0].Finalized) {
             var toolsCount = GameState.Instance.getItemCount(ItemConfiguration.ITEM_MINE_PICK)
                     +GameState.Instance.getItemCount(ItemConfiguration.ITEM_MINE_SQUIB)
                     +GameState.Instance.getItemCount(ItemConfiguration.ITEM_MINE_DYNAMITE);
@@ -519,7 +519,7 @@ public class BoatsGenerator {
         };
 
         var userLevel = GameState.Instance.getUserLevel();
-        var buildings = GameState.Instance.buildingsHolder.list.Where(userBuilding => (userBuilding.configuration.type == 3 || userBuilding.configuration.type == 5) && userBuilding.configuration.user_level <= userLevel && !userBuilding.Finalized).ToList();
+        var buildings = GameState.Instance.buildingsHolder.list.Where(userBuilding => (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY || userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS) && userBuilding.configuration.user_level <= userLevel && !userBuilding.Finalized).ToList();
         
         foreach (var building in buildings) {
             var configurations = GameConfiguration.GetBuildingFinalizeCost(building.building_id);
@@ -551,8 +551,8 @@ public class BoatsGenerator {
         };
 
         var userLevel = GameState.Instance.getUserLevel();
-        var notFinalizedBuildingGroupTypes = GameState.Instance.buildingsHolder.list.Where(userBuilding => (userBuilding.configuration.type == 3 || userBuilding.configuration.type == 5) && userBuilding.configuration.user_level <= userLevel && !userBuilding.Finalized).Select(userBuilding => userBuilding.configuration.group_type).ToList();
-        var buildings = GameConfiguration.buildings.list.Where(buildingConfiguration => (buildingConfiguration.type == 3 || buildingConfiguration.type == 5) && buildingConfiguration.level == 1 && !notFinalizedBuildingGroupTypes.Contains(buildingConfiguration.group_type)).ToList();
+        var notFinalizedBuildingGroupTypes = GameState.Instance.buildingsHolder.list.Where(userBuilding => (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY || userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS) && userBuilding.configuration.user_level <= userLevel && !userBuilding.Finalized).Select(userBuilding => userBuilding.configuration.group_type).ToList();
+        var buildings = GameConfiguration.buildings.list.Where(buildingConfiguration => (buildingConfiguration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY || buildingConfiguration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS) && buildingConfiguration.level == 1 && !notFinalizedBuildingGroupTypes.Contains(buildingConfiguration.group_type)).ToList();
         
         foreach (var building in buildings) {
             var configurations = GameConfiguration.GetBuildingFinalizeCost(building.id);
@@ -605,12 +605,12 @@ public class BoatsGenerator {
     /// </summary>
     public static bool NeedsWarehouseUpgradeItems() {
         var userLevel = GameState.Instance.getUserLevel();
-        var storageLevel = GameState.Instance.GetBuildingsByType(6)[0].configuration.level - 1;
+        var storageLevel = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].configuration.level - 1;
         var needUserLevels = new List<int> { 7, 10, 14, 18, 22, 25, 28, 31 };
         var needLocationLevels = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8 };
         for (int i = 0; i < needUserLevels.Count; i++) {
             if (userLevel >= needUserLevels[i] && storageLevel < needLocationLevels[i]) {
-                var configurations = GameConfiguration.GetBuildingCost(GameState.Instance.GetBuildingsByType(6)[0].building_id + 1);
+                var configurations = GameConfiguration.GetBuildingCost(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id + 1);
                 var count = 0;
                 foreach (var configuration in configurations) {
                     // Counts how many cost lines of the next storage level the player cannot yet

@@ -288,7 +288,7 @@ public class GameState
 				&& itemId != ItemConfiguration.ITEM_WATERING_CAN)
 				valuableItemsCount += itemCount;
 		}
-		float maxValuableItemCount = GameConfiguration.GetBuilding(Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+		float maxValuableItemCount = GameConfiguration.GetBuilding(Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
 		// The limit is inclusive: stock plus incoming equal to the limit is still collectable.
 		return valuableItemsCount + GetValuableItemsCount() <= maxValuableItemCount;
 	}
@@ -305,9 +305,9 @@ public class GameState
 			onCollect();
 		} else {
 			GameManager.instance.GUI.showWindow("FinalizeWindow", null, delegate {
-				GameManager.instance.GUI.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().Init(GameState.Instance.GetBuildingsByType(6)[0], delegate {
-					GetBuildingsByType(6)[0].building_id += 1;
-					GameManager.instance.location.PlacedBuildings[GetBuildingsByType(6)[0]].UpdateState();
+				GameManager.instance.GUI.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().Init(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0], delegate {
+					GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id += 1;
+					GameManager.instance.location.PlacedBuildings[GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0]].UpdateState();
 				});
 			});
 		}

@@ -62,7 +62,7 @@ public class GeneratorItem : WeightedItem {
 
 		// Only the last factory that has crafts sets this count, and it counts every craft due by
 		// now, whatever item it makes.
-		List<UserBuilding> factoriesByType = GameState.Instance.GetBuildingsByType(3);
+		List<UserBuilding> factoriesByType = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_FACTORY);
 
 		foreach (UserBuilding factory in factoriesByType) {
 			if (factory.crafts.Count > 0) {

@@ -83,7 +83,7 @@ public class UserBuilding : BaseIdClass
 					return false;
 			}
 			
-			if(configuration.type == 11 && GameState.Instance.getUserLevel() < 15)
+			if(configuration.type == BuildingConfiguration.BUILDING_TYPE_MINE && GameState.Instance.getUserLevel() < 15)
 				return false;
 			
 			return true;
@@ -100,11 +100,11 @@ public class UserBuilding : BaseIdClass
 	/// affects every new UserBuilding.
 	/// </summary>
 	public static List<int> notFinalizableBuildings = new List<int>{
-		1,
-		12,
-		13,
-		2,
-		14,
-		15,
+		BuildingConfiguration.BUILDING_TYPE_PLANT,
+		BuildingConfiguration.BUILDING_TYPE_DECOR,
+		BuildingConfiguration.BUILDING_TYPE_FENCE,
+		BuildingConfiguration.BUILDING_TYPE_TREE,
+		BuildingConfiguration.BUILDING_TYPE_ROAD,
+		BuildingConfiguration.BUILDING_TYPE_ROAD_CUSTOM,
 	};
 }
