@@ -44,7 +44,7 @@ public class UserBuilding : BaseIdClass
 		start_time = Helpers.GetCurrentTime();
 		// Types in notFinalizableBuildings start finalized (status 1); all others start at 0 and
 		// must be finalized later.
-		status = notFinalizableBuildings.IndexOf(buildingConfiguration.type) == -1? 0 : 1;
+		status = notFinalizableBuildings.IndexOf(buildingConfiguration.type) == -1? STATUS_NOT_FINALIZED : STATUS_FINALIZED;
 	}
 	
 	public BuildingConfiguration configuration
