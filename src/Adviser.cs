@@ -154,7 +154,7 @@ public class Adviser
     private bool HasBedsCanBuild()
     {
         LevelConfiguration levelConfiguration = LevelConfiguration.getCurrentLevelConfiguration();
-        int currentBedsCount = _gameState.GetBuildingsByGroupType(1).Count;
+        int currentBedsCount = _gameState.GetBuildingsByGroupType(BuildingConfiguration.BUILDING_GROUP_TYPE_BED).Count;
         // Hints for more beds while the count is under the level's max_beds.
         return currentBedsCount < levelConfiguration.max_beds;
     }
@@ -197,7 +197,7 @@ public class Adviser
 
     private Building GetFreeBed()
     {
-        List<UserBuilding> userBeds = _gameState.GetBuildingsByGroupType(1);
+        List<UserBuilding> userBeds = _gameState.GetBuildingsByGroupType(BuildingConfiguration.BUILDING_GROUP_TYPE_BED);
         foreach (UserBuilding userBed in userBeds)
         {
             BedBuilding bed = _gameManager.location.GetBuildingWithUserBuilding(userBed) as BedBuilding;
@@ -213,7 +213,7 @@ public class Adviser
 
     private Building GetReadyBed()
     {
-        List<UserBuilding> userBeds = _gameState.GetBuildingsByGroupType(1);
+        List<UserBuilding> userBeds = _gameState.GetBuildingsByGroupType(BuildingConfiguration.BUILDING_GROUP_TYPE_BED);
         foreach (UserBuilding userBed in userBeds)
         {
             BedBuilding bed = _gameManager.location.GetBuildingWithUserBuilding(userBed) as BedBuilding;
@@ -251,13 +251,13 @@ public class Adviser
                     // sub_type yields an empty message.
                     switch (adviceBuilding.userBuilding.configuration.sub_type)
                     {
-                        case 210:
+                        case BuildingConfiguration.BUILDING_SUBTYPE_COOP:
                             return LanguageManager.Instance.GetTextValue("advicePopup_takeEgg");
-                        case 200:
+                        case BuildingConfiguration.BUILDING_SUBTYPE_COWSHED:
                             return LanguageManager.Instance.GetTextValue("advicePopup_takeMilk");
-                        case 230:
+                        case BuildingConfiguration.BUILDING_SUBTYPE_PIGSTY:
                             return LanguageManager.Instance.GetTextValue("advicePopup_takeBacon");
-                        case 220:
+                        case BuildingConfiguration.BUILDING_SUBTYPE_FOLD:
                             return LanguageManager.Instance.GetTextValue("advicePopup_takeWool");
                     }
                     break;
