@@ -150,16 +150,16 @@ public class GameState
 					// roll. The hero with id 1 (item 10) is always granted on its first crossing
 					// from below 100.
 					if (retVal < 30 || ((itemId - 10+1) == 1 && amount == 0)) { // Hero
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_LETTER, is_taken = 0
 						});
 					} else if (retVal < 54) { //Wheel
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 480, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 480, item_count = 1, is_taken = 0
 						});
 					} else if (retVal < 77) { //Tent
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 481, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 481, item_count = 1, is_taken = 0
 						});
 					} else { //Chest
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 482, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 482, item_count = 1, is_taken = 0
 						});
 					}
 				} else
