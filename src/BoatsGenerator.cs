@@ -96,7 +96,7 @@ public class BoatsGenerator {
         }
         
         //Выбираем все доступные итемы
-        var tempItems = GeneratorItem.PrepareFittableItems(2);
+        var tempItems = GeneratorItem.PrepareFittableItems(GeneratorItem.PURPOSE_BOATS);
         //добавляем к ним веса. несколько раз одинаковые, несколько раз разные итемы(или совсем разные)
         var boxesCountWithSeeds = GetBoxesCountWithSeeds();
         var orderExpWeight = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp / 3f;

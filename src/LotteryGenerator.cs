@@ -132,7 +132,7 @@ public class LotteryGenerator
         }
 
         // 5. Player's items reward
-        List<GeneratorItem> items = GeneratorItem.PrepareFittableItems(1);
+        List<GeneratorItem> items = GeneratorItem.PrepareFittableItems(GeneratorItem.PURPOSE_ORDERS);
 
         for (int i = 0; i < items.Count; i++)
         {

@@ -519,7 +519,7 @@ public class OrdersGenerator
 	public static List<UserOrderCost> FillSlotsWithRandomItems(int slotsCount)
 	{
 		List<UserOrderCost> items = new List<UserOrderCost>();
-		List<GeneratorItem> fittableItems = GeneratorItem.PrepareFittableItems( 1 );
+		List<GeneratorItem> fittableItems = GeneratorItem.PrepareFittableItems( GeneratorItem.PURPOSE_ORDERS );
 		float neededXP = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
 		float xpPerItem = UnityEngine.Random.Range(0.3f, 0.6f)*neededXP;
 		// About half the orders start with 1 to 4 seed slots, and the remaining slots take
