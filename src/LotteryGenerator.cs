@@ -138,8 +138,8 @@ public class LotteryGenerator
         {
             // Items of building type 1 or 2 get zero weight and are never picked by weight, only
             // by the uniform fallback below.
-            if (items[i].itemConfiguration.item_building_type == 1 ||
-                items[i].itemConfiguration.item_building_type == 2)
+            if (items[i].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_PLANT ||
+                items[i].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_TREE)
                 items[i].weight = 0;
             else
             {
