@@ -86,7 +86,7 @@ public class LotteryGenerator
             };
 
         int extensionCnt = GameState.Instance.extensionsHolder.list.Count;
-        if (extensionCnt >= 5)
+        if (extensionCnt >= BoatsGenerator.ExtensionsCountWithoutTools)
         {
             availableMaterials.AddRange(new List<int>
                 {
