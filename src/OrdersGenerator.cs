@@ -488,15 +488,15 @@ public class OrdersGenerator
 		levelUppGold.Add(6, 1.2f);
 		levelUppGold.Add(7, 1.1f);
 
-		// ynorth scales the coin reward up and xmin2 scales the experience reward down, and the
-		// reverse. Example: ynorth 1.3 gives xmin2 3.5, ynorth 1.8 gives 2.0.
-		float ynorth = UnityEngine.Random.Range(1f, 1.8f);
-		float xmin2 = 3.5f - (ynorth - 1.3f)*3f;
+		// goldFactor scales the coin reward up and xpFactor scales the experience reward down, and the
+		// reverse. Example: goldFactor 1.3 gives xpFactor 3.5, goldFactor 1.8 gives 2.0.
+		float goldFactor = UnityEngine.Random.Range(1f, 1.8f);
+		float xpFactor = 3.5f - (goldFactor - 1.3f)*3f;
 
 		// Both rewards have a floor of 14 and of 30 to 50% of order_need_xp; experience is also
 		// capped at 2.5 to 3 times order_need_xp.
-		socketGold = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), ynorth*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
-		socketXP = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xmin2*socketXP*levelUppXP) );
+		socketGold = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), goldFactor*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
+		socketXP = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xpFactor*socketXP*levelUppXP) );
 
 		// Key is experience and Value is coin, the same order CalculateSumOfItems uses.
 		return new KeyValuePair<int, int>( Mathf.RoundToInt(socketXP), Mathf.RoundToInt(socketGold) );
