@@ -94,7 +94,7 @@ public class GameState
 	}
 
 	public int getUserLevel(int userExp = -1, bool meVisitingFriend = false){
-		int currentExp = userExp != -1 ? userExp : getItemCount(1, meVisitingFriend);
+		int currentExp = userExp != -1 ? userExp : getItemCount(ItemConfiguration.ITEM_EXP, meVisitingFriend);
 		int currentLevel = 1;
 		for (int i = 1; i <= GameConfiguration.levels.dict.Keys.Max(); i++) {
 			if (currentExp >= GameConfiguration.levels.dict[i].exp) {
@@ -137,7 +137,7 @@ public class GameState
 		else
 			itemsHolder.dict.TryGetValue(itemId, out userItem);
 		if (userItem != null) {
-			if (itemId >= 10 && itemId <= 99) {
+			if (itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && itemId <= ItemConfiguration.ITEM_MAX_HERO_ID) {
 				// Counts in the 10..99 range are tracked in hundreds: a gain that crosses a
 				// multiple of 100 snaps the count down to that multiple and grants exactly one
 				// reward, whatever the number of boundaries crossed. Example: 180 + 250 = 430, so
@@ -150,16 +150,16 @@ public class GameState
 					// roll. The hero with id 1 (item 10) is always granted on its first crossing
 					// from below 100.
 					if (retVal < 30 || ((itemId - 10+1) == 1 && amount == 0)) { // Hero
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_LETTER, is_taken = 0
 						});
 					} else if (retVal < 54) { //Wheel
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 480, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 480, item_count = 1, is_taken = 0
 						});
 					} else if (retVal < 77) { //Tent
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 481, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 481, item_count = 1, is_taken = 0
 						});
 					} else { //Chest
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = 2, item_id = 482, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 482, item_count = 1, is_taken = 0
 						});
 					}
 				} else
@@ -176,7 +176,7 @@ public class GameState
 				itemsHolder.add(item);
 		}
 		
-		if (itemId == 2)
+		if (itemId == ItemConfiguration.ITEM_MONEY)
 			SoundPlayer.instance.PlayMoney();
 
 		// Item-specific and general change events fire after every credit, including a credit that
@@ -288,7 +288,7 @@ public class GameState
 				&& itemId != ItemConfiguration.ITEM_WATERING_CAN)
 				valuableItemsCount += itemCount;
 		}
-		float maxValuableItemCount = GameConfiguration.GetBuilding(Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+		float maxValuableItemCount = GameConfiguration.GetBuilding(Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
 		// The limit is inclusive: stock plus incoming equal to the limit is still collectable.
 		return valuableItemsCount + GetValuableItemsCount() <= maxValuableItemCount;
 	}
@@ -305,9 +305,9 @@ public class GameState
 			onCollect();
 		} else {
 			GameManager.instance.GUI.showWindow("FinalizeWindow", null, delegate {
-				GameManager.instance.GUI.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().Init(GameState.Instance.GetBuildingsByType(6)[0], delegate {
-					GetBuildingsByType(6)[0].building_id += 1;
-					GameManager.instance.location.PlacedBuildings[GetBuildingsByType(6)[0]].UpdateState();
+				GameManager.instance.GUI.Windows["FinalizeWindow"].GetComponent<FinalizeWindow>().Init(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0], delegate {
+					GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id += 1;
+					GameManager.instance.location.PlacedBuildings[GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0]].UpdateState();
 				});
 			});
 		}
@@ -326,7 +326,7 @@ public class GameState
 		} else {
 			List<UserItem> absentItems = GetAbsentItems(items, meVisitingFriend);
 			if (absentItems.Count > 0) {
-				if (absentItems[0].item_id == 3) {
+				if (absentItems[0].item_id == ItemConfiguration.ITEM_DIAMONDS) {
 					GameManager.instance.GUI.ShowBankWithCrystals();
 				} else {
 					// GetAbsentItems is recomputed here rather than reusing absentItems.
@@ -393,7 +393,7 @@ public class GameState
 		TryToBuy(order.cost, "Order", order.pattern.ToString(), delegate {
 			// Sending credits only the rewards in the 10..99 range. The rest is credited later in
 			// GetOrderReward, and finish = -1 marks the order as sent but unclaimed.
-			List<UserOrderResult> itemResults = order.result.Where(result => result.item_id >= 10 && result.item_id <= 99).ToList();
+			List<UserOrderResult> itemResults = order.result.Where(result => result.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && result.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList();
 			AddItems(itemResults, "Order", order.pattern);
 			FlyingIcon.AnimateIcons(itemResults, GameManager.instance.GUI.Windows["Orders"].transform);
 			order.finish = -1;
@@ -406,24 +406,24 @@ public class GameState
 	public void GetOrderReward(UserOrder order, Transform transform) {
 		// For pattern 0, lastStartOrderId only moves forward. Patterns 1 and 2 record the start
 		// order id in completedHeroOrders, which may then hold duplicates.
-		if (order.pattern == 0 && order.start_order_id > lastStartOrderId) {
+		if (order.pattern == UserOrder.PATTERN_NORMAL && order.start_order_id > lastStartOrderId) {
 			lastStartOrderId = order.start_order_id;
-		} else if (order.pattern == 1 || order.pattern == 2) {
+		} else if (order.pattern == UserOrder.PATTERN_SPECIAL || order.pattern == UserOrder.PATTERN_SUPER) {
 			completedHeroOrders.Add(order.start_order_id);
 		}
 		// This is the complement of the filter in SendOrder, so each reward entry is credited
 		// exactly once across send and claim.
-		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < 10 || result.item_id > 99).ToList();
+		List<UserOrderResult> itemResults = order.result.Where(result => result.item_id < ItemConfiguration.ITEM_MIN_HERO_ID || result.item_id > ItemConfiguration.ITEM_MAX_HERO_ID).ToList();
 		AddItems(itemResults, "Order", order.pattern);
 		FlyingIcon.AnimateIcons(itemResults, transform);
-		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == 2 && userOrder != order);
+		int lastSuperCount = ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER && userOrder != order);
 		ordersHolder.delete(order);
 		OrdersGenerator.CheckCount();
 
 		// The indicator animates only when regenerating orders added a new pattern-2 order. It
 		// assumes that order has at least one reward in the 10..99 range.
-		if (ordersHolder.list.Count( userOrder => userOrder.pattern == 2) > lastSuperCount) {
-			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == 2).ToList()[0].result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10+1, order.result.Count);
+		if (ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER) > lastSuperCount) {
+			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - 10+1, order.result.Count);
 		}
 
 		GameManager.instance.TutorialEngine.Process();

@@ -44,7 +44,7 @@ public class LotteryGenerator
         // 1. Gems reward
         ItemWithCount chest_1 = new ItemWithCount
         {
-            item_id = 3,
+            item_id = ItemConfiguration.ITEM_DIAMONDS,
             item_count = UnityEngine.Random.Range(2, 5)
         };
         if (goingChestType == CHEST_CONTENT_GEMS)
@@ -55,7 +55,7 @@ public class LotteryGenerator
         // 2. More gems reward
         ItemWithCount chest_2 = new ItemWithCount
         {
-            item_id = 3,
+            item_id = ItemConfiguration.ITEM_DIAMONDS,
             item_count = UnityEngine.Random.Range(0, 100) >= 15 ? UnityEngine.Random.Range(16, 20) : UnityEngine.Random.Range(8, 10)
         };
         if (goingChestType == CHEST_CONTENT_MORE_GEMS)
@@ -67,7 +67,7 @@ public class LotteryGenerator
         // Coins count = Daily soft reward at day 4 * [2...4]
         ItemWithCount chest_3 = new ItemWithCount
         {
-            item_id = 2,
+            item_id = ItemConfiguration.ITEM_MONEY,
             item_count = UnityEngine.Random.Range(GameConfiguration.GetDailyReward(4).item_count * 2, GameConfiguration.GetDailyReward(4).item_count * 4)
         };
         if (goingChestType == CHEST_CONTENT_MONEY)
@@ -86,7 +86,7 @@ public class LotteryGenerator
             };
 
         int extensionCnt = GameState.Instance.extensionsHolder.list.Count;
-        if (extensionCnt >= 5)
+        if (extensionCnt >= BoatsGenerator.ExtensionsCountWithoutTools)
         {
             availableMaterials.AddRange(new List<int>
                 {
@@ -132,14 +132,14 @@ public class LotteryGenerator
         }
 
         // 5. Player's items reward
-        List<GeneratorItem> items = GeneratorItem.PrepareFittableItems(1);
+        List<GeneratorItem> items = GeneratorItem.PrepareFittableItems(GeneratorItem.PURPOSE_ORDERS);
 
         for (int i = 0; i < items.Count; i++)
         {
             // Items of building type 1 or 2 get zero weight and are never picked by weight, only
             // by the uniform fallback below.
-            if (items[i].itemConfiguration.item_building_type == 1 ||
-                items[i].itemConfiguration.item_building_type == 2)
+            if (items[i].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_PLANT ||
+                items[i].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_TREE)
                 items[i].weight = 0;
             else
             {

@@ -43,7 +43,7 @@ public class OrdersGenerator
 
 	public static void CheckSuperOrders(){
 		// At most one super order (pattern 2) may be open at a time.
-		List<UserOrder> gSuperOrders = GameState.Instance.getOrdersByPattern(2);
+		List<UserOrder> gSuperOrders = GameState.Instance.getOrdersByPattern(UserOrder.PATTERN_SUPER);
 		if( gSuperOrders.Count > 0 )
 			return;
 		int userLevel = GameState.Instance.getUserLevel(-1, false);
@@ -76,7 +76,7 @@ public class OrdersGenerator
 		List<SpecialOrderCostConfiguration> orderCost = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderCostConfiguration>( GameConfiguration.specialOrderCostConfiguration.list, "special_order_id", idOrderSel );
 		List<SpecialOrderRewardConfiguration> orderResult = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderRewardConfiguration>( GameConfiguration.specialOrderRewardConfiguration.list, "special_order_id", idOrderSel );
 		UserOrder gStart = new UserOrder();
-		gStart.pattern = 2;
+		gStart.pattern = UserOrder.PATTERN_SUPER;
 		gStart.start_order_id = idOrderSel;
 		UserOrderCost costItem;
 		for( sm = 0; sm < orderCost.Count; sm++ ){
@@ -203,7 +203,7 @@ public class OrdersGenerator
 				resultItem.item_id = orderResult[i].item_id;
 				// From starter order 3 on, hero reputation rewards (ids 10 to 99) are rolled
 				// randomly instead of taken from configuration.
-				if( nextStartOrderId > 2 && orderResult[i].item_id >= 10 && orderResult[i].item_id <= 99 ){
+				if( nextStartOrderId > 2 && orderResult[i].item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && orderResult[i].item_id <= ItemConfiguration.ITEM_MAX_HERO_ID ){
 					resultItem.item_count = GetRandomHeroReputation();
 				}
 				else{
@@ -225,7 +225,7 @@ public class OrdersGenerator
 		UserOrder order = new UserOrder();
 		if( userLevel < 6 )
 			return order;
-		List<UserOrder> gSpecialOrders = GameState.Instance.getOrdersByPattern(1);
+		List<UserOrder> gSpecialOrders = GameState.Instance.getOrdersByPattern(UserOrder.PATTERN_SPECIAL);
 		// At most one special order (pattern 1) may be open at a time.
 		if( gSpecialOrders.Count > 0 ){
 			return order;
@@ -268,7 +268,7 @@ public class OrdersGenerator
 		if( idOrderSel == -1 )
 			return order;
 
-		order.pattern = 1;
+		order.pattern = UserOrder.PATTERN_SPECIAL;
 		order.start_order_id = idOrderSel;
 		List<SpecialOrderConfiguration> orderStarter = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderConfiguration>( GameConfiguration.specialOrderConfiguration.list, "id", idOrderSel );
 		List<SpecialOrderCostConfiguration> orderCost = Helpers.GetAllItemsWithFieldValueFromList<SpecialOrderCostConfiguration>( GameConfiguration.specialOrderCostConfiguration.list, "special_order_id", idOrderSel );
@@ -308,18 +308,18 @@ public class OrdersGenerator
 	public static int GetRandomHeroItemId(){
 
 		List<int> availableHeroItems = GameState.Instance.itemsHolder.list
-			.Where(item => item.item_id >= 10 && item.item_id <= 99)
+			.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID)
 			.Select(item => item.item_id)
 			.ToList();
 
 		Dictionary<int, int> heroItemsCount = new Dictionary<int, int>();
 		foreach(UserOrder order in GameState.Instance.ordersHolder.list){
-			if( order.pattern == 2 ){
+			if( order.pattern == UserOrder.PATTERN_SUPER ){
 				continue;
 			}
 			// Every order except a super order is expected to carry exactly one hero reward; an
 			// order without one makes indexing [0] throw.
-			int heroItemId = order.result.Where(item => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id;
+			int heroItemId = order.result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id;
 			
 			if( !heroItemsCount.ContainsKey(heroItemId) ){
 				heroItemsCount.Add(heroItemId, 1);
@@ -355,12 +355,12 @@ public class OrdersGenerator
 		UserOrderResult resultItem = new UserOrderResult();
 		// Item 2 receives the coin part (Value) and item 1 the experience part (Key) of
 		// CalculateOrderValue.
-		resultItem.item_id = 2;
+		resultItem.item_id = ItemConfiguration.ITEM_MONEY;
 		resultItem.item_count = orderValue.Value;
 		order.result.Add(resultItem);
 		
 		resultItem = new UserOrderResult();
-		resultItem.item_id = 1;
+		resultItem.item_id = ItemConfiguration.ITEM_EXP;
 		resultItem.item_count = orderValue.Key;
 		order.result.Add(resultItem);
 
@@ -369,7 +369,7 @@ public class OrdersGenerator
 		// A special order already carries a hero reward; its amount is rerolled and no second hero
 		// reward is added.
 		for(int i=0; i < order.result.Count; i++){
-			if( order.result[i].item_id >= 10 && order.result[i].item_id <= 99 ){
+			if( order.result[i].item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && order.result[i].item_id <= ItemConfiguration.ITEM_MAX_HERO_ID ){
 				heroItemId = order.result[i].item_id;
 				order.result[i].item_count = GetRandomHeroReputation();
 			}
@@ -470,14 +470,14 @@ public class OrdersGenerator
 	public static KeyValuePair<int, int> CalculateOrderValue( List<UserOrderCost> items )
 	{
 		int userLevel = GameState.Instance.getUserLevel(-1, false);
-		float socketGold = 0f;
-		float socketXP = 0f;
+		float socketGold;
+		float socketXP;
 		KeyValuePair<int, int> costSum = CalculateSumOfItems( items );
-		socketGold = (float)costSum.Value;
-		socketXP = (float)costSum.Key;
+		socketGold = costSum.Value;
+		socketXP = costSum.Key;
 
-		float neededXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
-		float levelUppXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_xp_mp;
+		float neededXP = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
+		float levelUppXP = LevelConfiguration.getCurrentLevelConfiguration().order_xp_mp;
 
 		Dictionary<int, float> levelUppGold = new Dictionary<int, float>();
 		levelUppGold.Add(1, 1.5f);
@@ -488,15 +488,15 @@ public class OrdersGenerator
 		levelUppGold.Add(6, 1.2f);
 		levelUppGold.Add(7, 1.1f);
 
-		// ynorth scales the coin reward up and xmin2 scales the experience reward down, and the
-		// reverse. Example: ynorth 1.3 gives xmin2 3.5, ynorth 1.8 gives 2.0.
-		float ynorth = UnityEngine.Random.Range(1f, 1.8f);
-		float xmin2 = 3.5f - (ynorth - 1.3f)*3f;
+		// goldFactor scales the coin reward up and xpFactor scales the experience reward down, and the
+		// reverse. Example: goldFactor 1.3 gives xpFactor 3.5, goldFactor 1.8 gives 2.0.
+		float goldFactor = UnityEngine.Random.Range(1f, 1.8f);
+		float xpFactor = 3.5f - (goldFactor - 1.3f)*3f;
 
 		// Both rewards have a floor of 14 and of 30 to 50% of order_need_xp; experience is also
 		// capped at 2.5 to 3 times order_need_xp.
-		socketGold = Mathf.Max ( (float)14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), ynorth*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
-		socketXP = Mathf.Max ( (float)14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xmin2*socketXP*levelUppXP) );
+		socketGold = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), goldFactor*socketGold*((!levelUppGold.ContainsKey(userLevel)) ? 1f : levelUppGold[userLevel]) );
+		socketXP = Mathf.Max ( 14f, UnityEngine.Random.Range(neededXP*0.3f, neededXP*0.5f), Mathf.Min(UnityEngine.Random.Range(neededXP*2.5f, neededXP*3.0f), xpFactor*socketXP*levelUppXP) );
 
 		// Key is experience and Value is coin, the same order CalculateSumOfItems uses.
 		return new KeyValuePair<int, int>( Mathf.RoundToInt(socketXP), Mathf.RoundToInt(socketGold) );
@@ -509,8 +509,8 @@ public class OrdersGenerator
 
 		for(int i = 0; i < items.Count; i++)
 		{
-			sum1 += (float)GameConfiguration.GetItem(items[i].item_id).orders_exp;
-			sum2 += (float)GameConfiguration.GetItem(items[i].item_id).orders_money;
+			sum1 += GameConfiguration.GetItem(items[i].item_id).orders_exp;
+			sum2 += GameConfiguration.GetItem(items[i].item_id).orders_money;
 		}
 
 		return new KeyValuePair<int, int>( Mathf.RoundToInt(sum1), Mathf.RoundToInt(sum2) );
@@ -519,8 +519,8 @@ public class OrdersGenerator
 	public static List<UserOrderCost> FillSlotsWithRandomItems(int slotsCount)
 	{
 		List<UserOrderCost> items = new List<UserOrderCost>();
-		List<GeneratorItem> fittableItems = GeneratorItem.PrepareFittableItems( 1 );
-		float neededXP = (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
+		List<GeneratorItem> fittableItems = GeneratorItem.PrepareFittableItems( GeneratorItem.PURPOSE_ORDERS );
+		float neededXP = LevelConfiguration.getCurrentLevelConfiguration().order_need_xp;
 		float xpPerItem = UnityEngine.Random.Range(0.3f, 0.6f)*neededXP;
 		// About half the orders start with 1 to 4 seed slots, and the remaining slots take
 		// products.
@@ -672,7 +672,7 @@ public class OrdersGenerator
 	{
 		// Experience budget for an order: order_need_xp divided by a random 1.5 to 3. Example: 90
 		// gives 30 to 60.
-		return (float)LevelConfiguration.getCurrentLevelConfiguration().order_need_xp / UnityEngine.Random.Range(1.5f, 3f);
+		return LevelConfiguration.getCurrentLevelConfiguration().order_need_xp / UnityEngine.Random.Range(1.5f, 3f);
 	}
 	
 	public static Dictionary<int, int> getOrdersCountBySlots()
