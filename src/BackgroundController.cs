@@ -85,7 +85,7 @@ public class BackgroundController : MonoBehaviour
 		GameManager.instance.location.SetExtensionsAvaliability ();
 
 		if (Application.isEditor && followingGridPrefab != null) {
-			followingObject = Instantiate (followingGridPrefab) as GameObject;
+			followingObject = Instantiate (followingGridPrefab);
 			followingObject.transform.parent = gridLayer.transform;
 		}
 		updateConnectedObjects ();
@@ -487,7 +487,7 @@ public class BackgroundController : MonoBehaviour
 		GameManager.instance.GUI.buildingName.gameObject.SetActive (true);
 		GameManager.instance.GUI.buildingName.text = GameConfiguration.GetTranslation (currentlySelected.userBuilding.configuration.name);
 		GameManager.instance.GUI.SetEditButtons ();
-		currentBuildingStartIsoPosition = new Vector3 ((float)currentlySelected.userBuilding.coords_x, (float)currentlySelected.userBuilding.coords_y);
+		currentBuildingStartIsoPosition = new Vector3 (currentlySelected.userBuilding.coords_x, currentlySelected.userBuilding.coords_y);
 		currentBuildingStartPosition = currentlySelected.transform.localPosition;
 	}
 

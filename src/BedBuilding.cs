@@ -130,7 +130,7 @@ public class BedBuilding : Building {
         // Growth stage is by thirds of the total time. For 90 s: under 30 s gives stage _1, 30–59
         // s gives _2, and 60 s or more gives _3.
         float duration = seed.finishTime - seed.startTime;
-        float timePassed = (int)Helpers.GetCurrentTime() - seed.startTime;
+        float timePassed = Helpers.GetCurrentTime() - seed.startTime;
         if (timePassed < duration / 3.0)
         {
             return imageName + STATE_ONE;

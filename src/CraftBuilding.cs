@@ -168,7 +168,7 @@ public class CraftBuilding : Building
         if (zzzIndicator == null)
         {
             ZzzIndicator prefab = Resources.Load<ZzzIndicator>("zzz");
-            zzzIndicator = Instantiate(prefab) as ZzzIndicator;
+            zzzIndicator = Instantiate(prefab);
             zzzIndicator.transform.parent = gameObject.transform;
             // Offset upward by 18% of sizeY, e.g. sizeY 10 gives y = 1.8.
             zzzIndicator.transform.localPosition = new Vector3(0, sizeY * 0.36f / 2.0f);

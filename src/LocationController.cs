@@ -54,7 +54,7 @@ public class LocationController
 	{
 		// Cells marked "1", "2" or "3" in the location JSON are permanently blocked for placement;
 		// only "2" is also marked walkable.
-		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text) as JSONNode;
+		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text);
 		for (var x = 0; x < Grid.LOCATION_X_SIZE; x++)
 			for (var y = 0; y < Grid.LOCATION_Y_SIZE; y++)
 		{
@@ -118,7 +118,7 @@ public class LocationController
 				}
 			}
 
-			GameObject buildingObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings[prefabName]);
+			GameObject buildingObject = GameObject.Instantiate(GameManager.instance.buildings[prefabName]);
 			Building b = buildingObject.GetComponent<Building>();
 			b.userBuilding = userBuilding;
 			buildingObject.name = userBuilding.id.ToString() + " " + prefabName;
@@ -153,7 +153,7 @@ public class LocationController
 	
 	public void drawGrid()
 	{
-		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text) as JSONNode;
+		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text);
 		GameManager.instance.background.gridLayer.GetComponent<GridController>().drawGrid(userLocation);
 	}
 	
@@ -169,7 +169,7 @@ public class LocationController
 				continue;
 			
 			Vector2 extensionCoords = extensionPositions[i];
-			GameObject extensionObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings["ext"]);
+			GameObject extensionObject = GameObject.Instantiate(GameManager.instance.buildings["ext"]);
 			Extension extension = extensionObject.GetComponent<Extension>();
 			extension.id = extensionId;
 			extension.coordX = (int)extensionCoords.x;
@@ -190,7 +190,7 @@ public class LocationController
 	
 	public GameObject placeNewBuilding(BuildingConfiguration buildingConfiguration, Vector2 isoPoint = default(Vector2))
 	{
-		GameObject buildingObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings[buildingConfiguration.image]);
+		GameObject buildingObject = GameObject.Instantiate(GameManager.instance.buildings[buildingConfiguration.image]);
 		buildingObject.transform.parent = GameManager.instance.background.gridLayer.transform;
 		Building building = buildingObject.GetComponent<Building>();
 		
