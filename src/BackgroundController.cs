@@ -393,8 +393,7 @@ public class BackgroundController : MonoBehaviour
 			isLongTap = false;
 			GameManager.instance.GUI.longTapArrow.HideArrow();
 		}
-		var touching_for_long_tap = false;
-		touching_for_long_tap = Input.touchCount == 1;
+		var touching_for_long_tap = Input.touchCount == 1;
 		// Long press needs level above 2 and a finger that has not moved since touch down at all
 		// (exact equality); the arrow shows after LONG_TAP_DELAY and edit mode starts after
 		// LONG_TAP_DELAY + LONG_TAP_TIME, 0.55 s by default.
