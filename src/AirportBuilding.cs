@@ -10,7 +10,7 @@ public class AirportBuilding : Building
     public override void OnClick(bool fromSwype = false, string swypeType = "", int swypeItemId = 0)
     {
         // Passes 3 to the teaser window with an empty callback.
-        GameManager.instance.GUI.showWindow("TeaserWindow", 3, () =>
+        GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_AIRPORT, () =>
         {
         });
     }

@@ -105,7 +105,7 @@ public class DockBuilding : Building
         }
         else
         {
-            GameManager.instance.GUI.showWindow("TeaserWindow", 6, () => { });
+            GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_DOCK, () => { });
         }
     }
 

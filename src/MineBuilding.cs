@@ -37,7 +37,7 @@ public class MineBuilding : Building
             return;
         }
 
-        GameManager.instance.GUI.showWindow("TeaserWindow", 2, () => { });
+        GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_MINE, () => { });
         if (userBuilding != null)
             AnalyticsProcessor.TrackBuildingClick(userBuilding.building_id);
     }
