@@ -99,7 +99,7 @@ public class Building : MonoBehaviour {
                 // away to show the new state.
                 if(finalizableObject == null) {
 
-                    userBuilding.status = 1;
+                    userBuilding.status = UserBuilding.STATUS_FINALIZED;
 
                     if(this is MineBuilding) {
                         ((MineBuilding)this).UpdateState();

@@ -6,7 +6,7 @@ public class FinalizableObject : MonoBehaviour
 	public void Finalize()
 	{
 		Building building = GetComponent<Building>();
-		building.userBuilding.status = 1;
+		building.userBuilding.status = UserBuilding.STATUS_FINALIZED;
 		building.UpdateState();
 	}
 }
