@@ -142,8 +142,8 @@ public class Engine
                 // the player may use any matching bed, not only the one chosen.
                 if (ClickableBuilding.userBuilding != null && building.userBuilding != null &&
                     ClickableBuilding.userBuilding.configuration != null && building.userBuilding.configuration != null && 
-                    ClickableBuilding.userBuilding.configuration.type == 1 && 
-                    building.userBuilding.configuration.type == 1)
+                    ClickableBuilding.userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_PLANT && 
+                    building.userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_PLANT)
                 {
                     var cuttingBed = ClickableBuilding as BedBuilding;
                     var clickedBed = building as BedBuilding;

@@ -57,7 +57,7 @@ public class FlyStorage : MonoBehaviour {
 	/// the fill target.
 	/// </summary>
 	public void UpdateProgress (bool initial = false) {
-		float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+		float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
 		float itemsCount = GameState.Instance.GetValuableItemsCount ();
 		if (initial) {
 			// Given as a percentage: 120 of 200 gives 60.

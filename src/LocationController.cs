@@ -103,16 +103,16 @@ public class LocationController
 			{
 				switch(configuration.type)
 				{
-				case 12:
-				case 13:
-				case 14:
-				case 15:
+				case BuildingConfiguration.BUILDING_TYPE_DECOR:
+				case BuildingConfiguration.BUILDING_TYPE_FENCE:
+				case BuildingConfiguration.BUILDING_TYPE_ROAD:
+				case BuildingConfiguration.BUILDING_TYPE_ROAD_CUSTOM:
 					prefabName = "dc_topiary1";
 					break;
-				case 4:
+				case BuildingConfiguration.BUILDING_TYPE_TRASH:
 					prefabName = "trsh_3";
 					break;
-				case 5:
+				case BuildingConfiguration.BUILDING_TYPE_ANIMALS:
 					prefabName = "fc_5";
 					break;
 				}
@@ -137,7 +137,7 @@ public class LocationController
 			bool isOutOfVisibleZone = (userBuilding.coords_x < 0) || (userBuilding.coords_y < 0) 
 				|| (userBuilding.coords_x >= Grid.LOCATION_X_SIZE) 
 					|| (userBuilding.coords_y >= Grid.LOCATION_Y_SIZE);
-			if (isOutOfVisibleZone && userBuilding.configuration.type == 4 
+			if (isOutOfVisibleZone && userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_TRASH 
 			    && GameManager.instance.GUI.currentGameMode != 3)
 			{
 				buildingObject.GetComponent<PolygonCollider2D>().enabled = false;

@@ -146,7 +146,7 @@ public class Truck : Building
 		IncrementState();
 		// Refreshes the first building of type 7 so it reflects the departure; this throws if no
 		// building of that type exists.
-		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].UpdateState();
+		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].UpdateState();
 	}
 
 	public void UnloadTruck()
