@@ -262,7 +262,7 @@ public class Building : MonoBehaviour {
     {
         get
         {
-            return BuildingConfiguration.isRoad(userBuilding.configuration.type) ? 2 : 1;
+            return BuildingConfiguration.isRoad(userBuilding.configuration.type) ? LocationController.CELL_TYPE_ROAD : LocationController.CELL_TYPE_BUILDING;
         }
     }
     

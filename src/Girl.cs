@@ -66,7 +66,7 @@ public class Girl : Building {
 	public void WalkTo(Vector2 goal) {
 		// Rejects goals off the map or on blocked cells of girlMap, where 0 means walkable.
 		if (!GameManager.instance.location.InGameArea((int)goal.x, (int)goal.y) ||
-				GameManager.instance.location.girlMap[(int)goal.x, (int)goal.y] != 0) {
+				GameManager.instance.location.girlMap[(int)goal.x, (int)goal.y] != LocationController.GIRL_MAP_FREE) {
 			Debug.Log("Can't go there");
 			return;
 		}
@@ -102,7 +102,7 @@ public class Girl : Building {
 	public void MoveIfOnBlockedPlace() {
 		Vector2 startPoint = Helpers.WorldToIso(transform.position);
 
-		if (GameManager.instance.location.girlMap[(int) startPoint.x, (int) startPoint.y] != 0) {
+		if (GameManager.instance.location.girlMap[(int) startPoint.x, (int) startPoint.y] != LocationController.GIRL_MAP_FREE) {
 			MoveToFreePlace(startPoint);
 		}
 	}
@@ -116,7 +116,7 @@ public class Girl : Building {
 			startPoint = GameManager.instance.location.getCenterScreenCell();
 		}
 
-		Vector2 freeArea = GameManager.instance.location.getFreeArea((int)startPoint.x, (int)startPoint.y, 1, 1, 1);
+		Vector2 freeArea = GameManager.instance.location.getFreeArea((int)startPoint.x, (int)startPoint.y, 1, 1, LocationController.CELL_TYPE_BUILDING);
 
 		if (freeArea == Vector2.zero) {
 			transform.localPosition = GameManager.instance.background.girlStartPosition;
