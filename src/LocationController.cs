@@ -138,7 +138,7 @@ public class LocationController
 				|| (userBuilding.coords_x >= Grid.LOCATION_X_SIZE) 
 					|| (userBuilding.coords_y >= Grid.LOCATION_Y_SIZE);
 			if (isOutOfVisibleZone && userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_TRASH 
-			    && GameManager.instance.GUI.currentGameMode != 3)
+			    && GameManager.instance.GUI.currentGameMode != MainGUI.MODE_STARTMAP_EDIT)
 			{
 				buildingObject.GetComponent<PolygonCollider2D>().enabled = false;
 			}
@@ -182,7 +182,7 @@ public class LocationController
 			extensionObject.transform.position = GameManager.instance.background.gridLayer.transform.TransformPoint(Grid.isoToScr(new Vector2(
 				extensionCoords.x, extensionCoords.y)))-leftCorner.transform.localPosition;
 			
-			occupyMapArea(extensionCoords, 7, 7, LocationController.CELL_TYPE_EXTENSION);
+			occupyMapArea(extensionCoords, ExtensionConfiguration.EXTENSION_SIZE, ExtensionConfiguration.EXTENSION_SIZE, LocationController.CELL_TYPE_EXTENSION);
 			extension.SetBuildingsClickable(false);
 			extensions.Add(extensionObject);
 		}
@@ -440,7 +440,7 @@ public class LocationController
 	{
 		// A plot is available when any cell just outside its four edges is neither blocked nor
 		// another locked plot, meaning it borders open land.
-		for (var i = extension.coordY; i < extension.coordY + 7; i++)
+		for (var i = extension.coordY; i < extension.coordY + ExtensionConfiguration.EXTENSION_SIZE; i++)
 		{
 			bool isLeftBlocked = IsBlocked(extension.coordX - 1, i) || IsExtension(extension.coordX - 1, i);
 			if (!isLeftBlocked)
@@ -448,14 +448,14 @@ public class LocationController
 				return true;
 			}
 
-			bool isRightBlocked = IsBlocked(extension.coordX + 7, i) || IsExtension(extension.coordX + 7, i);
+			bool isRightBlocked = IsBlocked(extension.coordX + ExtensionConfiguration.EXTENSION_SIZE, i) || IsExtension(extension.coordX + ExtensionConfiguration.EXTENSION_SIZE, i);
 			if (!isRightBlocked)
 			{
 				return true;
 			}
 		}
 		
-		for (var i = extension.coordX; i < extension.coordX + 7; i++)
+		for (var i = extension.coordX; i < extension.coordX + ExtensionConfiguration.EXTENSION_SIZE; i++)
 		{
 			bool isTopSideBlocked = IsBlocked(i, extension.coordY - 1) || IsExtension(i, extension.coordY - 1);
 			if (!isTopSideBlocked)
@@ -463,7 +463,7 @@ public class LocationController
 				return true;
 			}
 			
-			bool isBottomSideBlocked = IsBlocked(i, extension.coordY + 7) || IsExtension(i, extension.coordY + 7);
+			bool isBottomSideBlocked = IsBlocked(i, extension.coordY + ExtensionConfiguration.EXTENSION_SIZE) || IsExtension(i, extension.coordY + ExtensionConfiguration.EXTENSION_SIZE);
 			if (!isBottomSideBlocked)
 			{
 				return true;
