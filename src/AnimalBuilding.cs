@@ -83,7 +83,7 @@ public class AnimalBuilding : Building {
 		}
 
 		Animal animal = animalObject.GetComponent<Animal>();
-        animal.setState(2);
+        animal.setState(Animal.HUNGRY);
         animal.userAnimal = userAnimal;
 		animal.name = userAnimal.id + " " + animalConf.image;
 

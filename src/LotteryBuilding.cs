@@ -20,7 +20,7 @@ public class LotteryBuilding : Building
 
 		// Shines when at least SPIN_PRICE of item 5 is held or a spin is already paid; the state
 		// field stops the Spine animation from restarting on every update.
-		if (GameState.Instance.getItemCount(5, false) >= SPIN_PRICE || GameState.Instance.LotteryPayed)
+		if (GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET, false) >= SPIN_PRICE || GameState.Instance.LotteryPayed)
 		{
 			if (_currentState != STATE_SHINING)
 			{
