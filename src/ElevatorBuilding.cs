@@ -14,17 +14,17 @@ public class ElevatorBuilding : Building
 		{
 			// Spine setup pose and cleared tracks first, so the idle loop starts from a clean pose
 			// and no earlier track keeps playing.
-			var object2 = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
-			object2.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
-			object2.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
-			object2.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "HalfUpIdle", true);
+			var spineObject = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "HalfUpIdle", true);
 		}
 		else
 		{
-			var object2 = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
-			object2.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
-			object2.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
-			object2.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "DownIdle", true);
+			var spineObject = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
+			spineObject.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "DownIdle", true);
 		}
 	}
 
@@ -40,9 +40,9 @@ public class ElevatorBuilding : Building
 
 	public void AnimateUp()
 	{
-		var object2 = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
-		object2.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
-		object2.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
-		object2.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "HalfUp", false);
+		var spineObject = transform.Find("ScaleObject/Building") ?? transform.Find("Building");
+		spineObject.gameObject.GetComponent<SkeletonAnimation>().skeleton.SetToSetupPose();
+		spineObject.gameObject.GetComponent<SkeletonAnimation>().state.ClearTracks();
+		spineObject.gameObject.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "HalfUp", false);
 	}
 }
