@@ -510,12 +510,11 @@ public class LocationController
 			{
 				buildingComponent.setAlpha(isAvailable ? 1.0f : 0.5f);
 				var itemCollider = buildingComponent.GetComponent<PolygonCollider2D>();
-				// Despite the name, this is true when coordinates are outside the grid; those
-				// colliders are left untouched.
-				var isCoordinatesInRange = buildingComponent.userBuilding.coords_x < 0 || buildingComponent.userBuilding.coords_y < 0 
+				// True when coordinates are outside the grid; those colliders are left untouched.
+				var isOutOfVisibleZone = buildingComponent.userBuilding.coords_x < 0 || buildingComponent.userBuilding.coords_y < 0 
 					|| buildingComponent.userBuilding.coords_x >= Grid.LOCATION_X_SIZE 
 						|| buildingComponent.userBuilding.coords_y >= Grid.LOCATION_Y_SIZE;
-				if (itemCollider != null && !isCoordinatesInRange)
+				if (itemCollider != null && !isOutOfVisibleZone)
 				{
 					itemCollider.enabled = isAvailable;
 				}
