@@ -47,11 +47,11 @@ public class Truck : Building
 	{
 		// An order whose finish is -1 is treated as delivered but not yet unloaded, so the truck
 		// starts parked with its payload; only the first such order is taken.
-		var pannedOrders = GameState.Instance.ordersHolder.list.Where(userOrder => userOrder.finish == -1).ToList();
-		if (pannedOrders.Count > 0)
+		var loadedOrders = GameState.Instance.ordersHolder.list.Where(userOrder => userOrder.finish == -1).ToList();
+		if (loadedOrders.Count > 0)
 		{
 			_currentState = STATE_IDLE_WITH_PAYLOAD;
-			_loadedOrder = pannedOrders[0];
+			_loadedOrder = loadedOrders[0];
 		}
 		else
 		{
