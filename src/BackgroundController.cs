@@ -85,7 +85,7 @@ public class BackgroundController : MonoBehaviour
 		GameManager.instance.location.SetExtensionsAvaliability ();
 
 		if (Application.isEditor && followingGridPrefab != null) {
-			followingObject = Instantiate (followingGridPrefab) as GameObject;
+			followingObject = Instantiate (followingGridPrefab);
 			followingObject.transform.parent = gridLayer.transform;
 		}
 		updateConnectedObjects ();
@@ -393,8 +393,7 @@ public class BackgroundController : MonoBehaviour
 			isLongTap = false;
 			GameManager.instance.GUI.longTapArrow.HideArrow();
 		}
-		var touching_for_long_tap = false;
-		touching_for_long_tap = Input.touchCount == 1;
+		var touching_for_long_tap = Input.touchCount == 1;
 		// Long press needs level above 2 and a finger that has not moved since touch down at all
 		// (exact equality); the arrow shows after LONG_TAP_DELAY and edit mode starts after
 		// LONG_TAP_DELAY + LONG_TAP_TIME, 0.55 s by default.
@@ -487,7 +486,7 @@ public class BackgroundController : MonoBehaviour
 		GameManager.instance.GUI.buildingName.gameObject.SetActive (true);
 		GameManager.instance.GUI.buildingName.text = GameConfiguration.GetTranslation (currentlySelected.userBuilding.configuration.name);
 		GameManager.instance.GUI.SetEditButtons ();
-		currentBuildingStartIsoPosition = new Vector3 ((float)currentlySelected.userBuilding.coords_x, (float)currentlySelected.userBuilding.coords_y);
+		currentBuildingStartIsoPosition = new Vector3 (currentlySelected.userBuilding.coords_x, currentlySelected.userBuilding.coords_y);
 		currentBuildingStartPosition = currentlySelected.transform.localPosition;
 	}
 

@@ -99,7 +99,7 @@ public class Building : MonoBehaviour {
                 // away to show the new state.
                 if(finalizableObject == null) {
 
-                    userBuilding.status = 1;
+                    userBuilding.status = UserBuilding.STATUS_FINALIZED;
 
                     if(this is MineBuilding) {
                         ((MineBuilding)this).UpdateState();
@@ -262,7 +262,7 @@ public class Building : MonoBehaviour {
     {
         get
         {
-            return BuildingConfiguration.isRoad(userBuilding.configuration.type) ? 2 : 1;
+            return BuildingConfiguration.isRoad(userBuilding.configuration.type) ? LocationController.CELL_TYPE_ROAD : LocationController.CELL_TYPE_BUILDING;
         }
     }
     

@@ -54,7 +54,7 @@ public class LocationController
 	{
 		// Cells marked "1", "2" or "3" in the location JSON are permanently blocked for placement;
 		// only "2" is also marked walkable.
-		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text) as JSONNode;
+		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text);
 		for (var x = 0; x < Grid.LOCATION_X_SIZE; x++)
 			for (var y = 0; y < Grid.LOCATION_Y_SIZE; y++)
 		{
@@ -103,22 +103,22 @@ public class LocationController
 			{
 				switch(configuration.type)
 				{
-				case 12:
-				case 13:
-				case 14:
-				case 15:
+				case BuildingConfiguration.BUILDING_TYPE_DECOR:
+				case BuildingConfiguration.BUILDING_TYPE_FENCE:
+				case BuildingConfiguration.BUILDING_TYPE_ROAD:
+				case BuildingConfiguration.BUILDING_TYPE_ROAD_CUSTOM:
 					prefabName = "dc_topiary1";
 					break;
-				case 4:
+				case BuildingConfiguration.BUILDING_TYPE_TRASH:
 					prefabName = "trsh_3";
 					break;
-				case 5:
+				case BuildingConfiguration.BUILDING_TYPE_ANIMALS:
 					prefabName = "fc_5";
 					break;
 				}
 			}
 
-			GameObject buildingObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings[prefabName]);
+			GameObject buildingObject = GameObject.Instantiate(GameManager.instance.buildings[prefabName]);
 			Building b = buildingObject.GetComponent<Building>();
 			b.userBuilding = userBuilding;
 			buildingObject.name = userBuilding.id.ToString() + " " + prefabName;
@@ -137,8 +137,8 @@ public class LocationController
 			bool isOutOfVisibleZone = (userBuilding.coords_x < 0) || (userBuilding.coords_y < 0) 
 				|| (userBuilding.coords_x >= Grid.LOCATION_X_SIZE) 
 					|| (userBuilding.coords_y >= Grid.LOCATION_Y_SIZE);
-			if (isOutOfVisibleZone && userBuilding.configuration.type == 4 
-			    && GameManager.instance.GUI.currentGameMode != 3)
+			if (isOutOfVisibleZone && userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_TRASH 
+			    && GameManager.instance.GUI.currentGameMode != MainGUI.MODE_STARTMAP_EDIT)
 			{
 				buildingObject.GetComponent<PolygonCollider2D>().enabled = false;
 			}
@@ -153,7 +153,7 @@ public class LocationController
 	
 	public void drawGrid()
 	{
-		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text) as JSONNode;
+		userLocation = JSON.Parse(GameManager.instance.userLocationJson.text);
 		GameManager.instance.background.gridLayer.GetComponent<GridController>().drawGrid(userLocation);
 	}
 	
@@ -169,7 +169,7 @@ public class LocationController
 				continue;
 			
 			Vector2 extensionCoords = extensionPositions[i];
-			GameObject extensionObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings["ext"]);
+			GameObject extensionObject = GameObject.Instantiate(GameManager.instance.buildings["ext"]);
 			Extension extension = extensionObject.GetComponent<Extension>();
 			extension.id = extensionId;
 			extension.coordX = (int)extensionCoords.x;
@@ -182,7 +182,7 @@ public class LocationController
 			extensionObject.transform.position = GameManager.instance.background.gridLayer.transform.TransformPoint(Grid.isoToScr(new Vector2(
 				extensionCoords.x, extensionCoords.y)))-leftCorner.transform.localPosition;
 			
-			occupyMapArea(extensionCoords, 7, 7, LocationController.CELL_TYPE_EXTENSION);
+			occupyMapArea(extensionCoords, ExtensionConfiguration.EXTENSION_SIZE, ExtensionConfiguration.EXTENSION_SIZE, LocationController.CELL_TYPE_EXTENSION);
 			extension.SetBuildingsClickable(false);
 			extensions.Add(extensionObject);
 		}
@@ -190,7 +190,7 @@ public class LocationController
 	
 	public GameObject placeNewBuilding(BuildingConfiguration buildingConfiguration, Vector2 isoPoint = default(Vector2))
 	{
-		GameObject buildingObject = (GameObject)GameObject.Instantiate(GameManager.instance.buildings[buildingConfiguration.image]);
+		GameObject buildingObject = GameObject.Instantiate(GameManager.instance.buildings[buildingConfiguration.image]);
 		buildingObject.transform.parent = GameManager.instance.background.gridLayer.transform;
 		Building building = buildingObject.GetComponent<Building>();
 		
@@ -440,7 +440,7 @@ public class LocationController
 	{
 		// A plot is available when any cell just outside its four edges is neither blocked nor
 		// another locked plot, meaning it borders open land.
-		for (var i = extension.coordY; i < extension.coordY + 7; i++)
+		for (var i = extension.coordY; i < extension.coordY + ExtensionConfiguration.EXTENSION_SIZE; i++)
 		{
 			bool isLeftBlocked = IsBlocked(extension.coordX - 1, i) || IsExtension(extension.coordX - 1, i);
 			if (!isLeftBlocked)
@@ -448,14 +448,14 @@ public class LocationController
 				return true;
 			}
 
-			bool isRightBlocked = IsBlocked(extension.coordX + 7, i) || IsExtension(extension.coordX + 7, i);
+			bool isRightBlocked = IsBlocked(extension.coordX + ExtensionConfiguration.EXTENSION_SIZE, i) || IsExtension(extension.coordX + ExtensionConfiguration.EXTENSION_SIZE, i);
 			if (!isRightBlocked)
 			{
 				return true;
 			}
 		}
 		
-		for (var i = extension.coordX; i < extension.coordX + 7; i++)
+		for (var i = extension.coordX; i < extension.coordX + ExtensionConfiguration.EXTENSION_SIZE; i++)
 		{
 			bool isTopSideBlocked = IsBlocked(i, extension.coordY - 1) || IsExtension(i, extension.coordY - 1);
 			if (!isTopSideBlocked)
@@ -463,7 +463,7 @@ public class LocationController
 				return true;
 			}
 			
-			bool isBottomSideBlocked = IsBlocked(i, extension.coordY + 7) || IsExtension(i, extension.coordY + 7);
+			bool isBottomSideBlocked = IsBlocked(i, extension.coordY + ExtensionConfiguration.EXTENSION_SIZE) || IsExtension(i, extension.coordY + ExtensionConfiguration.EXTENSION_SIZE);
 			if (!isBottomSideBlocked)
 			{
 				return true;
@@ -510,12 +510,11 @@ public class LocationController
 			{
 				buildingComponent.setAlpha(isAvailable ? 1.0f : 0.5f);
 				var itemCollider = buildingComponent.GetComponent<PolygonCollider2D>();
-				// Despite the name, this is true when coordinates are outside the grid; those
-				// colliders are left untouched.
-				var isCoordinatesInRange = buildingComponent.userBuilding.coords_x < 0 || buildingComponent.userBuilding.coords_y < 0 
+				// True when coordinates are outside the grid; those colliders are left untouched.
+				var isOutOfVisibleZone = buildingComponent.userBuilding.coords_x < 0 || buildingComponent.userBuilding.coords_y < 0 
 					|| buildingComponent.userBuilding.coords_x >= Grid.LOCATION_X_SIZE 
 						|| buildingComponent.userBuilding.coords_y >= Grid.LOCATION_Y_SIZE;
-				if (itemCollider != null && !isCoordinatesInRange)
+				if (itemCollider != null && !isOutOfVisibleZone)
 				{
 					itemCollider.enabled = isAvailable;
 				}
