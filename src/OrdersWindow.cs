@@ -284,7 +284,7 @@ public class OrdersWindow : Window
     {
         // Clearing the dictionary here only forgets the pins; the pin objects themselves are
         // removed from the map by the per-position cleanup.
-        СlearPinPositions();
+        ClearPinPositions();
 
         foreach (var orderId in GameState.Instance.ordersHolder.dict.Keys)
         {
@@ -853,7 +853,7 @@ public class OrdersWindow : Window
         }, true);
     }
 
-    private void СlearPinPositions()
+    private void ClearPinPositions()
     {
         _pins.Clear();
 
