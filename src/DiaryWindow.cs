@@ -145,7 +145,7 @@ public class DiaryWindow : Window {
 		int itemCount = GameState.Instance.getItemCount(heroId - 1 + 10, false);
 		// Each hero level takes 100 items; 250 items gives level 2 with 50 left over for the bar,
 		// shown as level 3 because the label adds one.
-		int level = Mathf.FloorToInt((float)((float)itemCount / 100f));
+		int level = Mathf.FloorToInt(itemCount / 100f);
 		int value = itemCount - level * 100;
 		this._heroProgress.SetActive(true);
 		this._heroProgress.GetComponent<ProgressBar.ProgressBarBehaviour>().SetCurrentValue(value);
@@ -185,7 +185,7 @@ public class DiaryWindow : Window {
 					while (spriteIndex == lastSprite) {
 						spriteIndex = UnityEngine.Random.Range(0, this.LetterPagesSprites.Count);
 					}
-					letter.transform.rotation = Quaternion.Euler(0f, 0f, (float)rotation);
+					letter.transform.rotation = Quaternion.Euler(0f, 0f, rotation);
 					letter.GetComponent<Image>().sprite = this.LetterPagesSprites[spriteIndex];
 					lastRotation = rotation;
 					lastSprite = spriteIndex;

@@ -115,7 +115,7 @@ public class DocksWindow : Window {
 		int time = Helpers.GetCurrentTime();
 
 		for(int i = 0; i < GameState.Instance.boatsHolder.list.Count; i++) {
-			UserBoat userBoat = (UserBoat) GameState.Instance.boatsHolder.list[i];
+			UserBoat userBoat = GameState.Instance.boatsHolder.list[i];
 			_ships[userBoat.index].SetActive(true);
 			if (userBoat.start_time > 0) {
 				if (time < userBoat.finish_time) {
@@ -557,7 +557,7 @@ public class DocksWindow : Window {
 		// Boat costs are keyed by the next boat number. Once that key is missing, the purchase
 		// does nothing.
 		if (GameConfiguration.newBoatCostConfiguration.dict.ContainsKey(GameState.Instance.BoughtBoats + 1)) {
-			NewBoatCostConfiguration newBoatCost = (NewBoatCostConfiguration) GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
+			NewBoatCostConfiguration newBoatCost = GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
 			GameState.Instance.TryToBuy(new List<ItemWithCount>() {
 				new ItemWithCount { item_id = newBoatCost.item_id, item_count = newBoatCost.item_count }
 			}, "Boat", "-1", () => {
@@ -593,13 +593,13 @@ public class DocksWindow : Window {
 		if (GameState.Instance.BoughtBoats < 3) {
 			// This is the lowest level id whose boat_count equals the next boat number. Min throws
 			// if no level has that count.
-			int level_to_show = GameConfiguration.levels.list.Where(configuration => ((LevelConfiguration) configuration).boat_count == GameState.Instance.BoughtBoats + 1).Min(configuration => ((LevelConfiguration) configuration).id);
+			int level_to_show = GameConfiguration.levels.list.Where(configuration => configuration.boat_count == GameState.Instance.BoughtBoats + 1).Min(configuration => configuration.id);
 			if (level < level_to_show) {
 				transform.Find("Restriction" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(true);
 				transform.Find("Restriction" + (GameState.Instance.BoughtBoats + 1) + "/Text").GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("dock_window_available_at"), level_to_show);
 			} else {
 				// This requires a cost entry for the next boat number. A missing key throws here.
-				NewBoatCostConfiguration newBoatCost = (NewBoatCostConfiguration) GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
+				NewBoatCostConfiguration newBoatCost = GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
 				
 				transform.Find("Pear" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(true);
 				transform.Find("BuyBoat" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(!GameManager.instance.atFriendsFarm);

@@ -128,7 +128,7 @@ public class ItemWithHint : MonoBehaviour {
 
 			for (int i=0; i<points.Count; i++) {
 				_hintPanel.GetComponent<RectTransform>().pivot = pivots[i];
-				_hintPanel.transform.localPosition = (Vector2)Helpers.ConvertLocalGUIPointInObjectToOtherObject(_rect.transform.parent, points[i] + _rect.transform.localPosition,
+				_hintPanel.transform.localPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(_rect.transform.parent, points[i] + _rect.transform.localPosition,
 					GameManager.instance.GUI.gameObject);
 
 				Vector3[] hintCorners = new Vector3[4];

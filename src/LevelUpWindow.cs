@@ -145,7 +145,7 @@ public class LevelUpWindow : Window {
 
 		int index = 0;
 		foreach (var pair in itemsIcons) {
-			GameObject item = Instantiate(_itemExample, _scrollViewContent.transform) as GameObject;
+			GameObject item = Instantiate(_itemExample, _scrollViewContent.transform);
 			item.SetActive(true);
 			if (GameManager.instance.icons.ContainsKey(pair.Key)) {
 				item.GetComponent<Image>().sprite = GameManager.instance.icons[pair.Key];
