@@ -228,7 +228,7 @@ public class MainGUI : MonoBehaviour
         onTicketsChanged();
 
         // Indicators are recomputed on any item count change and on order updates, because orders,
-        // boats and the bank depend on what the player holds.
+        // boats and the warehouse depend on what the player holds.
         EventManager.StartListening("EventManager.ItemCountChanged", UpdateIndicators);
         EventManager.StartListening("EventManager.OrdersUpdated", UpdateIndicators);
         UpdateIndicators();
@@ -457,13 +457,13 @@ public class MainGUI : MonoBehaviour
         GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(8)[0]].UpdateState();
         GameManager.instance.Truck.UpdateState();
 
-        UserBuilding bankBuilding = GameState.Instance.GetBuildingsByType(6)[0];
-        // The bank indicator checks the cost of the configuration whose id is one above the
-        // current one, so the next bank level must be the next configuration id.
-        var nextLevelCost = GameConfiguration.GetBuildingCost(bankBuilding.configuration.id + 1);
-        // The bank hint appears only on the player's own farm, after the tutorial step or quest
+        UserBuilding warehouseBuilding = GameState.Instance.GetBuildingsByType(6)[0];
+        // The warehouse indicator checks the cost of the configuration whose id is one above the
+        // current one, so the next warehouse level must be the next configuration id.
+        var nextLevelCost = GameConfiguration.GetBuildingCost(warehouseBuilding.configuration.id + 1);
+        // The warehouse hint appears only on the player's own farm, after the tutorial step or quest
         // 07, when the upgrade can be paid for.
-        GameManager.instance.location.PlacedBuildings[bankBuilding].SetBuildingIndicator((!GameManager.instance.atFriendsFarm && (GameState.Instance.RememberedTutorialsSteps.Contains("Tutorial_07_1") || GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_07")) && GameState.Instance.HasItems(nextLevelCost, false)));
+        GameManager.instance.location.PlacedBuildings[warehouseBuilding].SetBuildingIndicator((!GameManager.instance.atFriendsFarm && (GameState.Instance.RememberedTutorialsSteps.Contains("Tutorial_07_1") || GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_07")) && GameState.Instance.HasItems(nextLevelCost, false)));
 
         UserBuilding dockBuilding = GameState.Instance.GetBuildingsByType(9)[0];
         // A boat with start_time <= 0 has not sailed yet; it counts when any slot is still
