@@ -501,10 +501,10 @@ public class MainGUI : MonoBehaviour
             FriendsIndicator.setState(0, 2, friendsRequestsCount + unsentFriendsRequestsCount + unheronedFriendsRequestsCount);
         }
 
-        // The hero building is optional, unlike the types read above.
-        List<UserBuilding> heroBuildings = GameState.Instance.GetBuildingsByType(18);
-        if (heroBuildings.Count > 0) {
-            GameManager.instance.location.PlacedBuildings[heroBuildings[0]].UpdateState();
+        // The lottery building is optional, unlike the types read above.
+        List<UserBuilding> lotteryBuildings = GameState.Instance.GetBuildingsByType(18);
+        if (lotteryBuildings.Count > 0) {
+            GameManager.instance.location.PlacedBuildings[lotteryBuildings[0]].UpdateState();
         }
 
         SuperHeroIndicator.Check();
