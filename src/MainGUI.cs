@@ -494,11 +494,11 @@ public class MainGUI : MonoBehaviour
         int unsentFriendsRequestsCount = GameManager.instance.helpsToMe.Where(help => help["accepted"].i == 0).GroupBy(help => help["out_user_id"].i).Select(help => help.First()).ToList().Count;
         // Open requests count once per receiver and help rewards once per receiver, and the two
         // counts are added, so one friend can appear in both.
-        int unheronedFriendsRequestsCount = GameManager.instance.friendsHelpRequests.Where(help => help["out_user_id"].i == 0).GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count + GameManager.instance.helpRewards.GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count;
+        int needsHelpFriendsRequestsCount = GameManager.instance.friendsHelpRequests.Where(help => help["out_user_id"].i == 0).GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count + GameManager.instance.helpRewards.GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count;
 
-        FriendsIndicator.gameObject.SetActive(friendsRequestsCount > 0 || unsentFriendsRequestsCount > 0 || unheronedFriendsRequestsCount > 0);
-        if (friendsRequestsCount + unsentFriendsRequestsCount + unheronedFriendsRequestsCount > 0) {
-            FriendsIndicator.setState(0, 2, friendsRequestsCount + unsentFriendsRequestsCount + unheronedFriendsRequestsCount);
+        FriendsIndicator.gameObject.SetActive(friendsRequestsCount > 0 || unsentFriendsRequestsCount > 0 || needsHelpFriendsRequestsCount > 0);
+        if (friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount > 0) {
+            FriendsIndicator.setState(0, 2, friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount);
         }
 
         // The lottery building is optional, unlike the types read above.
