@@ -150,8 +150,8 @@ public class FlyingIcon : MonoBehaviour
 		}
 		else
 		{
-			Transform server = GameManager.instance.GUI.transform.Find("ServiceButtons");
-			Vector2 finalPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(server.parent, server.localPosition, GameManager.instance.GUI.gameObject);
+			Transform serviceButtons = GameManager.instance.GUI.transform.Find("ServiceButtons");
+			Vector2 finalPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(serviceButtons.parent, serviceButtons.localPosition, GameManager.instance.GUI.gameObject);
 			Vector3[] path = new Vector3[2];
 			path[0] = new Vector3(transform.localPosition.x + 50, transform.localPosition.y + 100, 0);
 			path[1] = new Vector3(finalPosition.x, finalPosition.y, 0);
