@@ -340,12 +340,12 @@ public class DocksWindow : Window {
 	}
 
 	/// <summary>
-	/// The boatIndex argument is compared against help_id, and callers pass userBoat.id. The
+	/// The boatId argument is compared against help_id, and callers pass userBoat.id. The
 	/// player's own requests are checked before those from helpsToMe.
 	/// </summary>
-	private JSONObject getBoxHelpRequest(int boatIndex, int boxIndex) {
-		List<JSONObject> myBoatHelpRequests = GameManager.instance.myHelpRequests.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatIndex.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
-		List<JSONObject> friendBoatHelpRequests = GameManager.instance.helpsToMe.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatIndex.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
+	private JSONObject getBoxHelpRequest(int boatId, int boxIndex) {
+		List<JSONObject> myBoatHelpRequests = GameManager.instance.myHelpRequests.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatId.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
+		List<JSONObject> friendBoatHelpRequests = GameManager.instance.helpsToMe.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatId.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
 		if (myBoatHelpRequests.Count > 0)
 			return myBoatHelpRequests[0];
 		else if (friendBoatHelpRequests.Count > 0)
