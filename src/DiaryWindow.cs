@@ -95,7 +95,7 @@ public class DiaryWindow : Window {
 		for (int i = 0; i < DiaryWindow.HERO_ORDER.Count; i++) {
 			// Hero ids in HERO_ORDER are shifted by +9 here (id - 1 + 10) to get the key used by
 			// heroExists and getItemCount; hero 1 maps to 10.
-			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + 10)) {
+			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + ItemConfiguration.ITEM_MIN_HERO_ID)) {
 				this._inactiveTabs[i].SetActive(true);
 				this._activeTabs[i].SetActive(true);
 				this._indicators[i].SetActive(true);
@@ -112,7 +112,7 @@ public class DiaryWindow : Window {
 
 	private void RedrawIndicators() {
 		for (int i = 0; i < DiaryWindow.HERO_ORDER.Count; i++) {
-			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + 10)) {
+			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + ItemConfiguration.ITEM_MIN_HERO_ID)) {
 				// Counts gifts that have not been opened. The badge uses state 2 when there are
 				// none and state 0 otherwise.
 				int pendingRewards = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == DiaryWindow.HERO_ORDER[i] && heroReward.is_taken == 0);
@@ -142,7 +142,7 @@ public class DiaryWindow : Window {
 		GameObject hero = UnityEngine.Object.Instantiate(Resources.Load("Heroes/Hero" + heroId) as GameObject);
 		hero.transform.SetParent(this._heroContainer.transform, false);
 		hero.SetActive(true);
-		int itemCount = GameState.Instance.getItemCount(heroId - 1 + 10, false);
+		int itemCount = GameState.Instance.getItemCount(heroId - 1 + ItemConfiguration.ITEM_MIN_HERO_ID, false);
 		// Each hero level takes 100 items; 250 items gives level 2 with 50 left over for the bar,
 		// shown as level 3 because the label adds one.
 		int level = Mathf.FloorToInt(itemCount / 100f);

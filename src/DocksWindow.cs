@@ -419,7 +419,7 @@ public class DocksWindow : Window {
 
 			List<UserItem> items;
 			items = new List<UserItem>() {
-				new UserItem(1, GameConfiguration.GetItem(cost.item_id).boats_exp)
+				new UserItem(ItemConfiguration.ITEM_EXP, GameConfiguration.GetItem(cost.item_id).boats_exp)
 			};
 			GameState.Instance.AddItems(items, "Boat", 0, GameManager.instance.atFriendsFarm);
 			FlyingIcon.AnimateIcons(items, _ships[_loadPanelUserBoat.index].transform.Find("ShipBack/Mask/BoxesGroup/Boxes/BoxesX" + _loadPanelUserBoat.cost.Count + "/ShipBox" + (_loadPanelBoxIndex + 1)));
@@ -496,7 +496,7 @@ public class DocksWindow : Window {
 		UserBoat userBoat = GameState.Instance.boatsHolder.list.Where(boat => boat.index == shipIndex).ToList()[0];
 
 		GameState.Instance.TryToBuy(new List<ItemWithCount>() {
-			new ItemWithCount { item_id = 3, item_count = Helpers.GetSpeedUpCost(userBoat.finish_time - time)}
+			new ItemWithCount { item_id = ItemConfiguration.ITEM_DIAMONDS, item_count = Helpers.GetSpeedUpCost(userBoat.finish_time - time)}
 		}, "SpeedUp", "Boat", () => {
 			// Setting finish_time to now makes the check in CollectBoxes pass straight away.
 			userBoat.finish_time = Helpers.GetCurrentTime();

@@ -245,7 +245,7 @@ public class FinalizeWindow : Window {
 				if (quests.Count == 0) {
 					quest = new UserHeroQuest();
 					// The new quest is passed to the window but not added to heroQuests here.
-					quest.hero_id = OrdersGenerator.GetRandomHeroItemId() - 10 + 1;
+					quest.hero_id = OrdersGenerator.GetRandomHeroItemId() - ItemConfiguration.ITEM_MIN_HERO_ID + 1;
 					quest.building_id = (_payload as UserBuilding).configuration.id;
 					quest.is_shown = 1;
 				} else {

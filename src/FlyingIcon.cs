@@ -48,11 +48,11 @@ public class FlyingIcon : MonoBehaviour
 			{
 				GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().AddIcon(flyingIcon, itemEntry.item_id, itemEntry.item_count);
 			}
-			else if (itemEntry.item_id >= 10 && itemEntry.item_id <= 99) {
+			else if (itemEntry.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && itemEntry.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID) {
 				flyingIcon.transform.Find ("Text").gameObject.SetActive (false);
 				// The count passed is the stored amount minus this reward, so the diary shows the
 				// value from before the reward lands.
-				GameManager.instance.GUI.ShowDiaryHero (itemEntry.item_id - 10 + 1, GameState.Instance.getItemCount (itemEntry.item_id, false) - itemEntry.item_count);
+				GameManager.instance.GUI.ShowDiaryHero (itemEntry.item_id - ItemConfiguration.ITEM_MIN_HERO_ID + 1, GameState.Instance.getItemCount (itemEntry.item_id, false) - itemEntry.item_count);
 			}
 			itemNumber++;
 		}
@@ -66,7 +66,7 @@ public class FlyingIcon : MonoBehaviour
 	public IEnumerator DoAnimation(int iconQueuePosition)
 	{
 		yield return new WaitForSeconds(ANIMATION_DELAY * iconQueuePosition);
-		if(this._itemId == 1)
+		if(this._itemId == ItemConfiguration.ITEM_EXP)
 		{
 			SoundPlayer.instance.PlayStarSound ();
 			Transform expProgress = GameManager.instance.GUI.transform.Find("NormalMode/ExpProgress/Image");
@@ -84,14 +84,14 @@ public class FlyingIcon : MonoBehaviour
 					{
 						GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().BeforeDestroy(gameObject);
 					}
-					else if (this._itemId >= 10 && this._itemId <= 99)
-						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - 10 + 1);
+					else if (this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
+						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - ItemConfiguration.ITEM_MIN_HERO_ID + 1);
 					// The icon is destroyed only once the tween finishes, so it stays on screen
 					// for the whole flight.
 					Destroy(gameObject);
 				});
 		}
-		else if(this._itemId == 2)
+		else if(this._itemId == ItemConfiguration.ITEM_MONEY)
 		{
 			Transform coinsCounter = GameManager.instance.GUI.transform.Find("NormalMode/CoinsCounter/Image");
 			Vector2 finalPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(coinsCounter.parent, coinsCounter.localPosition, GameManager.instance.GUI.gameObject);
@@ -105,12 +105,12 @@ public class FlyingIcon : MonoBehaviour
 					{
 						GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().BeforeDestroy(gameObject);
 					}
-					else if (this._itemId >= 10 && this._itemId <= 99)
-						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - 10 + 1);
+					else if (this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
+						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - ItemConfiguration.ITEM_MIN_HERO_ID + 1);
 					Destroy(gameObject);
 				});
 		}
-		else if(this._itemId == 3)
+		else if(this._itemId == ItemConfiguration.ITEM_DIAMONDS)
 		{
 			Transform crystalCounter = GameManager.instance.GUI.transform.Find("NormalMode/CrystalsCounter/Image");
 			Vector2 finalPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(crystalCounter.parent, crystalCounter.localPosition, GameManager.instance.GUI.gameObject);
@@ -124,12 +124,12 @@ public class FlyingIcon : MonoBehaviour
 					{
 						GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().BeforeDestroy(gameObject);
 					}
-					else if (this._itemId >= 10 && this._itemId <= 99)
-						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - 10 + 1);
+					else if (this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
+						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - ItemConfiguration.ITEM_MIN_HERO_ID + 1);
 					Destroy(gameObject);
 				});
 		}
-		else if(this._itemId >= 10 && this._itemId <= 99)
+		else if(this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
 		{
 			Transform bookButton = GameManager.instance.GUI.DiaryButton.transform;
 			Vector2 finalPosition = Helpers.ConvertLocalGUIPointInObjectToOtherObject(bookButton.parent, bookButton.localPosition, GameManager.instance.GUI.gameObject);
@@ -143,8 +143,8 @@ public class FlyingIcon : MonoBehaviour
 					{
 						GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().BeforeDestroy(gameObject);
 					}
-					else if (this._itemId >= 10 && this._itemId <= 99)
-						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - 10 + 1);
+					else if (this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
+						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - ItemConfiguration.ITEM_MIN_HERO_ID + 1);
 					Destroy(gameObject);
 				});
 		}
@@ -162,8 +162,8 @@ public class FlyingIcon : MonoBehaviour
 					{
 						GameManager.instance.GUI.FlyStorage.GetComponent<FlyStorage>().BeforeDestroy(gameObject);
 					}
-					else if (this._itemId >= 10 && this._itemId <= 99)
-						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - 10 + 1);
+					else if (this._itemId >= ItemConfiguration.ITEM_MIN_HERO_ID && this._itemId <= ItemConfiguration.ITEM_MAX_HERO_ID)
+						GameManager.instance.GUI.AnimateHeroReputation (this._itemId - ItemConfiguration.ITEM_MIN_HERO_ID + 1);
 					Destroy(gameObject);
 				});
 		}

@@ -144,7 +144,7 @@ public class HeroWindow : Window {
 			 * пользователь хочет забрать награду за квест 
 			 */
 
-			List<ItemWithCount> items = new List<ItemWithCount>(){new ItemWithCount(){item_id = 3, item_count = 1}};
+			List<ItemWithCount> items = new List<ItemWithCount>(){new ItemWithCount(){item_id = ItemConfiguration.ITEM_DIAMONDS, item_count = 1}};
 
 			GameState.Instance.AddItems(items, "Building", 0, false);
 			FlyingIcon.AnimateIcons(items, _questReward.transform.Find("BubbleQuest/Reward/ImageReward"));

@@ -72,7 +72,7 @@ public class LevelUpWindow : Window {
 			if (building.type == (int)Helpers.BuildingType.BUILDING_THEATER && levelConfiguration.id >= 3) {
 				GameState.Instance.heroQuests.add(
 					new UserHeroQuest {
-						hero_id = OrdersGenerator.GetRandomHeroItemId() - 10 + 1, 
+						hero_id = OrdersGenerator.GetRandomHeroItemId() - ItemConfiguration.ITEM_MIN_HERO_ID + 1, 
 						building_id = building.id,
 						is_shown = 0
 					});

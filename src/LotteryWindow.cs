@@ -30,7 +30,7 @@ public class LotteryWindow : Window
 
         // The play button shows a cost of 5 to match the 5 of item 5 charged in OpenCurtains.
         _openButton.transform.Find("Count").GetComponent<Text>().text = 5.ToString();
-        _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(5).ToString();
+        _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET).ToString();
 
         _tapCatcher.SetActive(false);
         PrepareChests();
@@ -56,13 +56,13 @@ public class LotteryWindow : Window
     public void OpenCurtains()
     {
         List<ItemWithCount> basketItems = new List<ItemWithCount>();
-        basketItems.Add(new ItemWithCount { item_id = 5, item_count = 5 });
+        basketItems.Add(new ItemWithCount { item_id = ItemConfiguration.ITEM_TICKET, item_count = 5 });
 
         // Rewards are drawn only inside the purchase callback, so a failed purchase leaves the old
         // chests and LotteryPayed unchanged.
         GameState.Instance.TryToBuy(basketItems, "Lottery", "0", () =>
         {
-            _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(5).ToString();
+            _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET).ToString();
 
             _playAgainButton.SetActive(false);
             _openButton.SetActive(false);
@@ -135,7 +135,7 @@ public class LotteryWindow : Window
             new List<ItemWithCount>() { GameState.Instance.LotteryChests[0] }, 
             "Lottery", 0, false);
         AnimateChestsOpening(0, _chests[chestIndex], true);
-        _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(5).ToString();
+        _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET).ToString();
     }
 
     /// <summary>

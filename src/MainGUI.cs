@@ -218,13 +218,13 @@ public class MainGUI : MonoBehaviour
         // The suffix is the item id: 2 is money, 3 crystals, 5 tickets, matching the ids read in
         // onMoneyChanged, onCrystalsChanged and onTicketsChanged. Each handler is also called once
         // so the label is filled before any change event.
-        EventManager.StartListening("EventManager.ItemCountChanged." + 2, onMoneyChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_MONEY, onMoneyChanged);
         onMoneyChanged();
 
-        EventManager.StartListening("EventManager.ItemCountChanged." + 3, onCrystalsChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_DIAMONDS, onCrystalsChanged);
         onCrystalsChanged();
 
-        EventManager.StartListening("EventManager.ItemCountChanged." + 5, onTicketsChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_TICKET, onTicketsChanged);
         onTicketsChanged();
 
         // Indicators are recomputed on any item count change and on order updates, because orders,
@@ -376,7 +376,7 @@ public class MainGUI : MonoBehaviour
     public void AnimateHeroReputation(int heroId)
     {
         // Hero reputation is stored as an item whose id is heroId + 9, so hero 1 reads item 10.
-        int reputation = GameState.Instance.getItemCount(heroId - 1 + 10);
+        int reputation = GameState.Instance.getItemCount(heroId - 1 + ItemConfiguration.ITEM_MIN_HERO_ID);
         int newLevel = Mathf.FloorToInt(reputation / 100f);
         int progressBarNewValue = reputation - (newLevel * 100);
 
@@ -552,7 +552,7 @@ public class MainGUI : MonoBehaviour
     private void onExpChanged()
     {
         Debug.Log("GUI: onExpChanged");
-        Debug.Log("Exp: " + GameState.Instance.getItemCount(1, GameManager.instance.atFriendsFarm));
+        Debug.Log("Exp: " + GameState.Instance.getItemCount(ItemConfiguration.ITEM_EXP, GameManager.instance.atFriendsFarm));
         UpdateExpBar();
     }
 
@@ -564,7 +564,7 @@ public class MainGUI : MonoBehaviour
     {
         if (initial)
         {
-            CurrentExpBarValue = GameState.Instance.getItemCount(1, GameManager.instance.atFriendsFarm);
+            CurrentExpBarValue = GameState.Instance.getItemCount(ItemConfiguration.ITEM_EXP, GameManager.instance.atFriendsFarm);
         }
         CurrentExpBarValue += expCount;
 
@@ -626,17 +626,17 @@ public class MainGUI : MonoBehaviour
 
     private void onMoneyChanged()
     {
-        _moneyLabel.text = GameState.Instance.getItemCount(2, GameManager.instance.atFriendsFarm).ToString();
+        _moneyLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_MONEY, GameManager.instance.atFriendsFarm).ToString();
     }
 
     private void onCrystalsChanged()
     {
-        _crystalsLabel.text = GameState.Instance.getItemCount(3, GameManager.instance.atFriendsFarm).ToString();
+        _crystalsLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_DIAMONDS, GameManager.instance.atFriendsFarm).ToString();
     }
 
     private void onTicketsChanged()
     {
-        _ticketsLabel.text = GameState.Instance.getItemCount(5, GameManager.instance.atFriendsFarm).ToString();
+        _ticketsLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET, GameManager.instance.atFriendsFarm).ToString();
     }
 
     public void setEditMode()

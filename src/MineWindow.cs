@@ -54,7 +54,7 @@ public class MineWindow : Window
         _disabledCarts.Add(2);
         for(int i = 0; i < GameState.Instance.mineRewardHolder.list.Count; i++)
         {
-            if (GameState.Instance.mineRewardHolder.list[i].item_id == 3)
+            if (GameState.Instance.mineRewardHolder.list[i].item_id == ItemConfiguration.ITEM_DIAMONDS)
             {
                 continue;
             }
@@ -97,7 +97,7 @@ public class MineWindow : Window
                     {
                         // Rewards with item_id 3 get no cart, so that cart index stays hidden and
                         // disabled.
-                        if (GameState.Instance.mineRewardHolder.list[i].item_id == 3)
+                        if (GameState.Instance.mineRewardHolder.list[i].item_id == ItemConfiguration.ITEM_DIAMONDS)
                         {
                             continue;
                         }
@@ -152,7 +152,7 @@ public class MineWindow : Window
             // Otherwise only the first reward that is not item_id 3 is collected.
             foreach (var userMineReward in GameState.Instance.mineRewardHolder.list)
             {
-                if (userMineReward.item_id != 3)
+                if (userMineReward.item_id != ItemConfiguration.ITEM_DIAMONDS)
                 {
                     collectedUserMineRewards.Add(userMineReward);
                     break;

@@ -847,7 +847,7 @@ public class OrdersWindow : Window
         var order = GameState.Instance.ordersHolder.dict[_currentlySelectedOrder];
         // Item 3 is the currency paid for the speed-up; on success the cancel wait ends now, and
         // CheckCanceledOrders in Update then handles the order.
-        GameState.Instance.TryToBuy(new List<ItemWithCount>() { new ItemWithCount() { item_id = 3, item_count = Helpers.GetSpeedUpCost(order.cancel_finish_time - now) } }, "SpeedUp", "Order", () =>
+        GameState.Instance.TryToBuy(new List<ItemWithCount>() { new ItemWithCount() { item_id = ItemConfiguration.ITEM_DIAMONDS, item_count = Helpers.GetSpeedUpCost(order.cancel_finish_time - now) } }, "SpeedUp", "Order", () =>
         {
             GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].cancel_finish_time = now;
         }, true);

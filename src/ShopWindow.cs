@@ -118,8 +118,8 @@ public class ShopWindow : Window {
 
 		RedrawTabIndicators();
 			
-		this._coinsCounter.GetComponent<Text> ().text = GameState.Instance.getItemCount (2).ToString ();
-		this._crystalsCounter.GetComponent<Text> ().text = GameState.Instance.getItemCount (3).ToString ();
+		this._coinsCounter.GetComponent<Text> ().text = GameState.Instance.getItemCount (ItemConfiguration.ITEM_MONEY).ToString ();
+		this._crystalsCounter.GetComponent<Text> ().text = GameState.Instance.getItemCount (ItemConfiguration.ITEM_DIAMONDS).ToString ();
 
 		LayoutRebuilder.ForceRebuildLayoutImmediate(this._coinsCounter.transform as RectTransform);
 		LayoutRebuilder.ForceRebuildLayoutImmediate(this._crystalsCounter.transform as RectTransform);

@@ -65,7 +65,7 @@ public class SuperHeroIndicator : MonoBehaviour
                 // The hero number comes from the first reward item in 10..99: item 10 gives hero
                 // 1, item 12 gives hero 3. If no reward is in that range, this throws.
                 _heroId = superOrders[0].result
-                              .Where((item) => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10 + 1;
+                              .Where((item) => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - ItemConfiguration.ITEM_MIN_HERO_ID + 1;
             }
         }
 
