@@ -96,7 +96,7 @@ public class DocksWindow : Window {
 					_speedUpShipButtons[userBoat.index].SetActive(false);
 					// This assumes at least one building of type 9 is placed. Indexing [0] throws
 					// if there is none.
-					GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+					GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 					GameManager.instance.GUI.UpdateIndicators();
 					GameManager.instance.TutorialEngine.Process();
 				}
@@ -461,7 +461,7 @@ public class DocksWindow : Window {
 			
 			_ships[userBoat.index].GetComponent<Animator>().Play("Ship" + (userBoat.index + 1) + "_load");
 			_shipStates[userBoat.index] = SHIP_STATE_DISPATCHING;
-			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 			GameManager.instance.GUI.UpdateIndicators();
 			
 			GameState.Instance.BoatsSendCount += 1;
@@ -480,7 +480,7 @@ public class DocksWindow : Window {
 		foreach (UserBoat userBoat in GameState.Instance.boatsHolder.list) {
 			if (userBoat.start_time > 0 && time >= userBoat.finish_time && userBoat.result.Count == 0) {
 				BoatsGenerator.GenerateBoatReward(userBoat);
-				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 				GameManager.instance.GUI.UpdateIndicators();
 				GameManager.instance.TutorialEngine.Process();
 			}
@@ -506,7 +506,7 @@ public class DocksWindow : Window {
 			_speedUpShipButtons[shipIndex].SetActive(false);
 			_ships[userBoat.index].GetComponent<Animator>().Play("Ship" + (userBoat.index + 1) + "_arrive");
 			_shipStates[userBoat.index] = SHIP_STATE_ARRIVING;
-			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 			FillResultBoxes(_ships[userBoat.index], userBoat);
 			GameManager.instance.GUI.UpdateIndicators();
 			GameManager.instance.TutorialEngine.Process();
@@ -548,7 +548,7 @@ public class DocksWindow : Window {
 		// This expects CheckBoats to have created a boat with the same index. Otherwise [0]
 		// throws.
 		FillOrderBoxes(_ships[shipIndex], GameState.Instance.boatsHolder.list.Where(boat => boat.index == shipIndex).ToList()[0]);
-		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 		GameManager.instance.GUI.UpdateIndicators();
 		GameManager.instance.TutorialEngine.Process();
 	}
@@ -570,7 +570,7 @@ public class DocksWindow : Window {
 				_ships[GameState.Instance.BoughtBoats - 1].GetComponent<Animator>().Play("Ship" + GameState.Instance.BoughtBoats + "_order");
 				_shipStates[GameState.Instance.BoughtBoats - 1] = SHIP_STATE_LOAD;
 				FillOrderBoxes(_ships[GameState.Instance.BoughtBoats - 1], GameState.Instance.boatsHolder.list.Last());
-				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().RedrawBoats();
+				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().RedrawBoats();
 				GameManager.instance.GUI.UpdateIndicators();
 				GameManager.instance.TutorialEngine.Process();
 			}, true);

@@ -62,7 +62,7 @@ public class FinalizeWindow : Window {
 			UserBuilding userBuilding = (UserBuilding)payload;
 			// Building types 3, 11, 5 and 18 share the finish view; any other type except 6 shows
 			// nothing new and keeps the previous contents.
-			if (userBuilding.configuration.type == 3 || userBuilding.configuration.type == 11 || userBuilding.configuration.type == 5 || userBuilding.configuration.type == 18) {
+			if (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY || userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_MINE || userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS || userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_LOTTERY) {
 				_titleImage.GetComponent<Image>().sprite = GameManager.instance.icons[userBuilding.configuration.image + "_i"];
 				_titleLabel.GetComponent<Text>().text = GameConfiguration.GetTranslation(userBuilding.configuration.name);
 				_warehouseProgress.SetActive (false);
@@ -101,7 +101,7 @@ public class FinalizeWindow : Window {
 					_everythingIsReadyLabel.SetActive(true);
 				}
 				_buttonLabel.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("finalize_window_complete");
-			} else if (userBuilding.configuration.type == 6) {
+			} else if (userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_WAREHOUSE) {
 				_titleImage.GetComponent<Image>().sprite = GameManager.instance.icons[userBuilding.configuration.image + "_i"];
 				_titleLabel.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("finalize_window_warehouse_extension");
 				_warehouseProgress.SetActive (true);
@@ -109,9 +109,9 @@ public class FinalizeWindow : Window {
 				_finalizeHeader.SetActive(true);
 				_timer.SetActive (false);
 				// Takes the first type 6 building, so at least one must exist or this throws.
-				float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+				float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
 				// At the last level there is no next building, and the capacity stays as it is.
-				BuildingConfiguration nextLevel = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id + 1);
+				BuildingConfiguration nextLevel = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id + 1);
 				float upgradeMaxCount = nextLevel != null ? nextLevel.specific_1 : maxCount;
 				float itemsCount = GameState.Instance.GetValuableItemsCount ();
 				// The fill width is the bar width times the filled share: with 120 of 200 held on
@@ -177,13 +177,13 @@ public class FinalizeWindow : Window {
 			_timerLabel.GetComponent<Text>().text = Helpers.SecondsToHHMMSS(extensionConfiguration.time);
 			_buttonLabel.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue ("finalize_window_open");
 		} else {
-			_titleImage.GetComponent<Image>().sprite = GameManager.instance.icons[GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).image  + "_i"];
+			_titleImage.GetComponent<Image>().sprite = GameManager.instance.icons[GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).image  + "_i"];
 			_titleLabel.GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("finalize_window_warehouse_is_full");
 			_warehouseProgress.SetActive (true);
 			_warehouseLabel.SetActive (false);
 			_finalizeHeader.SetActive(false);
 			_timer.SetActive (false);
-			float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(6)[0].building_id).specific_1;
+			float maxCount = GameConfiguration.GetBuilding(GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0].building_id).specific_1;
 			float itemsCount = GameState.Instance.GetValuableItemsCount ();
 			_warehouseProgress.transform.Find("StorageProgress/Mask").GetComponent<RectTransform>().SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 0, _warehouseProgress.transform.Find("StorageProgress").transform.GetComponent<RectTransform>().rect.width * (itemsCount / maxCount));
 			_warehouseProgress.transform.Find("StorageProgress/Label").GetComponent<Text>().text = itemsCount + "/" + maxCount;
@@ -239,7 +239,7 @@ public class FinalizeWindow : Window {
 	private void CheckUserQuests () {
 		int userLevel = GameState.Instance.getUserLevel();
 		if (userLevel >= 3) {
-			if (_payload is UserBuilding && (_payload as UserBuilding).configuration.type == 3) {
+			if (_payload is UserBuilding && (_payload as UserBuilding).configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY) {
 				List<UserHeroQuest> quests = GameState.Instance.heroQuests.list.Where(existing => existing.building_id == (_payload as UserBuilding).configuration.id).ToList();
 				UserHeroQuest quest;
 				if (quests.Count == 0) {

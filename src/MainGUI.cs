@@ -444,20 +444,20 @@ public class MainGUI : MonoBehaviour
                     OrdersIndicator.setState(1, 2, readyToSellOrdersCount);
                 // Every path assumes at least one building of type 7 and also one of type 8, 6 and
                 // 9 below; if one is missing, [0] throws.
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(true);
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(true);
             } else {
                 OrdersIndicator.gameObject.SetActive(false);
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(false);
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(false);
             }
         } else {
             OrdersIndicator.gameObject.SetActive(false);
-            GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(false);
+            GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(false);
         }
-        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].UpdateState();
-        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(8)[0]].UpdateState();
+        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].UpdateState();
+        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_HOUSE)[0]].UpdateState();
         GameManager.instance.Truck.UpdateState();
 
-        UserBuilding warehouseBuilding = GameState.Instance.GetBuildingsByType(6)[0];
+        UserBuilding warehouseBuilding = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
         // The warehouse indicator checks the cost of the configuration whose id is one above the
         // current one, so the next warehouse level must be the next configuration id.
         var nextLevelCost = GameConfiguration.GetBuildingCost(warehouseBuilding.configuration.id + 1);
@@ -465,7 +465,7 @@ public class MainGUI : MonoBehaviour
         // 07, when the upgrade can be paid for.
         GameManager.instance.location.PlacedBuildings[warehouseBuilding].SetBuildingIndicator((!GameManager.instance.atFriendsFarm && (GameState.Instance.RememberedTutorialsSteps.Contains("Tutorial_07_1") || GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_07")) && GameState.Instance.HasItems(nextLevelCost, false)));
 
-        UserBuilding dockBuilding = GameState.Instance.GetBuildingsByType(9)[0];
+        UserBuilding dockBuilding = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0];
         // A boat with start_time <= 0 has not sailed yet; it counts when any slot is still
         // unfilled and the player holds enough of that item.
         bool hasRequests = GameState.Instance.boatsHolder.list.Any(userBoat => userBoat.start_time <= 0 && userBoat.cost.Any(userBoatCost => userBoatCost.item_count == 0 && GameState.Instance.getItemCount(userBoatCost.item_id, false) >= userBoatCost.need_item_count));
@@ -502,7 +502,7 @@ public class MainGUI : MonoBehaviour
         }
 
         // The lottery building is optional, unlike the types read above.
-        List<UserBuilding> lotteryBuildings = GameState.Instance.GetBuildingsByType(18);
+        List<UserBuilding> lotteryBuildings = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_LOTTERY);
         if (lotteryBuildings.Count > 0) {
             GameManager.instance.location.PlacedBuildings[lotteryBuildings[0]].UpdateState();
         }
@@ -602,7 +602,7 @@ public class MainGUI : MonoBehaviour
                 QueueWindow("LevelUpWindow", GameConfiguration.levels.dict[userLevelBefore + 1], () => { });
                 OrdersGenerator.CheckCount();
                 BoatsGenerator.CheckBoats();
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().UpdateState();
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().UpdateState();
                 _expBar.transform.Find("Image/Lable_Level").GetComponent<Text>().text = (Convert.ToInt32(_expBar.transform.Find("Image/Lable_Level").GetComponent<Text>().text) + 1).ToString();
                 progressBar.ResetBarValues();
                 progressBar.SetMaximumTextValue(expToNextLevel);
@@ -776,7 +776,7 @@ public class MainGUI : MonoBehaviour
             DecreasingIcon.AnimateIcons(GameConfiguration.GetBuildingCost(GameManager.instance.background.currentlySelected.userBuilding.building_id), GameManager.instance.background.currentlySelected.transform);
             // For type 3 buildings every quest tied to this building is marked seen, so its
             // indicator no longer asks for it.
-            if (GameManager.instance.background.currentlySelected.userBuilding.configuration.type == 3) {
+            if (GameManager.instance.background.currentlySelected.userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY) {
                 int buildingId = GameManager.instance.background.currentlySelected.userBuilding.configuration.id;
                 List<UserHeroQuest> quests = GameState.Instance.heroQuests.list.Where(quest => quest.building_id == buildingId).ToList();
                 while (quests.Count > 0) {
@@ -788,12 +788,12 @@ public class MainGUI : MonoBehaviour
             }
             checkHeroQuests();
 
-            if (GameState.Instance.UnwatchedBuildingGroupTypes.Contains(1)) {
+            if (GameState.Instance.UnwatchedBuildingGroupTypes.Contains(BuildingConfiguration.BUILDING_GROUP_TYPE_BED)) {
                 // The + 1 counts the bed just bought; at the level's max_beds the unwatched marker
                 // for group 1 is dropped.
-                int oldBedsCount = GameState.Instance.GetBuildingsBySubType(1).Count + 1;
+                int oldBedsCount = GameState.Instance.GetBuildingsBySubType(BuildingConfiguration.BUILDING_SUBTYPE_BED).Count + 1;
                 if (oldBedsCount >= LevelConfiguration.getCurrentLevelConfiguration().max_beds) {
-                    GameState.Instance.UnwatchedBuildingGroupTypes.Remove(1);
+                    GameState.Instance.UnwatchedBuildingGroupTypes.Remove(BuildingConfiguration.BUILDING_GROUP_TYPE_BED);
                     UpdateIndicators();
                 }
             }

@@ -107,7 +107,7 @@ public class MineWindow : Window
                     }
                     // The building looks up the first placed building of type 11 so its idle
                     // animation switches to full.
-                    GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]].GetComponent<MineBuilding>().UpdateState();
+                    GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0]].GetComponent<MineBuilding>().UpdateState();
                     
                     // The bottom panel is re-initialised with the same tools before being hidden,
                     // ready for the next time it is shown.
@@ -179,7 +179,7 @@ public class MineWindow : Window
                 _carts[cartId].GetComponent<Animator>().Play("Cart" + (cartId + 1) + "_Unload");
                 // Marking the cart disabled after unloading stops a second pick of the same cart.
                 _disabledCarts.Add(cartId);
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]].GetComponent<MineBuilding>().UpdateState();
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0]].GetComponent<MineBuilding>().UpdateState();
                 // After the last reward is taken the tool panel returns for the next dig.
                 if (GameState.Instance.mineRewardHolder.list.Count == 0)
                 {

@@ -151,7 +151,7 @@ public class ShopWindow : Window {
 			if ((from t in itemCorners select Camera.main.WorldToScreenPoint (t) into tempScreenSpaceCorner where screenBounds.Contains (tempScreenSpaceCorner) select tempScreenSpaceCorner).Count () == 4) {
 				// Items with group type 1 are never removed from the watch list by scrolling, so
 				// that group stays unwatched here.
-				if (this._newItemsGroupTypes [i] != 1) {
+				if (this._newItemsGroupTypes [i] != BuildingConfiguration.BUILDING_GROUP_TYPE_BED) {
 
 					GameState.Instance.UnwatchedBuildingGroupTypes.Remove (this._newItemsGroupTypes [i]);
 
@@ -328,7 +328,7 @@ public class ShopWindow : Window {
 				// ||, so builtBuildingsCount == 0 alone is enough.
 				if (builtBuildingsCount == 0 || builtBuildingsCount < buildingCountTotal && buildingCountTotal != buildingCountByLevel) {
 
-					if (building.type != 1) {
+					if (building.type != BuildingConfiguration.BUILDING_TYPE_PLANT) {
 						newItem.transform.Find ("Restriction").GetComponent<Text> ().text = string.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("shop_available_at"), building.user_level);
 					} else {
 						// For type 1 the unlock level is the first higher level, in id order, that
@@ -489,17 +489,17 @@ public class ShopWindow : Window {
 				}
 
 				if (tab == TabIndexYard) {
-					if (buildingConfig.type == 1 || buildingConfig.type == 5) {
+					if (buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_PLANT || buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_ANIMALS) {
 						selectedBuildingSubTypes.Add (buildingConfig.sub_type);
 					}
-				} else if (tab == TabIndexFactories && buildingConfig.type == 3) {
+				} else if (tab == TabIndexFactories && buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_FACTORY) {
 					selectedBuildingSubTypes.Add (buildingConfig.sub_type);
-				} else if (tab == TabIndexTrees && buildingConfig.type == 2) {
+				} else if (tab == TabIndexTrees && buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_TREE) {
 					selectedBuildingSubTypes.Add (buildingConfig.sub_type);
-				} else if (tab == TabIndexSpecial && buildingConfig.type == 18) {
+				} else if (tab == TabIndexSpecial && buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_LOTTERY) {
 					selectedBuildingSubTypes.Add (buildingConfig.sub_type);
 				} else if (tab == TabIndexDecorations) {
-					if (buildingConfig.type == 13 || buildingConfig.type == 14 || buildingConfig.type == 15 || buildingConfig.type == 12) {
+					if (buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_FENCE || buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_ROAD || buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_ROAD_CUSTOM || buildingConfig.type == BuildingConfiguration.BUILDING_TYPE_DECOR) {
 						selectedBuildingSubTypes.Add (buildingConfig.sub_type);
 					}
 				}

@@ -69,7 +69,7 @@ public class StorageWindow : Window {
 	/// This window stays open behind FinalizeWindow; paying there raises the storehouse by one level.
 	/// </summary>
 	void Upgrade () {
-		UserBuilding storehouse = GameState.Instance.GetBuildingsByType(6)[0];
+		UserBuilding storehouse = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
 		GameManager.instance.GUI.showWindow("FinalizeWindow", storehouse, delegate {
 			storehouse.building_id += 1;
 			GameManager.instance.location.PlacedBuildings[storehouse].UpdateState();
