@@ -117,7 +117,7 @@ public class DiaryWindow : Window {
 				// none and state 0 otherwise.
 				int pendingRewards = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == DiaryWindow.HERO_ORDER[i] && heroReward.is_taken == 0);
 				this._indicators[i].SetActive(true);
-				this._indicators[i].GetComponent<ButtonIndicator>().setState((pendingRewards <= 0) ? 2 : 0, 2, pendingRewards);
+				this._indicators[i].GetComponent<ButtonIndicator>().setState((pendingRewards <= 0) ? ButtonIndicator.STATE_DISABLED : ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, pendingRewards);
 			}
 		}
 	}

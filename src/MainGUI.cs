@@ -396,7 +396,7 @@ public class MainGUI : MonoBehaviour
         // The count of untaken hero rewards sets both whether the indicator is visible and the
         // number it shows.
         DiaryIndicator.gameObject.SetActive(GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count() > 0);
-        DiaryIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
+        DiaryIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
     }
 
     /// <summary>
@@ -413,7 +413,7 @@ public class MainGUI : MonoBehaviour
 
 
         DiaryIndicator.gameObject.SetActive(GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count() > 0);
-        DiaryIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
+        DiaryIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
     }
 
     /// <summary>
@@ -424,7 +424,7 @@ public class MainGUI : MonoBehaviour
 
         ShopIndicator.gameObject.SetActive(GameState.Instance.UnwatchedBuildingGroupTypes.Count > 0);
         if (GameState.Instance.UnwatchedBuildingGroupTypes.Count > 0) {
-            ShopIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.UnwatchedBuildingGroupTypes.Count);
+            ShopIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.UnwatchedBuildingGroupTypes.Count);
         }
 
         int readyToSellOrdersCount = GameState.Instance.ordersHolder.list.Where(order => {
@@ -439,9 +439,9 @@ public class MainGUI : MonoBehaviour
             if (readyToSellOrdersCount > 0 || GameManager.instance.Truck.IsWaitingForUnLoading()) {
                 OrdersIndicator.gameObject.SetActive(true);
                 if (GameManager.instance.Truck.IsWaitingForUnLoading())
-                    OrdersIndicator.setState(1, 1, 0);
+                    OrdersIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_CHECK, 0);
                 else
-                    OrdersIndicator.setState(1, 2, readyToSellOrdersCount);
+                    OrdersIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_NUMBER, readyToSellOrdersCount);
                 // Every path assumes at least one building of type 7 and also one of type 8, 6 and
                 // 9 below; if one is missing, [0] throws.
                 GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(true);
@@ -484,7 +484,7 @@ public class MainGUI : MonoBehaviour
         GameManager.instance.location.PlacedBuildings[dockBuilding].SetBuildingIndicator(boatStateChanged);
         if (boatStateChanged) {
             BoatsIndicator.gameObject.SetActive(true);
-            BoatsIndicator.setState(1, 1, 1);
+            BoatsIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_CHECK, 1);
         } else {
             BoatsIndicator.gameObject.SetActive(false);
         }
@@ -498,7 +498,7 @@ public class MainGUI : MonoBehaviour
 
         FriendsIndicator.gameObject.SetActive(friendsRequestsCount > 0 || unsentFriendsRequestsCount > 0 || needsHelpFriendsRequestsCount > 0);
         if (friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount > 0) {
-            FriendsIndicator.setState(0, 2, friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount);
+            FriendsIndicator.setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount);
         }
 
         // The lottery building is optional, unlike the types read above.
@@ -526,7 +526,7 @@ public class MainGUI : MonoBehaviour
 
             _heroQuestIndicator.SetActive(true);
             _heroQuestIndicator.transform.Find("HeroPortrait").GetComponent<Image>().sprite = GameManager.instance.icons["tab_her_" + displayedQuests[0].hero_id + "_i"];
-            _heroQuestIndicator.transform.Find("Indicator").GetComponent<ButtonIndicator>().setState(1, 0);
+            _heroQuestIndicator.transform.Find("Indicator").GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_ALERT);
         } else {
             _heroQuestIndicator.SetActive(false);
         }

@@ -186,7 +186,7 @@ public class ShopWindow : Window {
 
 			if (tabUnwatchedBuildings > 0) {
 
-				this._tabs [i - 1].transform.Find ("Indicator").GetComponent<ButtonIndicator> ().setState (0, 2, tabUnwatchedBuildings);
+				this._tabs [i - 1].transform.Find ("Indicator").GetComponent<ButtonIndicator> ().setState (ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, tabUnwatchedBuildings);
 
 				this._tabs [i - 1].transform.Find ("Indicator").gameObject.SetActive (true);
 			} else {
