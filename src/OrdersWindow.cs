@@ -305,7 +305,7 @@ public class OrdersWindow : Window
         {
             pin = Instantiate(_exampleCanceledPin);
         }
-        else if (order.pattern == 2)
+        else if (order.pattern == UserOrder.PATTERN_SUPER)
         {
             if (GameState.Instance.HasItems(order.cost))
                 pin = Instantiate(_exampleSuperReadyPin);
@@ -337,7 +337,7 @@ public class OrdersWindow : Window
                 GameManager.instance.icons["tab_her_" + Helpers.GetHeroId(order.result) + "_i"];
 
             // Only patterns 1 and 2 keep the Super marker visible.
-            if (order.pattern != 1 && order.pattern != 2)
+            if (order.pattern != UserOrder.PATTERN_SPECIAL && order.pattern != UserOrder.PATTERN_SUPER)
                 pin.transform.Find("Super").gameObject.SetActive(false);
         }
 
@@ -560,7 +560,7 @@ public class OrdersWindow : Window
 
             // Patterns 0 and 1 are hero orders with a normal cost list; other patterns take the
             // special layout below.
-            if (order.pattern == 0 || order.pattern == 1)
+            if (order.pattern == UserOrder.PATTERN_NORMAL || order.pattern == UserOrder.PATTERN_SPECIAL)
             {
                 // The hero id is 1-based, taken from the first result item in the hero range, so
                 // such an order must carry a hero reward or the indexing throws.
@@ -583,7 +583,7 @@ public class OrdersWindow : Window
                 _sendButtonActive.SetActive(true);
 
                 // Only plain pattern-0 orders not started by a special order can be cancelled.
-                if (order.pattern == 0 && order.start_order_id == 0)
+                if (order.pattern == UserOrder.PATTERN_NORMAL && order.start_order_id == 0)
                     _orderCancelButton.GetComponent<Button>().interactable = true;
                 else
                     _orderCancelButton.GetComponent<Button>().interactable = false;
@@ -627,7 +627,7 @@ public class OrdersWindow : Window
                 // fixed hint is shown; after that a random line for this hero or for any hero
                 // (hero_id 0) is used, so that list must not be empty.
                 string heroText = null;
-                if (order.pattern == 1)
+                if (order.pattern == UserOrder.PATTERN_SPECIAL)
                 {
                     heroText = GameConfiguration.GetTranslation(GameConfiguration.specialOrderConfiguration.dict[order.start_order_id].text);
                 }
@@ -772,7 +772,7 @@ public class OrdersWindow : Window
             _nextOrderAvailabilityTime = Helpers.GetCurrentTimeInMilliseconds() + OrdersWindow.ORDER_TRIP_TIME;
             GameManager.instance.Truck.SendAway(GameState.Instance.ordersHolder.dict[_currentlySelectedOrder]);
 
-            if (GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == 1 || GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == 2)
+            if (GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == UserOrder.PATTERN_SPECIAL || GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == UserOrder.PATTERN_SUPER)
             {
                 var dialogs = new JSONObject(GameConfiguration.GetTranslation(GameConfiguration.specialOrderConfiguration.dict[GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].start_order_id].dialog));
                 var dialogList = new List<KeyValuePair<int, string>>();
@@ -789,7 +789,7 @@ public class OrdersWindow : Window
 
                 // Pattern 2 opens the HeroShare window for this hero after the dialog; pattern 1
                 // just closes the dialog.
-                if (GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == 2)
+                if (GameState.Instance.ordersHolder.dict[_currentlySelectedOrder].pattern == UserOrder.PATTERN_SUPER)
                     GameManager.instance.GUI.ShowDialogPanel((int)dialogs["left"].n != 0 ? (int)dialogs["left"].n : -1, (int)dialogs["right"].n != 0 ? (int)dialogs["right"].n : -1,
                         dialogList, () =>
                         {

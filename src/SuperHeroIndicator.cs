@@ -58,7 +58,7 @@ public class SuperHeroIndicator : MonoBehaviour
         else
         {
             List<UserOrder> superOrders = GameState.Instance.ordersHolder.list
-                .Where((userOrder) => userOrder.pattern == 2 && userOrder.finish != -1).ToList();
+                .Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER && userOrder.finish != -1).ToList();
 
             if (superOrders.Count > 0)
             {
@@ -234,7 +234,7 @@ public class SuperHeroIndicator : MonoBehaviour
     private int SuperOrderItems()
     {
 	    // Uses the first pattern-2 order and throws if there is none.
-	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2)
+	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER)
 		    .ToList()[0].cost;
 	    
 	    return items.Count((item) => item.item_id >= ItemConfiguration.MINIMUM_VALUABLE_ITEM);
@@ -242,7 +242,7 @@ public class SuperHeroIndicator : MonoBehaviour
     
     private int SuperOrderItemsInInventory()
     {
-	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2)
+	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER)
 		    .ToList()[0].cost;
 
 	    // Each valuable item type counts once when at least one is owned, whatever amount is
@@ -262,7 +262,7 @@ public class SuperHeroIndicator : MonoBehaviour
 	    }
 	    else if (_heroId > 2)
 	    {
-		    GameManager.instance.GUI.showWindow("Orders", GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2).ToList()[0].id, () => { }); 
+		    GameManager.instance.GUI.showWindow("Orders", GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].id, () => { }); 
 	    }
     }
 }
