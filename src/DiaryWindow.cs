@@ -160,7 +160,7 @@ public class DiaryWindow : Window {
 		else {
 			this._heroPresent.SetActive(false);
 		}
-		int letterCount = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == heroId && heroReward.is_taken == 1 && heroReward.hero_reward_type == 1);
+		int letterCount = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == heroId && heroReward.is_taken == 1 && heroReward.hero_reward_type == UserHeroRewards.REWARD_TYPE_LETTER);
 		int lastRotation = 0;
 		int lastSprite = 0;
 		if (letterCount > 0) {
@@ -230,7 +230,7 @@ public class DiaryWindow : Window {
 			this._flyingPresent.transform.SetAsLastSibling();
 			// Type 2 rewards are items: only the first is added, and its icon is shown in
 			// the gift. Other types are letters, marked by hiding the text.
-			if (list[0].hero_reward_type == 2) {
+			if (list[0].hero_reward_type == UserHeroRewards.REWARD_TYPE_ITEM) {
 				GameState.Instance.AddItems<UserHeroRewards>(list.GetRange(0, 1), "Unknown", 0, false);
 				this._flyingPresent.transform.Find("Content").GetComponent<Image>().sprite = GameManager.instance.icons[GameConfiguration.GetItem(list[0].item_id).iconName];
 			}

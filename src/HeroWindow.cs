@@ -138,7 +138,7 @@ public class HeroWindow : Window {
 			closeWindow();
 
 			//открыть окно покупки
-			GameManager.instance.GUI.QueueWindow("ShopWindow", 2, () => {});
+			GameManager.instance.GUI.QueueWindow("ShopWindow", ShopWindow.TabIndexFactories, () => {});
 		} else if (_currentState == STATE_QUEST_REWARD) {
 			/*
 			 * пользователь хочет забрать награду за квест 

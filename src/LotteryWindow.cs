@@ -29,7 +29,7 @@ public class LotteryWindow : Window
         base.Init(payload, callback);
 
         // The play button shows a cost of 5 to match the 5 of item 5 charged in OpenCurtains.
-        _openButton.transform.Find("Count").GetComponent<Text>().text = 5.ToString();
+        _openButton.transform.Find("Count").GetComponent<Text>().text = LotteryBuilding.SPIN_PRICE.ToString();
         _ticketsCount.GetComponent<Text>().text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET).ToString();
 
         _tapCatcher.SetActive(false);
@@ -56,7 +56,7 @@ public class LotteryWindow : Window
     public void OpenCurtains()
     {
         List<ItemWithCount> basketItems = new List<ItemWithCount>();
-        basketItems.Add(new ItemWithCount { item_id = ItemConfiguration.ITEM_TICKET, item_count = 5 });
+        basketItems.Add(new ItemWithCount { item_id = ItemConfiguration.ITEM_TICKET, item_count = LotteryBuilding.SPIN_PRICE });
 
         // Rewards are drawn only inside the purchase callback, so a failed purchase leaves the old
         // chests and LotteryPayed unchanged.

@@ -232,7 +232,7 @@ public class ShopWindow : Window {
 			bool isDecoration = BuildingConfiguration.IsDecoration (building.type);
 
 			// Game mode 3 shows every building as buyable, even when it is not available.
-			if (isAvailable || GameManager.instance.GUI.currentGameMode == 3) {
+			if (isAvailable || GameManager.instance.GUI.currentGameMode == MainGUI.MODE_STARTMAP_EDIT) {
 
 				var buildingCost = GameConfiguration.GetBuildingCost (building.id);
 
@@ -296,7 +296,7 @@ public class ShopWindow : Window {
 						this.closeWindow (true);
 						GameManager.instance.GUI.HideAllPanels();
 
-						GameManager.instance.GUI.setMode (2, true);
+						GameManager.instance.GUI.setMode (MainGUI.MODE_EDIT, true);
 
 						GameManager.instance.CreateNewBuilding (building);
 						GameManager.instance.TutorialEngine.Process();

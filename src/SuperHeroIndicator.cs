@@ -18,7 +18,7 @@ public class SuperHeroIndicator : MonoBehaviour
     private const int STATE_FLYING = 1;
     private const int STATE_TYPHOON_COUNTING = 2;
     private const int STATE_TYPHOON_READY = 3;
-    private int _currentState = 0;
+    private int _currentState = STATE_HIDDEN;
     
     private int _heroId = -1;
     private GameObject _innerContainer;
@@ -110,7 +110,7 @@ public class SuperHeroIndicator : MonoBehaviour
         }
         else
         {
-            yield return new WaitForSeconds(animatedItemsBefore * 0.6f);
+            yield return new WaitForSeconds(animatedItemsBefore * FlyingIcon.ANIMATION_DELAY);
         }
 
         _currentState = STATE_FLYING;
@@ -258,7 +258,7 @@ public class SuperHeroIndicator : MonoBehaviour
 	    else if (_heroId == 2 && _currentState == STATE_TYPHOON_COUNTING)
 	    {
 		    // The argument 1 is passed to TeaserWindow as its payload.
-		    GameManager.instance.GUI.showWindow("TeaserWindow", 1, () => { });
+		    GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_TYPHOON, () => { });
 	    }
 	    else if (_heroId > 2)
 	    {
