@@ -95,7 +95,7 @@ public class DiaryWindow : Window {
 		for (int i = 0; i < DiaryWindow.HERO_ORDER.Count; i++) {
 			// Hero ids in HERO_ORDER are shifted by +9 here (id - 1 + 10) to get the key used by
 			// heroExists and getItemCount; hero 1 maps to 10.
-			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + 10)) {
+			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + ItemConfiguration.ITEM_MIN_HERO_ID)) {
 				this._inactiveTabs[i].SetActive(true);
 				this._activeTabs[i].SetActive(true);
 				this._indicators[i].SetActive(true);
@@ -112,12 +112,12 @@ public class DiaryWindow : Window {
 
 	private void RedrawIndicators() {
 		for (int i = 0; i < DiaryWindow.HERO_ORDER.Count; i++) {
-			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + 10)) {
+			if (GameState.Instance.heroExists(DiaryWindow.HERO_ORDER[i] - 1 + ItemConfiguration.ITEM_MIN_HERO_ID)) {
 				// Counts gifts that have not been opened. The badge uses state 2 when there are
 				// none and state 0 otherwise.
 				int pendingRewards = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == DiaryWindow.HERO_ORDER[i] && heroReward.is_taken == 0);
 				this._indicators[i].SetActive(true);
-				this._indicators[i].GetComponent<ButtonIndicator>().setState((pendingRewards <= 0) ? 2 : 0, 2, pendingRewards);
+				this._indicators[i].GetComponent<ButtonIndicator>().setState((pendingRewards <= 0) ? ButtonIndicator.STATE_DISABLED : ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, pendingRewards);
 			}
 		}
 	}
@@ -142,10 +142,10 @@ public class DiaryWindow : Window {
 		GameObject hero = UnityEngine.Object.Instantiate(Resources.Load("Heroes/Hero" + heroId) as GameObject);
 		hero.transform.SetParent(this._heroContainer.transform, false);
 		hero.SetActive(true);
-		int itemCount = GameState.Instance.getItemCount(heroId - 1 + 10, false);
+		int itemCount = GameState.Instance.getItemCount(heroId - 1 + ItemConfiguration.ITEM_MIN_HERO_ID, false);
 		// Each hero level takes 100 items; 250 items gives level 2 with 50 left over for the bar,
 		// shown as level 3 because the label adds one.
-		int level = Mathf.FloorToInt((float)((float)itemCount / 100f));
+		int level = Mathf.FloorToInt(itemCount / 100f);
 		int value = itemCount - level * 100;
 		this._heroProgress.SetActive(true);
 		this._heroProgress.GetComponent<ProgressBar.ProgressBarBehaviour>().SetCurrentValue(value);
@@ -160,7 +160,7 @@ public class DiaryWindow : Window {
 		else {
 			this._heroPresent.SetActive(false);
 		}
-		int letterCount = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == heroId && heroReward.is_taken == 1 && heroReward.hero_reward_type == 1);
+		int letterCount = GameState.Instance.heroRewards.list.Count((UserHeroRewards heroReward) => heroReward.hero_id == heroId && heroReward.is_taken == 1 && heroReward.hero_reward_type == UserHeroRewards.REWARD_TYPE_LETTER);
 		int lastRotation = 0;
 		int lastSprite = 0;
 		if (letterCount > 0) {
@@ -185,7 +185,7 @@ public class DiaryWindow : Window {
 					while (spriteIndex == lastSprite) {
 						spriteIndex = UnityEngine.Random.Range(0, this.LetterPagesSprites.Count);
 					}
-					letter.transform.rotation = Quaternion.Euler(0f, 0f, (float)rotation);
+					letter.transform.rotation = Quaternion.Euler(0f, 0f, rotation);
 					letter.GetComponent<Image>().sprite = this.LetterPagesSprites[spriteIndex];
 					lastRotation = rotation;
 					lastSprite = spriteIndex;
@@ -230,7 +230,7 @@ public class DiaryWindow : Window {
 			this._flyingPresent.transform.SetAsLastSibling();
 			// Type 2 rewards are items: only the first is added, and its icon is shown in
 			// the gift. Other types are letters, marked by hiding the text.
-			if (list[0].hero_reward_type == 2) {
+			if (list[0].hero_reward_type == UserHeroRewards.REWARD_TYPE_ITEM) {
 				GameState.Instance.AddItems<UserHeroRewards>(list.GetRange(0, 1), "Unknown", 0, false);
 				this._flyingPresent.transform.Find("Content").GetComponent<Image>().sprite = GameManager.instance.icons[GameConfiguration.GetItem(list[0].item_id).iconName];
 			}

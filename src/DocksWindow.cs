@@ -96,7 +96,7 @@ public class DocksWindow : Window {
 					_speedUpShipButtons[userBoat.index].SetActive(false);
 					// This assumes at least one building of type 9 is placed. Indexing [0] throws
 					// if there is none.
-					GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+					GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 					GameManager.instance.GUI.UpdateIndicators();
 					GameManager.instance.TutorialEngine.Process();
 				}
@@ -115,7 +115,7 @@ public class DocksWindow : Window {
 		int time = Helpers.GetCurrentTime();
 
 		for(int i = 0; i < GameState.Instance.boatsHolder.list.Count; i++) {
-			UserBoat userBoat = (UserBoat) GameState.Instance.boatsHolder.list[i];
+			UserBoat userBoat = GameState.Instance.boatsHolder.list[i];
 			_ships[userBoat.index].SetActive(true);
 			if (userBoat.start_time > 0) {
 				if (time < userBoat.finish_time) {
@@ -340,12 +340,12 @@ public class DocksWindow : Window {
 	}
 
 	/// <summary>
-	/// The boatIndex argument is compared against help_id, and callers pass userBoat.id. The
+	/// The boatId argument is compared against help_id, and callers pass userBoat.id. The
 	/// player's own requests are checked before those from helpsToMe.
 	/// </summary>
-	private JSONObject getBoxHelpRequest(int boatIndex, int boxIndex) {
-		List<JSONObject> myBoatHelpRequests = GameManager.instance.myHelpRequests.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatIndex.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
-		List<JSONObject> friendBoatHelpRequests = GameManager.instance.helpsToMe.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatIndex.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
+	private JSONObject getBoxHelpRequest(int boatId, int boxIndex) {
+		List<JSONObject> myBoatHelpRequests = GameManager.instance.myHelpRequests.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatId.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
+		List<JSONObject> friendBoatHelpRequests = GameManager.instance.helpsToMe.Where(helpRequest => helpRequest["help_type"].str == "boat" && helpRequest["help_id"].i.ToString() == boatId.ToString() && helpRequest["help_sub_id"].i.ToString() == boxIndex.ToString()).ToList();
 		if (myBoatHelpRequests.Count > 0)
 			return myBoatHelpRequests[0];
 		else if (friendBoatHelpRequests.Count > 0)
@@ -419,7 +419,7 @@ public class DocksWindow : Window {
 
 			List<UserItem> items;
 			items = new List<UserItem>() {
-				new UserItem(1, GameConfiguration.GetItem(cost.item_id).boats_exp)
+				new UserItem(ItemConfiguration.ITEM_EXP, GameConfiguration.GetItem(cost.item_id).boats_exp)
 			};
 			GameState.Instance.AddItems(items, "Boat", 0, GameManager.instance.atFriendsFarm);
 			FlyingIcon.AnimateIcons(items, _ships[_loadPanelUserBoat.index].transform.Find("ShipBack/Mask/BoxesGroup/Boxes/BoxesX" + _loadPanelUserBoat.cost.Count + "/ShipBox" + (_loadPanelBoxIndex + 1)));
@@ -461,7 +461,7 @@ public class DocksWindow : Window {
 			
 			_ships[userBoat.index].GetComponent<Animator>().Play("Ship" + (userBoat.index + 1) + "_load");
 			_shipStates[userBoat.index] = SHIP_STATE_DISPATCHING;
-			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 			GameManager.instance.GUI.UpdateIndicators();
 			
 			GameState.Instance.BoatsSendCount += 1;
@@ -480,7 +480,7 @@ public class DocksWindow : Window {
 		foreach (UserBoat userBoat in GameState.Instance.boatsHolder.list) {
 			if (userBoat.start_time > 0 && time >= userBoat.finish_time && userBoat.result.Count == 0) {
 				BoatsGenerator.GenerateBoatReward(userBoat);
-				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 				GameManager.instance.GUI.UpdateIndicators();
 				GameManager.instance.TutorialEngine.Process();
 			}
@@ -496,7 +496,7 @@ public class DocksWindow : Window {
 		UserBoat userBoat = GameState.Instance.boatsHolder.list.Where(boat => boat.index == shipIndex).ToList()[0];
 
 		GameState.Instance.TryToBuy(new List<ItemWithCount>() {
-			new ItemWithCount { item_id = 3, item_count = Helpers.GetSpeedUpCost(userBoat.finish_time - time)}
+			new ItemWithCount { item_id = ItemConfiguration.ITEM_DIAMONDS, item_count = Helpers.GetSpeedUpCost(userBoat.finish_time - time)}
 		}, "SpeedUp", "Boat", () => {
 			// Setting finish_time to now makes the check in CollectBoxes pass straight away.
 			userBoat.finish_time = Helpers.GetCurrentTime();
@@ -506,7 +506,7 @@ public class DocksWindow : Window {
 			_speedUpShipButtons[shipIndex].SetActive(false);
 			_ships[userBoat.index].GetComponent<Animator>().Play("Ship" + (userBoat.index + 1) + "_arrive");
 			_shipStates[userBoat.index] = SHIP_STATE_ARRIVING;
-			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+			GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 			FillResultBoxes(_ships[userBoat.index], userBoat);
 			GameManager.instance.GUI.UpdateIndicators();
 			GameManager.instance.TutorialEngine.Process();
@@ -548,7 +548,7 @@ public class DocksWindow : Window {
 		// This expects CheckBoats to have created a boat with the same index. Otherwise [0]
 		// throws.
 		FillOrderBoxes(_ships[shipIndex], GameState.Instance.boatsHolder.list.Where(boat => boat.index == shipIndex).ToList()[0]);
-		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
+		GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().ChangeBoatState(userBoat.index);
 		GameManager.instance.GUI.UpdateIndicators();
 		GameManager.instance.TutorialEngine.Process();
 	}
@@ -557,7 +557,7 @@ public class DocksWindow : Window {
 		// Boat costs are keyed by the next boat number. Once that key is missing, the purchase
 		// does nothing.
 		if (GameConfiguration.newBoatCostConfiguration.dict.ContainsKey(GameState.Instance.BoughtBoats + 1)) {
-			NewBoatCostConfiguration newBoatCost = (NewBoatCostConfiguration) GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
+			NewBoatCostConfiguration newBoatCost = GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
 			GameState.Instance.TryToBuy(new List<ItemWithCount>() {
 				new ItemWithCount { item_id = newBoatCost.item_id, item_count = newBoatCost.item_count }
 			}, "Boat", "-1", () => {
@@ -570,7 +570,7 @@ public class DocksWindow : Window {
 				_ships[GameState.Instance.BoughtBoats - 1].GetComponent<Animator>().Play("Ship" + GameState.Instance.BoughtBoats + "_order");
 				_shipStates[GameState.Instance.BoughtBoats - 1] = SHIP_STATE_LOAD;
 				FillOrderBoxes(_ships[GameState.Instance.BoughtBoats - 1], GameState.Instance.boatsHolder.list.Last());
-				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().RedrawBoats();
+				GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().RedrawBoats();
 				GameManager.instance.GUI.UpdateIndicators();
 				GameManager.instance.TutorialEngine.Process();
 			}, true);
@@ -593,13 +593,13 @@ public class DocksWindow : Window {
 		if (GameState.Instance.BoughtBoats < 3) {
 			// This is the lowest level id whose boat_count equals the next boat number. Min throws
 			// if no level has that count.
-			int level_to_show = GameConfiguration.levels.list.Where(configuration => ((LevelConfiguration) configuration).boat_count == GameState.Instance.BoughtBoats + 1).Min(configuration => ((LevelConfiguration) configuration).id);
+			int level_to_show = GameConfiguration.levels.list.Where(configuration => configuration.boat_count == GameState.Instance.BoughtBoats + 1).Min(configuration => configuration.id);
 			if (level < level_to_show) {
 				transform.Find("Restriction" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(true);
 				transform.Find("Restriction" + (GameState.Instance.BoughtBoats + 1) + "/Text").GetComponent<Text>().text = string.Format(LanguageManager.Instance.GetTextValue("dock_window_available_at"), level_to_show);
 			} else {
 				// This requires a cost entry for the next boat number. A missing key throws here.
-				NewBoatCostConfiguration newBoatCost = (NewBoatCostConfiguration) GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
+				NewBoatCostConfiguration newBoatCost = GameConfiguration.newBoatCostConfiguration.dict[GameState.Instance.BoughtBoats + 1];
 				
 				transform.Find("Pear" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(true);
 				transform.Find("BuyBoat" + (GameState.Instance.BoughtBoats + 1)).gameObject.SetActive(!GameManager.instance.atFriendsFarm);

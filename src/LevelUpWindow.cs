@@ -72,7 +72,7 @@ public class LevelUpWindow : Window {
 			if (building.type == (int)Helpers.BuildingType.BUILDING_THEATER && levelConfiguration.id >= 3) {
 				GameState.Instance.heroQuests.add(
 					new UserHeroQuest {
-						hero_id = OrdersGenerator.GetRandomHeroItemId() - 10 + 1, 
+						hero_id = OrdersGenerator.GetRandomHeroItemId() - ItemConfiguration.ITEM_MIN_HERO_ID + 1, 
 						building_id = building.id,
 						is_shown = 0
 					});
@@ -145,7 +145,7 @@ public class LevelUpWindow : Window {
 
 		int index = 0;
 		foreach (var pair in itemsIcons) {
-			GameObject item = Instantiate(_itemExample, _scrollViewContent.transform) as GameObject;
+			GameObject item = Instantiate(_itemExample, _scrollViewContent.transform);
 			item.SetActive(true);
 			if (GameManager.instance.icons.ContainsKey(pair.Key)) {
 				item.GetComponent<Image>().sprite = GameManager.instance.icons[pair.Key];

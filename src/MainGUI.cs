@@ -218,17 +218,17 @@ public class MainGUI : MonoBehaviour
         // The suffix is the item id: 2 is money, 3 crystals, 5 tickets, matching the ids read in
         // onMoneyChanged, onCrystalsChanged and onTicketsChanged. Each handler is also called once
         // so the label is filled before any change event.
-        EventManager.StartListening("EventManager.ItemCountChanged." + 2, onMoneyChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_MONEY, onMoneyChanged);
         onMoneyChanged();
 
-        EventManager.StartListening("EventManager.ItemCountChanged." + 3, onCrystalsChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_DIAMONDS, onCrystalsChanged);
         onCrystalsChanged();
 
-        EventManager.StartListening("EventManager.ItemCountChanged." + 5, onTicketsChanged);
+        EventManager.StartListening("EventManager.ItemCountChanged." + ItemConfiguration.ITEM_TICKET, onTicketsChanged);
         onTicketsChanged();
 
         // Indicators are recomputed on any item count change and on order updates, because orders,
-        // boats and the bank depend on what the player holds.
+        // boats and the warehouse depend on what the player holds.
         EventManager.StartListening("EventManager.ItemCountChanged", UpdateIndicators);
         EventManager.StartListening("EventManager.OrdersUpdated", UpdateIndicators);
         UpdateIndicators();
@@ -376,7 +376,7 @@ public class MainGUI : MonoBehaviour
     public void AnimateHeroReputation(int heroId)
     {
         // Hero reputation is stored as an item whose id is heroId + 9, so hero 1 reads item 10.
-        int reputation = GameState.Instance.getItemCount(heroId - 1 + 10);
+        int reputation = GameState.Instance.getItemCount(heroId - 1 + ItemConfiguration.ITEM_MIN_HERO_ID);
         int newLevel = Mathf.FloorToInt(reputation / 100f);
         int progressBarNewValue = reputation - (newLevel * 100);
 
@@ -396,7 +396,7 @@ public class MainGUI : MonoBehaviour
         // The count of untaken hero rewards sets both whether the indicator is visible and the
         // number it shows.
         DiaryIndicator.gameObject.SetActive(GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count() > 0);
-        DiaryIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
+        DiaryIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
     }
 
     /// <summary>
@@ -413,7 +413,7 @@ public class MainGUI : MonoBehaviour
 
 
         DiaryIndicator.gameObject.SetActive(GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count() > 0);
-        DiaryIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
+        DiaryIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.heroRewards.list.Where(heroReward => heroReward.is_taken == 0).Count());
     }
 
     /// <summary>
@@ -424,7 +424,7 @@ public class MainGUI : MonoBehaviour
 
         ShopIndicator.gameObject.SetActive(GameState.Instance.UnwatchedBuildingGroupTypes.Count > 0);
         if (GameState.Instance.UnwatchedBuildingGroupTypes.Count > 0) {
-            ShopIndicator.GetComponent<ButtonIndicator>().setState(0, 2, GameState.Instance.UnwatchedBuildingGroupTypes.Count);
+            ShopIndicator.GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, GameState.Instance.UnwatchedBuildingGroupTypes.Count);
         }
 
         int readyToSellOrdersCount = GameState.Instance.ordersHolder.list.Where(order => {
@@ -439,33 +439,33 @@ public class MainGUI : MonoBehaviour
             if (readyToSellOrdersCount > 0 || GameManager.instance.Truck.IsWaitingForUnLoading()) {
                 OrdersIndicator.gameObject.SetActive(true);
                 if (GameManager.instance.Truck.IsWaitingForUnLoading())
-                    OrdersIndicator.setState(1, 1, 0);
+                    OrdersIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_CHECK, 0);
                 else
-                    OrdersIndicator.setState(1, 2, readyToSellOrdersCount);
+                    OrdersIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_NUMBER, readyToSellOrdersCount);
                 // Every path assumes at least one building of type 7 and also one of type 8, 6 and
                 // 9 below; if one is missing, [0] throws.
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(true);
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(true);
             } else {
                 OrdersIndicator.gameObject.SetActive(false);
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(false);
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(false);
             }
         } else {
             OrdersIndicator.gameObject.SetActive(false);
-            GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].SetBuildingIndicator(false);
+            GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].SetBuildingIndicator(false);
         }
-        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]].UpdateState();
-        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(8)[0]].UpdateState();
+        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]].UpdateState();
+        GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_HOUSE)[0]].UpdateState();
         GameManager.instance.Truck.UpdateState();
 
-        UserBuilding bankBuilding = GameState.Instance.GetBuildingsByType(6)[0];
-        // The bank indicator checks the cost of the configuration whose id is one above the
-        // current one, so the next bank level must be the next configuration id.
-        var nextLevelCost = GameConfiguration.GetBuildingCost(bankBuilding.configuration.id + 1);
-        // The bank hint appears only on the player's own farm, after the tutorial step or quest
+        UserBuilding warehouseBuilding = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
+        // The warehouse indicator checks the cost of the configuration whose id is one above the
+        // current one, so the next warehouse level must be the next configuration id.
+        var nextLevelCost = GameConfiguration.GetBuildingCost(warehouseBuilding.configuration.id + 1);
+        // The warehouse hint appears only on the player's own farm, after the tutorial step or quest
         // 07, when the upgrade can be paid for.
-        GameManager.instance.location.PlacedBuildings[bankBuilding].SetBuildingIndicator((!GameManager.instance.atFriendsFarm && (GameState.Instance.RememberedTutorialsSteps.Contains("Tutorial_07_1") || GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_07")) && GameState.Instance.HasItems(nextLevelCost, false)));
+        GameManager.instance.location.PlacedBuildings[warehouseBuilding].SetBuildingIndicator((!GameManager.instance.atFriendsFarm && (GameState.Instance.RememberedTutorialsSteps.Contains("Tutorial_07_1") || GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_07")) && GameState.Instance.HasItems(nextLevelCost, false)));
 
-        UserBuilding dockBuilding = GameState.Instance.GetBuildingsByType(9)[0];
+        UserBuilding dockBuilding = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0];
         // A boat with start_time <= 0 has not sailed yet; it counts when any slot is still
         // unfilled and the player holds enough of that item.
         bool hasRequests = GameState.Instance.boatsHolder.list.Any(userBoat => userBoat.start_time <= 0 && userBoat.cost.Any(userBoatCost => userBoatCost.item_count == 0 && GameState.Instance.getItemCount(userBoatCost.item_id, false) >= userBoatCost.need_item_count));
@@ -484,7 +484,7 @@ public class MainGUI : MonoBehaviour
         GameManager.instance.location.PlacedBuildings[dockBuilding].SetBuildingIndicator(boatStateChanged);
         if (boatStateChanged) {
             BoatsIndicator.gameObject.SetActive(true);
-            BoatsIndicator.setState(1, 1, 1);
+            BoatsIndicator.setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_CHECK, 1);
         } else {
             BoatsIndicator.gameObject.SetActive(false);
         }
@@ -494,17 +494,17 @@ public class MainGUI : MonoBehaviour
         int unsentFriendsRequestsCount = GameManager.instance.helpsToMe.Where(help => help["accepted"].i == 0).GroupBy(help => help["out_user_id"].i).Select(help => help.First()).ToList().Count;
         // Open requests count once per receiver and help rewards once per receiver, and the two
         // counts are added, so one friend can appear in both.
-        int unheronedFriendsRequestsCount = GameManager.instance.friendsHelpRequests.Where(help => help["out_user_id"].i == 0).GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count + GameManager.instance.helpRewards.GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count;
+        int needsHelpFriendsRequestsCount = GameManager.instance.friendsHelpRequests.Where(help => help["out_user_id"].i == 0).GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count + GameManager.instance.helpRewards.GroupBy(help => help["in_user_id"].i).Select(help => help.First()).ToList().Count;
 
-        FriendsIndicator.gameObject.SetActive(friendsRequestsCount > 0 || unsentFriendsRequestsCount > 0 || unheronedFriendsRequestsCount > 0);
-        if (friendsRequestsCount + unsentFriendsRequestsCount + unheronedFriendsRequestsCount > 0) {
-            FriendsIndicator.setState(0, 2, friendsRequestsCount + unsentFriendsRequestsCount + unheronedFriendsRequestsCount);
+        FriendsIndicator.gameObject.SetActive(friendsRequestsCount > 0 || unsentFriendsRequestsCount > 0 || needsHelpFriendsRequestsCount > 0);
+        if (friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount > 0) {
+            FriendsIndicator.setState(ButtonIndicator.STATE_RED, ButtonIndicator.CONTENT_STATE_NUMBER, friendsRequestsCount + unsentFriendsRequestsCount + needsHelpFriendsRequestsCount);
         }
 
-        // The hero building is optional, unlike the types read above.
-        List<UserBuilding> heroBuildings = GameState.Instance.GetBuildingsByType(18);
-        if (heroBuildings.Count > 0) {
-            GameManager.instance.location.PlacedBuildings[heroBuildings[0]].UpdateState();
+        // The lottery building is optional, unlike the types read above.
+        List<UserBuilding> lotteryBuildings = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_LOTTERY);
+        if (lotteryBuildings.Count > 0) {
+            GameManager.instance.location.PlacedBuildings[lotteryBuildings[0]].UpdateState();
         }
 
         SuperHeroIndicator.Check();
@@ -526,7 +526,7 @@ public class MainGUI : MonoBehaviour
 
             _heroQuestIndicator.SetActive(true);
             _heroQuestIndicator.transform.Find("HeroPortrait").GetComponent<Image>().sprite = GameManager.instance.icons["tab_her_" + displayedQuests[0].hero_id + "_i"];
-            _heroQuestIndicator.transform.Find("Indicator").GetComponent<ButtonIndicator>().setState(1, 0);
+            _heroQuestIndicator.transform.Find("Indicator").GetComponent<ButtonIndicator>().setState(ButtonIndicator.STATE_GREEN, ButtonIndicator.CONTENT_STATE_ALERT);
         } else {
             _heroQuestIndicator.SetActive(false);
         }
@@ -552,7 +552,7 @@ public class MainGUI : MonoBehaviour
     private void onExpChanged()
     {
         Debug.Log("GUI: onExpChanged");
-        Debug.Log("Exp: " + GameState.Instance.getItemCount(1, GameManager.instance.atFriendsFarm));
+        Debug.Log("Exp: " + GameState.Instance.getItemCount(ItemConfiguration.ITEM_EXP, GameManager.instance.atFriendsFarm));
         UpdateExpBar();
     }
 
@@ -564,7 +564,7 @@ public class MainGUI : MonoBehaviour
     {
         if (initial)
         {
-            CurrentExpBarValue = GameState.Instance.getItemCount(1, GameManager.instance.atFriendsFarm);
+            CurrentExpBarValue = GameState.Instance.getItemCount(ItemConfiguration.ITEM_EXP, GameManager.instance.atFriendsFarm);
         }
         CurrentExpBarValue += expCount;
 
@@ -602,7 +602,7 @@ public class MainGUI : MonoBehaviour
                 QueueWindow("LevelUpWindow", GameConfiguration.levels.dict[userLevelBefore + 1], () => { });
                 OrdersGenerator.CheckCount();
                 BoatsGenerator.CheckBoats();
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(9)[0]].GetComponent<DockBuilding>().UpdateState();
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_BERTH)[0]].GetComponent<DockBuilding>().UpdateState();
                 _expBar.transform.Find("Image/Lable_Level").GetComponent<Text>().text = (Convert.ToInt32(_expBar.transform.Find("Image/Lable_Level").GetComponent<Text>().text) + 1).ToString();
                 progressBar.ResetBarValues();
                 progressBar.SetMaximumTextValue(expToNextLevel);
@@ -626,17 +626,17 @@ public class MainGUI : MonoBehaviour
 
     private void onMoneyChanged()
     {
-        _moneyLabel.text = GameState.Instance.getItemCount(2, GameManager.instance.atFriendsFarm).ToString();
+        _moneyLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_MONEY, GameManager.instance.atFriendsFarm).ToString();
     }
 
     private void onCrystalsChanged()
     {
-        _crystalsLabel.text = GameState.Instance.getItemCount(3, GameManager.instance.atFriendsFarm).ToString();
+        _crystalsLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_DIAMONDS, GameManager.instance.atFriendsFarm).ToString();
     }
 
     private void onTicketsChanged()
     {
-        _ticketsLabel.text = GameState.Instance.getItemCount(5, GameManager.instance.atFriendsFarm).ToString();
+        _ticketsLabel.text = GameState.Instance.getItemCount(ItemConfiguration.ITEM_TICKET, GameManager.instance.atFriendsFarm).ToString();
     }
 
     public void setEditMode()
@@ -776,7 +776,7 @@ public class MainGUI : MonoBehaviour
             DecreasingIcon.AnimateIcons(GameConfiguration.GetBuildingCost(GameManager.instance.background.currentlySelected.userBuilding.building_id), GameManager.instance.background.currentlySelected.transform);
             // For type 3 buildings every quest tied to this building is marked seen, so its
             // indicator no longer asks for it.
-            if (GameManager.instance.background.currentlySelected.userBuilding.configuration.type == 3) {
+            if (GameManager.instance.background.currentlySelected.userBuilding.configuration.type == BuildingConfiguration.BUILDING_TYPE_FACTORY) {
                 int buildingId = GameManager.instance.background.currentlySelected.userBuilding.configuration.id;
                 List<UserHeroQuest> quests = GameState.Instance.heroQuests.list.Where(quest => quest.building_id == buildingId).ToList();
                 while (quests.Count > 0) {
@@ -788,12 +788,12 @@ public class MainGUI : MonoBehaviour
             }
             checkHeroQuests();
 
-            if (GameState.Instance.UnwatchedBuildingGroupTypes.Contains(1)) {
+            if (GameState.Instance.UnwatchedBuildingGroupTypes.Contains(BuildingConfiguration.BUILDING_GROUP_TYPE_BED)) {
                 // The + 1 counts the bed just bought; at the level's max_beds the unwatched marker
                 // for group 1 is dropped.
-                int oldBedsCount = GameState.Instance.GetBuildingsBySubType(1).Count + 1;
+                int oldBedsCount = GameState.Instance.GetBuildingsBySubType(BuildingConfiguration.BUILDING_SUBTYPE_BED).Count + 1;
                 if (oldBedsCount >= LevelConfiguration.getCurrentLevelConfiguration().max_beds) {
-                    GameState.Instance.UnwatchedBuildingGroupTypes.Remove(1);
+                    GameState.Instance.UnwatchedBuildingGroupTypes.Remove(BuildingConfiguration.BUILDING_GROUP_TYPE_BED);
                     UpdateIndicators();
                 }
             }

@@ -54,7 +54,7 @@ public class MineWindow : Window
         _disabledCarts.Add(2);
         for(int i = 0; i < GameState.Instance.mineRewardHolder.list.Count; i++)
         {
-            if (GameState.Instance.mineRewardHolder.list[i].item_id == 3)
+            if (GameState.Instance.mineRewardHolder.list[i].item_id == ItemConfiguration.ITEM_DIAMONDS)
             {
                 continue;
             }
@@ -97,7 +97,7 @@ public class MineWindow : Window
                     {
                         // Rewards with item_id 3 get no cart, so that cart index stays hidden and
                         // disabled.
-                        if (GameState.Instance.mineRewardHolder.list[i].item_id == 3)
+                        if (GameState.Instance.mineRewardHolder.list[i].item_id == ItemConfiguration.ITEM_DIAMONDS)
                         {
                             continue;
                         }
@@ -107,7 +107,7 @@ public class MineWindow : Window
                     }
                     // The building looks up the first placed building of type 11 so its idle
                     // animation switches to full.
-                    GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]].GetComponent<MineBuilding>().UpdateState();
+                    GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0]].GetComponent<MineBuilding>().UpdateState();
                     
                     // The bottom panel is re-initialised with the same tools before being hidden,
                     // ready for the next time it is shown.
@@ -152,7 +152,7 @@ public class MineWindow : Window
             // Otherwise only the first reward that is not item_id 3 is collected.
             foreach (var userMineReward in GameState.Instance.mineRewardHolder.list)
             {
-                if (userMineReward.item_id != 3)
+                if (userMineReward.item_id != ItemConfiguration.ITEM_DIAMONDS)
                 {
                     collectedUserMineRewards.Add(userMineReward);
                     break;
@@ -179,7 +179,7 @@ public class MineWindow : Window
                 _carts[cartId].GetComponent<Animator>().Play("Cart" + (cartId + 1) + "_Unload");
                 // Marking the cart disabled after unloading stops a second pick of the same cart.
                 _disabledCarts.Add(cartId);
-                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]].GetComponent<MineBuilding>().UpdateState();
+                GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0]].GetComponent<MineBuilding>().UpdateState();
                 // After the last reward is taken the tool panel returns for the next dig.
                 if (GameState.Instance.mineRewardHolder.list.Count == 0)
                 {

@@ -18,7 +18,7 @@ public class SuperHeroIndicator : MonoBehaviour
     private const int STATE_FLYING = 1;
     private const int STATE_TYPHOON_COUNTING = 2;
     private const int STATE_TYPHOON_READY = 3;
-    private int _currentState = 0;
+    private int _currentState = STATE_HIDDEN;
     
     private int _heroId = -1;
     private GameObject _innerContainer;
@@ -58,14 +58,14 @@ public class SuperHeroIndicator : MonoBehaviour
         else
         {
             List<UserOrder> superOrders = GameState.Instance.ordersHolder.list
-                .Where((userOrder) => userOrder.pattern == 2 && userOrder.finish != -1).ToList();
+                .Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER && userOrder.finish != -1).ToList();
 
             if (superOrders.Count > 0)
             {
                 // The hero number comes from the first reward item in 10..99: item 10 gives hero
                 // 1, item 12 gives hero 3. If no reward is in that range, this throws.
                 _heroId = superOrders[0].result
-                              .Where((item) => item.item_id >= 10 && item.item_id <= 99).ToList()[0].item_id - 10 + 1;
+                              .Where((item) => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - ItemConfiguration.ITEM_MIN_HERO_ID + 1;
             }
         }
 
@@ -110,7 +110,7 @@ public class SuperHeroIndicator : MonoBehaviour
         }
         else
         {
-            yield return new WaitForSeconds(animatedItemsBefore * 0.6f);
+            yield return new WaitForSeconds(animatedItemsBefore * FlyingIcon.ANIMATION_DELAY);
         }
 
         _currentState = STATE_FLYING;
@@ -234,7 +234,7 @@ public class SuperHeroIndicator : MonoBehaviour
     private int SuperOrderItems()
     {
 	    // Uses the first pattern-2 order and throws if there is none.
-	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2)
+	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER)
 		    .ToList()[0].cost;
 	    
 	    return items.Count((item) => item.item_id >= ItemConfiguration.MINIMUM_VALUABLE_ITEM);
@@ -242,7 +242,7 @@ public class SuperHeroIndicator : MonoBehaviour
     
     private int SuperOrderItemsInInventory()
     {
-	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2)
+	    List<UserOrderCost> items = GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER)
 		    .ToList()[0].cost;
 
 	    // Each valuable item type counts once when at least one is owned, whatever amount is
@@ -258,11 +258,11 @@ public class SuperHeroIndicator : MonoBehaviour
 	    else if (_heroId == 2 && _currentState == STATE_TYPHOON_COUNTING)
 	    {
 		    // The argument 1 is passed to TeaserWindow as its payload.
-		    GameManager.instance.GUI.showWindow("TeaserWindow", 1, () => { });
+		    GameManager.instance.GUI.showWindow("TeaserWindow", TeaserWindow.TEASER_TYPHOON, () => { });
 	    }
 	    else if (_heroId > 2)
 	    {
-		    GameManager.instance.GUI.showWindow("Orders", GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == 2).ToList()[0].id, () => { }); 
+		    GameManager.instance.GUI.showWindow("Orders", GameState.Instance.ordersHolder.list.Where((userOrder) => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].id, () => { }); 
 	    }
     }
 }
