@@ -17,7 +17,7 @@ public class UIRaycastFilter : MonoBehaviour, ICanvasRaycastFilter {
 	/// </summary>
 	public bool IsRaycastLocationValid(Vector2 screenPos, Camera eventCamera){
 		
-		Vector3 pos= Vector3.zero;
+		Vector3 pos;
 		bool valid = RectTransformUtility.ScreenPointToWorldPointInRectangle(_rectTransform, screenPos, eventCamera, out pos);
 
 		if(valid){
