@@ -33,15 +33,15 @@ public class Tutorial_09 : TutorialBase
             DisableManualZoom();
 
             int dialogID = 1;
-            int dialogWindowID = 1;
-            int orderID = 0;
+            int leftHeroId = 1;
+            int rightHeroId = 0;
 
             List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
             dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial10_dialogue1_1")));
 
             // ShowDialog is called on every poll, so it has to be safe to repeat while the dialog
             // stays open.
-            ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+            ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
             if (!DialogIsClosed())
             {
                 return false;

@@ -44,14 +44,14 @@ public class Tutorial_10 : TutorialBase
         /////////////////////////////////////
 
         int dialogID = 1;
-        int dialogWindowID = 1;
-        // An orderID of -1 is passed for dialogs that are not tied to an order.
-        int orderID = -1;
+        int leftHeroId = 1;
+        // A rightHeroId of -1 is passed for dialogs that show no hero on the right.
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial11_dialogue1_1")));
         dialogData.Add(new KeyValuePair<int, string>(2, LanguageManager.Instance.GetTextValue("tutorial11_dialogue1_2")));
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

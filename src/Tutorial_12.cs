@@ -23,15 +23,15 @@ public class Tutorial_12 : TutorialBase
         DisableManualZoom();
 
         int dialogID = 1;
-        // This dialog uses window 0 and speaker key 2, unlike the window 1 used in the surrounding
-        // steps.
-        int dialogWindowID = 0;
-        int orderID = -1;
+        // This dialog uses left hero 0 and speaker key 2, unlike the left hero 1 used in the
+        // surrounding steps.
+        int leftHeroId = 0;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(2, LanguageManager.Instance.GetTextValue("tutorial13_dialogue1_1")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

@@ -21,13 +21,13 @@ public class Tutorial_14 : TutorialBase
         GameManager.instance.TutorialEngine.HasWorkingTutorials = true;
         
         int dialogID = 1;
-        int dialogWindowID = 0;
-        int orderID = -1;
+        int leftHeroId = 0;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(2, LanguageManager.Instance.GetTextValue("tutorial16_dialogue1_1")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {
@@ -64,15 +64,15 @@ public class Tutorial_14 : TutorialBase
         // The second dialog uses a new ID (2), which presumably keeps it from being taken for the
         // first dialog that is already closed.
         dialogID = 2;
-        dialogWindowID = 1;
-        orderID = 0;
+        leftHeroId = 1;
+        rightHeroId = 0;
 
         dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial16_dialogue2_1")));
 
         // A poll can come back here after the cleanup above; repeating the cleanup and ShowDialog
         // is harmless.
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

@@ -38,8 +38,8 @@ public class Tutorial_16 : TutorialBase
         /////////////////////////////////////
 
         int dialogID = 1;
-        int dialogWindowID = 1;
-        int orderID = -1;
+        int leftHeroId = 1;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial20_dialogue1_1")));
@@ -49,7 +49,7 @@ public class Tutorial_16 : TutorialBase
         dialogData.Add(new KeyValuePair<int, string>(2, LanguageManager.Instance.GetTextValue("tutorial20_dialogue1_3")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial20_dialogue1_4")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

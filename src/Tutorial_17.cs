@@ -37,14 +37,14 @@ public class Tutorial_17 : TutorialBase
         /////////////////////////////////////
 
         int dialogID = 1;
-        int dialogWindowID = 1;
-        int orderID = -1;
+        int leftHeroId = 1;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial21_dialogue1_1")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial21_dialogue1_2")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData); 
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData); 
 
         if (!DialogIsClosed())
         {
@@ -60,14 +60,14 @@ public class Tutorial_17 : TutorialBase
         /////////////////////////////////////
 
         dialogID = 3;
-        dialogWindowID = 1;
-        orderID = -1;
+        leftHeroId = 1;
+        rightHeroId = -1;
 
         dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(2, LanguageManager.Instance.GetTextValue("tutorial21_dialogue2_1")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial21_dialogue2_2")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

@@ -76,14 +76,14 @@ public class Tutorial_19 : TutorialBase
         /////////////////////////////////////
 
         int dialogID = 1;
-        int dialogWindowID = 1;
-        int orderID = -1;
+        int leftHeroId = 1;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial24_dialogue1_1")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial24_dialogue1_2")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

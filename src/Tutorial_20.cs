@@ -67,9 +67,9 @@ public class Tutorial_20 : TutorialBase
         GameManager.instance.GUI.HideTutorialPopup();
 
 
-        int order = 2;
-        // The daily bonus is queued with order 2 rather than shown at once.
-        QueueWindowOnce(order,"DailyBonusWindow", null);
+        int stepId = 2;
+        // The daily bonus is queued as step 2 rather than shown at once.
+        QueueWindowOnce(stepId,"DailyBonusWindow", null);
 
         return true;
     }

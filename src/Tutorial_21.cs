@@ -37,16 +37,16 @@ public class Tutorial_21 : TutorialBase
         /////////////////////////////////////
 
         int dialogID = 1;
-        // Dialog window 2 is used only here.
-        int dialogWindowID = 2;
-        int orderID = -1;
+        // Only this ShowDialog call passes 2 as the left hero.
+        int leftHeroId = 2;
+        int rightHeroId = -1;
 
         List<KeyValuePair<int, string>> dialogData = new List<KeyValuePair<int, string>>();
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("superHeroFigure_dialogue1")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("superHeroFigure_dialogue2")));
         dialogData.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("superHeroFigure_dialogue3")));
 
-        ShowDialog(dialogID, dialogWindowID, orderID, dialogData);
+        ShowDialog(dialogID, leftHeroId, rightHeroId, dialogData);
 
         if (!DialogIsClosed())
         {

@@ -31,7 +31,7 @@ public class Tutorial_22 : TutorialBase
 		if(GameManager.instance.GUI.AnyWindowIsVisibleExcept("TeaserDungeon"))
 			return false;
 		
-		int font = 1;
+		int stepId = 1;
 		
 		// Each entry pairs a key of two ints with the localized line; the pairs vary per line, for
 		// example (1, 1), (2, -1) and (1, 2).
@@ -47,7 +47,7 @@ public class Tutorial_22 : TutorialBase
 		dialogs1.Add(new KeyValuePair<KeyValuePair<int, int>, string>(new KeyValuePair<int, int>(2, 1), LanguageManager.Instance.GetTextValue("tutorial32_dialogue4_2")));
 		dialogs1.Add(new KeyValuePair<KeyValuePair<int, int>, string>(new KeyValuePair<int, int>(2, 1), LanguageManager.Instance.GetTextValue("tutorial32_dialogue4_3")));
 		
-		ShowDialogExtended(font, dialogs1);
+		ShowDialogExtended(stepId, dialogs1);
 		
 		if(!DialogIsClosed())
 			return false;

@@ -33,8 +33,8 @@ public class Tutorial_30 : TutorialBase
 		GameManager.instance.background.MoveToPosition(residenceBuilding.transform.parent.TransformPoint(residenceBuilding.transform.localPosition));
 		
 		// The -1 hero id is passed as it stands, and every line uses key 1.
-		int font = 1;
-		int temperMode = 1;
+		int stepId = 1;
+		int leftHeroId = 1;
 		int heroId = -1;
 		
 		List<KeyValuePair<int, string>> dialogs1 = new List<KeyValuePair<int, string>>();
@@ -42,7 +42,7 @@ public class Tutorial_30 : TutorialBase
 		dialogs1.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial40_dialogue1_2")));
 		dialogs1.Add(new KeyValuePair<int, string>(1, LanguageManager.Instance.GetTextValue("tutorial40_dialogue1_3")));
 		
-		ShowDialog(font, temperMode, heroId, dialogs1);
+		ShowDialog(stepId, leftHeroId, heroId, dialogs1);
 		
 		if(!DialogIsClosed())
 			return false;
