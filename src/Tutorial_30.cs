@@ -28,9 +28,9 @@ public class Tutorial_30 : TutorialBase
 			return false;
 
 		// Assumes at least one building of type 11 exists; an empty list throws here.
-		Building residenceBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]];
+		Building mineBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]];
 		
-		GameManager.instance.background.MoveToPosition(residenceBuilding.transform.parent.TransformPoint(residenceBuilding.transform.localPosition));
+		GameManager.instance.background.MoveToPosition(mineBuilding.transform.parent.TransformPoint(mineBuilding.transform.localPosition));
 		
 		// The -1 hero id is passed as it stands, and every line uses key 1.
 		int stepId = 1;
