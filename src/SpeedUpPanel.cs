@@ -51,7 +51,7 @@ public class SpeedUpPanel : Panel
 	    RectTransformUtility.ScreenPointToLocalPointInRectangle(GameManager.instance.GUI.transform as RectTransform, Camera.main.WorldToScreenPoint(objectForPositionCalculation.parent.TransformPoint(objectForPositionCalculation.localPosition)), Camera.main, out anchoredPosition);
 	    transform.localPosition = anchoredPosition;
 	    
-	    float startTime, currentTime;
+	    float totalTime, remainingTime;
 	    
 	    ProgressBarBehaviour hardProgressBarBehaviour = _progress.GetComponent<ProgressBarBehaviour>();
 	    
@@ -61,34 +61,34 @@ public class SpeedUpPanel : Panel
 	    {
 		    BedBuilding bedBuilding = (BedBuilding) Building;
 	    	
-		    // startTime is the total duration, not a timestamp: e.g. start 100, finish 160 gives
+		    // totalTime is the total duration, not a timestamp: e.g. start 100, finish 160 gives
 		    // 60.
-		    startTime = bedBuilding.seed.finishTime - bedBuilding.seed.startTime;
-		    currentTime = bedBuilding.seed.finishTime - Helpers.GetCurrentTime();
+		    totalTime = bedBuilding.seed.finishTime - bedBuilding.seed.startTime;
+		    remainingTime = bedBuilding.seed.finishTime - Helpers.GetCurrentTime();
 	    }
 	    else if (Animal != null)
 	    {
-		    startTime = Animal.userAnimal.finish_time - Animal.userAnimal.start_time;
-		    currentTime = Animal.userAnimal.finish_time - Helpers.GetCurrentTime();
+		    totalTime = Animal.userAnimal.finish_time - Animal.userAnimal.start_time;
+		    remainingTime = Animal.userAnimal.finish_time - Helpers.GetCurrentTime();
 	    }
 	    else if (Building is TreeBuilding)
 	    {
-		    startTime = (Building as TreeBuilding).userTree.finishTime - (Building as TreeBuilding).userTree.startTime;
-		    currentTime = (Building as TreeBuilding).userTree.finishTime - Helpers.GetCurrentTime();
+		    totalTime = (Building as TreeBuilding).userTree.finishTime - (Building as TreeBuilding).userTree.startTime;
+		    remainingTime = (Building as TreeBuilding).userTree.finishTime - Helpers.GetCurrentTime();
 	    }
 	    else if (Extension != null)
 	    {
-		    startTime = Extension.userExtension.finishTime - Extension.userExtension.startTime;
-		    currentTime = Extension.userExtension.finishTime - Helpers.GetCurrentTime();
+		    totalTime = Extension.userExtension.finishTime - Extension.userExtension.startTime;
+		    remainingTime = Extension.userExtension.finishTime - Helpers.GetCurrentTime();
 	    }
 	    else
 	    {
-		    startTime = Building.userBuilding.finish_time - Building.userBuilding.start_time;
-		    currentTime = Building.userBuilding.finish_time - Helpers.GetCurrentTime();
+		    totalTime = Building.userBuilding.finish_time - Building.userBuilding.start_time;
+		    remainingTime = Building.userBuilding.finish_time - Helpers.GetCurrentTime();
 	    }
 
 	    // Hides itself once the timer runs out, so the panel closes without player action.
-	    if (currentTime <= 0)
+	    if (remainingTime <= 0)
 	    {
 		    Hide(false);
 	    }
@@ -96,12 +96,12 @@ public class SpeedUpPanel : Panel
 	    {
 		    // Fill grows as time passes: 60 s total with 15 s left fills 1 - 15/60 = 75% of
 		    // MaxWidth.
-		    hardProgressBarBehaviour.SetFillerSize((hardProgressBarBehaviour.FillerInfo.MaxWidth * (1 - currentTime / startTime)));
-		    hardProgressBarBehaviour.SetText(Helpers.SecondsToHHMMSS(Mathf.RoundToInt(currentTime)));
+		    hardProgressBarBehaviour.SetFillerSize((hardProgressBarBehaviour.FillerInfo.MaxWidth * (1 - remainingTime / totalTime)));
+		    hardProgressBarBehaviour.SetText(Helpers.SecondsToHHMMSS(Mathf.RoundToInt(remainingTime)));
 	    }
 
 	    // The price is refreshed each frame because it depends on the remaining seconds.
-	    _button.transform.Find("Count").GetComponent<Text>().text = Helpers.GetSpeedUpCost(Mathf.RoundToInt(currentTime)).ToString();
+	    _button.transform.Find("Count").GetComponent<Text>().text = Helpers.GetSpeedUpCost(Mathf.RoundToInt(remainingTime)).ToString();
 	    
 	    // Rebuilds the inner Count first, then the button, so the button can resize around the new
 	    // price text.
