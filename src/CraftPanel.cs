@@ -85,7 +85,7 @@ public class CraftPanel : Panel
         int currentTime = Helpers.GetCurrentTime();
         int availableCraftsPlacesCount = GameConfiguration.GetBuilding(Building.userBuilding.building_id).specific_1;
 
-        bool hasInactiveCraft = false;
+        bool hasActiveCraft = false;
         bool hasPlaceForNextCraft = false;
         for (int i = 0; i < 6; i++)
         {
@@ -122,9 +122,9 @@ public class CraftPanel : Panel
                         });
                     });
                 }
-                else if (!hasInactiveCraft)
+                else if (!hasActiveCraft)
                 {
-                    hasInactiveCraft = true;
+                    hasActiveCraft = true;
 
                     GameObject activeCraft = Instantiate(_exampleActiveCraft, transform);
                     activeCraft.name = GameConfiguration.GetItem(uc.recipe_id).image + "_active";
