@@ -298,9 +298,9 @@ public class RecipeHintPanel : MonoBehaviour
             _itemCount.GetComponent<Text>().text = GameState.Instance.getItemCount(((ItemConfiguration)itemConfiguration).id).ToString();
 
             // Restriction
-            GameObject componentFree = GameObject.Instantiate(_exampleRestrictionComponent, _itemsContainer.transform);
-            componentFree.SetActive(true);
-            componentFree.transform.Find("Text").GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("items_panel_drag_to_trash");
+            GameObject restriction = GameObject.Instantiate(_exampleRestrictionComponent, _itemsContainer.transform);
+            restriction.SetActive(true);
+            restriction.transform.Find("Text").GetComponent<Text>().text = LanguageManager.Instance.GetTextValue("items_panel_drag_to_trash");
         }
         else if (itemConfiguration is ItemConfiguration && building is MineBuilding)
         {
