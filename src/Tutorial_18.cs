@@ -39,15 +39,15 @@ public class Tutorial_18 : TutorialBase
                 {
                     // The count covers boxes that are already filled, e.g. 1 filled box points at
                     // ShipBox2. Three or more filled boxes point at ShipBox3.
-                    int needed = GameState.Instance.boatsHolder.list[0].cost
+                    int filledBoxes = GameState.Instance.boatsHolder.list[0].cost
                             .Count(box => box.item_count == box.need_item_count);
 
-                    if (needed == 0)
+                    if (filledBoxes == 0)
                     {
                         GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial22_hint2"), new UnityEngine.Vector2(-250, 160), true);
                         PointArrowToGuiElement("DockWindow/Mask/Ship1/ShipBack/Mask/BoxesGroup/Boxes/BoxesX3/ShipBox1",0);
                     }
-                    else if (needed == 1)
+                    else if (filledBoxes == 1)
                     {
                         GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial22_hint3"), new UnityEngine.Vector2(-250, 160), true);
                         PointArrowToGuiElement("DockWindow/Mask/Ship1/ShipBack/Mask/BoxesGroup/Boxes/BoxesX3/ShipBox2",0);
