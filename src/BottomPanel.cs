@@ -524,7 +524,7 @@ public class BottomPanel : Panel
 						// Needs at least six buildings of type 1. The hand starts at the fifth and
 						// then passes through the first, sixth, second, third and fourth, tracing
 						// a swipe across the beds.
-						List<UserBuilding> buildingsByType = GameState.Instance.GetBuildingsByType(1);
+						List<UserBuilding> buildingsByType = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_PLANT);
 						var locations = new List<Vector3>();
 						locations.Add(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[4].id]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[4].id]].transform.localPosition));
 						locations.Add(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[0].id]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[0].id]].transform.localPosition));
@@ -559,7 +559,7 @@ public class BottomPanel : Panel
 					{
 						// The target is the first building of sub-type 200; at least one must
 						// exist, or the index throws.
-						RectTransformUtility.ScreenPointToLocalPointInRectangle(transform as RectTransform, Camera.main.WorldToScreenPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsBySubType(200)[0]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsBySubType(200)[0]].transform.localPosition)), Camera.main, out Vector2 loc);
+						RectTransformUtility.ScreenPointToLocalPointInRectangle(transform as RectTransform, Camera.main.WorldToScreenPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED)[0]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED)[0]].transform.localPosition)), Camera.main, out Vector2 loc);
 
 						_cursorHand.transform.DOLocalMove(loc, 1f, false).SetEase(Ease.Unset).OnComplete(delegate {
 							_cursorHand.transform.Find("Image").gameObject.SetActive(false);
@@ -571,7 +571,7 @@ public class BottomPanel : Panel
 					}
 					else if (!GameManager.instance.TutorialEngine.IsQuestCompleted("Tutorial_10"))
 					{
-						List<UserBuilding> buildingsByType = GameState.Instance.GetBuildingsByType(1);
+						List<UserBuilding> buildingsByType = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_PLANT);
 						var locations = new List<Vector3>();
 						locations.Add(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[4].id]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[4].id]].transform.localPosition));
 						locations.Add(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[0].id]].transform.parent.TransformPoint(GameManager.instance.location.PlacedBuildings[GameState.Instance.buildingsHolder.dict[buildingsByType[0].id]].transform.localPosition));

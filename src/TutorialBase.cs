@@ -33,7 +33,7 @@ public class TutorialBase {
 	/// </summary>
 	/// <param name="withSeed">Buildings with seed.</param>
 	public void PointArrowToBed(bool withSeed = true, string seedName = "", bool moveCamera = true) {
-		var beds = GameState.Instance.GetBuildingsByType(1);
+		var beds = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_PLANT);
 
 		// Get bed
 		Building building = null;
@@ -116,7 +116,7 @@ public class TutorialBase {
 	/// </summary>
 	public int GetEmptyBedsCount() {
 		int emptyBedsCount = 0;
-		var bedsList = GameState.Instance.GetBuildingsByType(1);
+		var bedsList = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_PLANT);
 		foreach (var bedBuilding in bedsList) {
 			if (GameManager.instance.location.PlacedBuildings.ContainsKey(bedBuilding) && GameManager.instance.location.PlacedBuildings[bedBuilding] is BedBuilding) {
 				var bed = (BedBuilding)GameManager.instance.location.PlacedBuildings[bedBuilding];
@@ -134,7 +134,7 @@ public class TutorialBase {
 	/// </summary>
 	public int GetNonEmptyBedsCount() {
 		int bedsCount = 0;
-		var bedsList = GameState.Instance.GetBuildingsByType(1);
+		var bedsList = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_PLANT);
 		foreach (var bedBuilding in bedsList) {
 			if (GameManager.instance.location.PlacedBuildings.ContainsKey(bedBuilding) && GameManager.instance.location.PlacedBuildings[bedBuilding] is BedBuilding) {
 				var bed = (BedBuilding)GameManager.instance.location.PlacedBuildings[bedBuilding];

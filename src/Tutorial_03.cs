@@ -22,7 +22,7 @@ public class Tutorial_03 : TutorialBase {
 		DisableManualZoom();
 
 		// Player puts all animals
-		while (GameConfiguration.GetAnimalsCount(1, 200) < 3) {
+		while (GameConfiguration.GetAnimalsCount(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED) < 3) {
 			// With the animal building's panel open, the arrow points to the item; while it is
 			// dragged, the arrow points back to the building as the drop target.
 			if (GameManager.instance.GUI.IsPanelVisible("BottomItemsPanel") &&
@@ -31,7 +31,7 @@ public class Tutorial_03 : TutorialBase {
 				// in one place when the text changes.
 				GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial4_hint2"), new Vector2(-560f, 140f), false);
 				if (GameManager.instance.GUI.AnyGUIElementIsDragged) {
-					PointArrowToBuildingBySubType(200, true);
+					PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED, true);
 				}
 				else {
 					PointArrowToGuiElement("BottomItemsPanel/ScrollView/Viewport/Content/a_fc_6", 0);
@@ -39,7 +39,7 @@ public class Tutorial_03 : TutorialBase {
 			}
 			else {
 				GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial4_hint1"), new Vector2(-560f, 140f), false);
-				PointArrowToBuildingBySubType(200, true);
+				PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED, true);
 			}
 
 			return false;

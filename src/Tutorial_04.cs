@@ -43,18 +43,18 @@ public class Tutorial_04 : TutorialBase {
 		GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial5_hint1"), new Vector2(-560f, 140f), false);
 
 		// Wait till animals eat
-		while (GameConfiguration.GetEatingAnimalsCount(1, 200) < 3) {
+		while (GameConfiguration.GetEatingAnimalsCount(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED) < 3) {
 			if (GameManager.instance.GUI.IsPanelVisible("BottomItemsPanel") &&
 			    GameManager.instance.GUI.Panels["BottomItemsPanel"].GetComponent<Panel>().Building is AnimalBuilding) {
 				if (GameManager.instance.GUI.AnyGUIElementIsDragged) {
-					PointArrowToHungryAnimal(1, 200);
+					PointArrowToHungryAnimal(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED);
 				}
 				else {
 					PointArrowToGuiElement("BottomItemsPanel/ScrollView/Viewport/Content/cow-food", 0);
 				}
 			}
 			else {
-				PointArrowToBuildingBySubType(200, true);
+				PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED, true);
 			}
 
 			return false;

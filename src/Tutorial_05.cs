@@ -21,13 +21,13 @@ public class Tutorial_05 : TutorialBase {
 		GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial6_hint1"), new Vector2(-560f, 140f), false);
 
 		// Wait till have feeded animals
-		while (GameConfiguration.GetFatAnimalsCount(1, 200) < 3) {
+		while (GameConfiguration.GetFatAnimalsCount(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED) < 3) {
 			if (GameManager.instance.GUI.IsPanelVisible("SpeedUpPanel") &&
 			    GameManager.instance.GUI.Panels["SpeedUpPanel"].GetComponent<Panel>().Animal != null) {
 				PointArrowToGuiElement("SpeedUpPanel/GreenButton", 0);
 			}
 			else {
-				PointArrowToEatingAnimal(1, 200);
+				PointArrowToEatingAnimal(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED);
 			}
 
 			return false;

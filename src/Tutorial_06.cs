@@ -21,17 +21,17 @@ public class Tutorial_06 : TutorialBase {
 		GameManager.instance.GUI.ShowTutorialPopup(LanguageManager.Instance.GetTextValue("tutorial7_hint1"), new Vector2(-560f, 140f), false);
 
 		// Wait till animals get hungry
-		while (GameConfiguration.GetHungryAnimalsCount(1, 200) < 3) {
+		while (GameConfiguration.GetHungryAnimalsCount(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED) < 3) {
 			if (GameManager.instance.GUI.IsPanelVisible("BottomItemsPanel")) {
 				if (GameManager.instance.GUI.AnyGUIElementIsDragged) {
-					PointArrowToFatAnimal(1, 200);
+					PointArrowToFatAnimal(1, BuildingConfiguration.BUILDING_SUBTYPE_COWSHED);
 				}
 				else {
 					PointArrowToGuiElement("BottomItemsPanel/ScrollView/Viewport/Content/a_fc_6_c_i", 0);
 				}
 			}
 			else {
-				PointArrowToBuildingBySubType(200, true);
+				PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_COWSHED, true);
 			}
 
 			return false;

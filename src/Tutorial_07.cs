@@ -33,7 +33,7 @@ public class Tutorial_07 : TutorialBase {
 		}
 
 		// Show truck position
-		Building truck = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(7)[0]];
+		Building truck = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_DESK)[0]];
 		// NaN is passed as the second argument, with the camera centred on the truck's world
 		// position.
 		GameManager.instance.background.MoveToPosition(truck.transform.parent.TransformPoint(truck.transform.localPosition), float.NaN);

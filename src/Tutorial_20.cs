@@ -23,7 +23,7 @@ public class Tutorial_20 : TutorialBase
         DisableManualZoom();
 
         /////////////////////////////// wait for a storage level to be upgraded
-        UserBuilding building = GameState.Instance.GetBuildingsByType(6)[0];
+        UserBuilding building = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
 
         if(building.configuration.level == 1)
         {

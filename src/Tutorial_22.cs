@@ -58,7 +58,7 @@ public class Tutorial_22 : TutorialBase
 		
 		// Takes the first building of type 21 and assumes the player owns at least one; an empty
 		// list throws here.
-		Building elevatorBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(21)[0]];
+		Building elevatorBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_ELEVATOR)[0]];
 		
 		GameManager.instance.background.MoveToPosition(elevatorBuilding.transform.parent.TransformPoint(elevatorBuilding.transform.localPosition));
 		
@@ -69,7 +69,7 @@ public class Tutorial_22 : TutorialBase
 		});
 		
 		MakeActionWithDelayOncePerLaunch(3, 3, ()=>{
-			PointArrowToBuildingBySubType(1387);
+			PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_ELEVATOR);
 		});
 		
 		// Completion waits for the player to open the teaser window through the arrowed building.

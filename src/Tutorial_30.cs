@@ -28,7 +28,7 @@ public class Tutorial_30 : TutorialBase
 			return false;
 
 		// Assumes at least one building of type 11 exists; an empty list throws here.
-		Building mineBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(11)[0]];
+		Building mineBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_MINE)[0]];
 		
 		GameManager.instance.background.MoveToPosition(mineBuilding.transform.parent.TransformPoint(mineBuilding.transform.localPosition));
 		
