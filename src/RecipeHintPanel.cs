@@ -323,7 +323,7 @@ public class RecipeHintPanel : MonoBehaviour
             for (int i = 0; i < mineRewards.Count; i++)
             {
                 // Rewards with item id 3 are skipped and not listed.
-                if (mineRewards[i].item_id == 3)
+                if (mineRewards[i].item_id == ItemConfiguration.ITEM_DIAMONDS)
                     continue;
                 GameObject component = GameObject.Instantiate(_exampleMineItem, _mineItemsContainer.transform);
                 component.SetActive(true);

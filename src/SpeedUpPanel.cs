@@ -189,7 +189,7 @@ public class SpeedUpPanel : Panel
 	    }
 	    
 	    // The cost uses the same rounding as the shown price, so the charge matches the label.
-	    GameState.Instance.TryToBuy(new List<ItemWithCount> { new ItemWithCount {item_id = 3, item_count = Helpers.GetSpeedUpCost(Mathf.RoundToInt(remainingTime))} }, "SpeedUp", tag, () =>
+	    GameState.Instance.TryToBuy(new List<ItemWithCount> { new ItemWithCount {item_id = ItemConfiguration.ITEM_DIAMONDS, item_count = Helpers.GetSpeedUpCost(Mathf.RoundToInt(remainingTime))} }, "SpeedUp", tag, () =>
 	    {
 		    if (Building is BedBuilding)
 		    {
