@@ -43,7 +43,7 @@ public class Tutorial_12 : TutorialBase
 
         ///////////////////////////////
         //if craft factory is not finalized yet
-        if (GameState.Instance.GetBuildingsBySubType(400)[0].status == 0)
+        if (GameState.Instance.GetBuildingsBySubType(400)[0].status == UserBuilding.STATUS_NOT_FINALIZED)
         {
             ///////////////////////////////
             //if finalize window is visible
