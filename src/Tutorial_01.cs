@@ -37,7 +37,7 @@ public class Tutorial_01 : TutorialBase {
 		}
 
 		// Wait for tutor animation ends
-		ShowWindowOnce(2, "TutorAnimWindow", 1);
+		ShowWindowOnce(2, "TutorAnimWindow", TutorialAnimationWindow.STATE_PLANT);
 		if (GameManager.instance.GUI.IsWindowVisible("TutorAnimWindow")) {
 			return false;
 		}

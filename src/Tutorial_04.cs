@@ -34,7 +34,7 @@ public class Tutorial_04 : TutorialBase {
 		}
 
 		// Wait for tutor animation ends
-		ShowWindowOnce(2, "TutorAnimWindow", 3);
+		ShowWindowOnce(2, "TutorAnimWindow", TutorialAnimationWindow.STATE_FEED);
 		if (GameManager.instance.GUI.IsWindowVisible("TutorAnimWindow")) {
 			return false;
 		}

@@ -62,7 +62,7 @@ public class Tutorial_10 : TutorialBase
         ShowWindowOnce(
               stepId: 2
             , windowName: "TutorAnimWindow"
-            , payload: 2
+            , payload: TutorialAnimationWindow.STATE_CROP
         );
         
         // ShowWindowOnce opens the animation window only once; the step waits while it is still
