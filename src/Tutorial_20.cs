@@ -23,7 +23,7 @@ public class Tutorial_20 : TutorialBase
         DisableManualZoom();
 
         /////////////////////////////// wait for a storage level to be upgraded
-        UserBuilding building = GameState.Instance.GetBuildingsByType(6)[0];
+        UserBuilding building = GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_WAREHOUSE)[0];
 
         if(building.configuration.level == 1)
         {
@@ -67,9 +67,9 @@ public class Tutorial_20 : TutorialBase
         GameManager.instance.GUI.HideTutorialPopup();
 
 
-        int order = 2;
-        // The daily bonus is queued with order 2 rather than shown at once.
-        QueueWindowOnce(order,"DailyBonusWindow", null);
+        int stepId = 2;
+        // The daily bonus is queued as step 2 rather than shown at once.
+        QueueWindowOnce(stepId,"DailyBonusWindow", null);
 
         return true;
     }

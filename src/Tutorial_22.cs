@@ -31,7 +31,7 @@ public class Tutorial_22 : TutorialBase
 		if(GameManager.instance.GUI.AnyWindowIsVisibleExcept("TeaserDungeon"))
 			return false;
 		
-		int font = 1;
+		int stepId = 1;
 		
 		// Each entry pairs a key of two ints with the localized line; the pairs vary per line, for
 		// example (1, 1), (2, -1) and (1, 2).
@@ -47,7 +47,7 @@ public class Tutorial_22 : TutorialBase
 		dialogs1.Add(new KeyValuePair<KeyValuePair<int, int>, string>(new KeyValuePair<int, int>(2, 1), LanguageManager.Instance.GetTextValue("tutorial32_dialogue4_2")));
 		dialogs1.Add(new KeyValuePair<KeyValuePair<int, int>, string>(new KeyValuePair<int, int>(2, 1), LanguageManager.Instance.GetTextValue("tutorial32_dialogue4_3")));
 		
-		ShowDialogExtended(font, dialogs1);
+		ShowDialogExtended(stepId, dialogs1);
 		
 		if(!DialogIsClosed())
 			return false;
@@ -58,7 +58,7 @@ public class Tutorial_22 : TutorialBase
 		
 		// Takes the first building of type 21 and assumes the player owns at least one; an empty
 		// list throws here.
-		Building elevatorBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(21)[0]];
+		Building elevatorBuilding = GameManager.instance.location.PlacedBuildings[GameState.Instance.GetBuildingsByType(BuildingConfiguration.BUILDING_TYPE_ELEVATOR)[0]];
 		
 		GameManager.instance.background.MoveToPosition(elevatorBuilding.transform.parent.TransformPoint(elevatorBuilding.transform.localPosition));
 		
@@ -69,7 +69,7 @@ public class Tutorial_22 : TutorialBase
 		});
 		
 		MakeActionWithDelayOncePerLaunch(3, 3, ()=>{
-			PointArrowToBuildingBySubType(1387);
+			PointArrowToBuildingBySubType(BuildingConfiguration.BUILDING_SUBTYPE_ELEVATOR);
 		});
 		
 		// Completion waits for the player to open the teaser window through the arrowed building.
