@@ -74,8 +74,6 @@ public class GameState
 	public StateHolder<UserHeroRewards> heroRewards;
 	public StateHolder<UserChest> heroChests;
 	public StateHolder<UserRoom> roomsHolder;
-	// The bag as item id to count, read from itemsHolder; a property, so it is not saved.
-	public BagHolder bagHolder { get { return new BagHolder { dict_item2count = itemsHolder.list.ToDictionary(item => item.item_id, item => item.item_count) }; } }
 
 	public bool isLoaded = false;
 	private static GameState instance;
