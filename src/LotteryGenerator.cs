@@ -112,16 +112,16 @@ public class LotteryGenerator
 
         for (int i = 0; i < 3; i++)
         {
-            int itemIndex = availableMaterials[UnityEngine.Random.Range(0, availableMaterials.Count)];
+            int itemId = availableMaterials[UnityEngine.Random.Range(0, availableMaterials.Count)];
 
             // Removing the drawn id keeps the three material rewards distinct; the list holds at
             // least six ids, so three draws never run out.
-            availableMaterials.Remove(itemIndex);
+            availableMaterials.Remove(itemId);
 
             ItemWithCount lotteryItem = new ItemWithCount
             {
-                item_id = itemIndex,
-                item_count = itemIndex != ItemConfiguration.ITEM_MINE_PICK ? 1 : UnityEngine.Random.Range(3, 6)
+                item_id = itemId,
+                item_count = itemId != ItemConfiguration.ITEM_MINE_PICK ? 1 : UnityEngine.Random.Range(3, 6)
             };
             // Only the first material built becomes the special prize; the other two stay in the
             // regular chests.
