@@ -113,7 +113,7 @@ public class BoatsGenerator {
 
         var newBoatCost = new List<UserBoatCost>();
         var currentBoatItems = new List<int>();
-        var bonesCount = 0;
+        var seedPicksCount = 0;
         // currentBoatItems gets one entry per cost entry, not one per pick. The box patterns add
         // up exactly to the slot count: Triple 1+2, QuadT1 2+2, QuadT2 1+3, QintT1 3+2, QintT2
         // 1+2+2.
@@ -230,7 +230,7 @@ public class BoatsGenerator {
                     if (tempItems[j].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_PLANT ||
                         tempItems[j].itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_TREE) {
                         //2. Увеличиваем/уменьшаем вес в зависимости от количества посаженных семечек
-                        tempItems[j].weight *= UnityEngine.Mathf.Pow(0.85f, boxesCountWithSeeds)*UnityEngine.Mathf.Pow(0.5f, bonesCount);
+                        tempItems[j].weight *= UnityEngine.Mathf.Pow(0.85f, boxesCountWithSeeds)*UnityEngine.Mathf.Pow(0.5f, seedPicksCount);
                     }
                 }
             }
@@ -253,7 +253,7 @@ public class BoatsGenerator {
                 var level = (userLevel - 5) / 5f;
                 var x = (0.5f + 0.5f * level) * userBoatCost.itemConfiguration.seed_f * coefficient;
                 count = UnityEngine.Mathf.Min(UnityEngine.Mathf.RoundToInt(x * GameConfiguration.levels.dict[userLevel].max_beds), count);
-                bonesCount++;
+                seedPicksCount++;
             } else if (userBoatCost.itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_ANIMAL) {
                 count = Math.Min(3, count);
             } else if (userBoatCost.itemConfiguration.item_building_type == ItemConfiguration.ITEM_BUILDING_TYPE_FACTORY && userBoatCost.itemConfiguration.item_boat_hard_count > 0) {
