@@ -803,21 +803,21 @@ public class OrdersWindow : Window
                         });
             }
 
-            var hasReadyOrders = GameState.Instance.ordersHolder.list.Where(userOrder =>
+            var readyOrders = GameState.Instance.ordersHolder.list.Where(userOrder =>
                 {
                     return GameState.Instance.HasItems(userOrder.cost) && userOrder.finish != -1;
                 }
             ).ToList();
 
             // When no other order is ready, all orders are considered instead.
-            if (hasReadyOrders.Count == 0 || (hasReadyOrders.Count == 1 && hasReadyOrders[0] == GameState.Instance.ordersHolder.dict[_currentlySelectedOrder]))
-                hasReadyOrders = GameState.Instance.ordersHolder.list;
+            if (readyOrders.Count == 0 || (readyOrders.Count == 1 && readyOrders[0] == GameState.Instance.ordersHolder.dict[_currentlySelectedOrder]))
+                readyOrders = GameState.Instance.ordersHolder.list;
 
-            if (hasReadyOrders.Count > 1 || (hasReadyOrders.Count == 1 && hasReadyOrders[0] != GameState.Instance.ordersHolder.dict[_currentlySelectedOrder]))
+            if (readyOrders.Count > 1 || (readyOrders.Count == 1 && readyOrders[0] != GameState.Instance.ordersHolder.dict[_currentlySelectedOrder]))
             {
                 // Every eligible order is selected in turn, so the last one in list order ends up
                 // selected.
-                foreach (var userOrder in hasReadyOrders)
+                foreach (var userOrder in readyOrders)
                 {
                     if (userOrder.id != _currentlySelectedOrder && userOrder.finish != -1)
                     {
