@@ -66,7 +66,7 @@ public class ResetScript : MonoBehaviour {
 		int user_level = GameState.Instance.getUserLevel(-1);
 		int needExp = GameConfiguration.levels.dict [user_level + 1].exp - GameState.Instance.getItemCount ((int)Item.EXP);
 
-		var random_changes = new List<UserOrderResult>
+		var rewardItems = new List<UserOrderResult>
 		{
 			new UserOrderResult()
 			{
@@ -75,15 +75,15 @@ public class ResetScript : MonoBehaviour {
             }
 		};
 		
-		GameState.Instance.AddItems(random_changes, OrderSource.Unknown);
-		FlyingIcon.AnimateIcons(random_changes, GameManager.instance.GUI.normalMode.transform);
+		GameState.Instance.AddItems(rewardItems, OrderSource.Unknown);
+		FlyingIcon.AnimateIcons(rewardItems, GameManager.instance.GUI.normalMode.transform);
 	}
 	
 	public void Plus5Level() {
 		int user_level = GameState.Instance.getUserLevel(-1);
 		int needExp = GameConfiguration.levels.dict [user_level + 5].exp - GameState.Instance.getItemCount ((int)Item.EXP);
 
-        var random_changes = new List<UserOrderResult>
+        var rewardItems = new List<UserOrderResult>
         {
             new UserOrderResult()
             {
@@ -92,13 +92,13 @@ public class ResetScript : MonoBehaviour {
             }
         };
 		
-		GameState.Instance.AddItems(random_changes, OrderSource.Unknown);
-		FlyingIcon.AnimateIcons(random_changes, GameManager.instance.GUI.normalMode.transform);
+		GameState.Instance.AddItems(rewardItems, OrderSource.Unknown);
+		FlyingIcon.AnimateIcons(rewardItems, GameManager.instance.GUI.normalMode.transform);
 	}
     
     public void PlusCoins()
     {
-        var random_changes = new List<UserOrderResult>
+        var rewardItems = new List<UserOrderResult>
         {
             new UserOrderResult()
             {
@@ -107,13 +107,13 @@ public class ResetScript : MonoBehaviour {
             }
         };
 		
-		GameState.Instance.AddItems(random_changes, OrderSource.Unknown);
-		FlyingIcon.AnimateIcons(random_changes, GameManager.instance.GUI.normalMode.transform);
+		GameState.Instance.AddItems(rewardItems, OrderSource.Unknown);
+		FlyingIcon.AnimateIcons(rewardItems, GameManager.instance.GUI.normalMode.transform);
     }
     
     public void PlusDiamonds()
     {
-        var random_changes = new List<UserOrderResult>
+        var rewardItems = new List<UserOrderResult>
         {
             new UserOrderResult()
             {
@@ -122,8 +122,8 @@ public class ResetScript : MonoBehaviour {
             }
         };
 		
-		GameState.Instance.AddItems(random_changes, OrderSource.Unknown);
-		FlyingIcon.AnimateIcons(random_changes, GameManager.instance.GUI.normalMode.transform);
+		GameState.Instance.AddItems(rewardItems, OrderSource.Unknown);
+		FlyingIcon.AnimateIcons(rewardItems, GameManager.instance.GUI.normalMode.transform);
     }
     
     public void SpeedUpTyphoon()
