@@ -55,7 +55,7 @@ public class TeaserWindow : Window
 	public override void Init (object payload, System.Action callback)
 	{
 		base.Init(payload, callback);
-		// Stored but not read by the code shown.
+		// Stored but never read.
 		_currentState = (int)payload;
 
 		if ((int)payload == TEASER_TYPHOON)
