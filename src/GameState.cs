@@ -147,17 +147,17 @@ public class GameState
 					// Roughly 30% hero, 24% item 480, 23% item 481 and 23% item 482 from one 0..99
 					// roll. The hero with id 1 (item 10) is always granted on its first crossing
 					// from below 100.
-					if (retVal < 30 || ((itemId - 10+1) == 1 && amount == 0)) { // Hero
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_LETTER, is_taken = 0
+					if (retVal < 30 || ((itemId - ItemConfiguration.ITEM_MIN_HERO_ID+1) == 1 && amount == 0)) { // Hero
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - ItemConfiguration.ITEM_MIN_HERO_ID+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_LETTER, is_taken = 0
 						});
 					} else if (retVal < 54) { //Wheel
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 480, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - ItemConfiguration.ITEM_MIN_HERO_ID+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 480, item_count = 1, is_taken = 0
 						});
 					} else if (retVal < 77) { //Tent
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 481, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - ItemConfiguration.ITEM_MIN_HERO_ID+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 481, item_count = 1, is_taken = 0
 						});
 					} else { //Chest
-						heroRewards.add(new UserHeroRewards(){hero_id = itemId - 10+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 482, item_count = 1, is_taken = 0
+						heroRewards.add(new UserHeroRewards(){hero_id = itemId - ItemConfiguration.ITEM_MIN_HERO_ID+1, hero_reward_type = UserHeroRewards.REWARD_TYPE_ITEM, item_id = 482, item_count = 1, is_taken = 0
 						});
 					}
 				} else
@@ -421,7 +421,7 @@ public class GameState
 		// The indicator animates only when regenerating orders added a new pattern-2 order. It
 		// assumes that order has at least one reward in the 10..99 range.
 		if (ordersHolder.list.Count( userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER) > lastSuperCount) {
-			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - 10+1, order.result.Count);
+			GameManager.instance.GUI.SuperHeroIndicator.AnimateEntrance(ordersHolder.list.Where(userOrder => userOrder.pattern == UserOrder.PATTERN_SUPER).ToList()[0].result.Where(item => item.item_id >= ItemConfiguration.ITEM_MIN_HERO_ID && item.item_id <= ItemConfiguration.ITEM_MAX_HERO_ID).ToList()[0].item_id - ItemConfiguration.ITEM_MIN_HERO_ID+1, order.result.Count);
 		}
 
 		GameManager.instance.TutorialEngine.Process();
